@@ -1,0 +1,18 @@
+namespace CyteNix.Data.DocReview.ImageViewerViewModels
+{
+    /// <summary>
+    /// The current meaning of mouse input on the image viewer; only one mode is active at a time.
+    /// </summary>
+    public enum MouseHandlingMode
+    {
+        None,
+        DraggingRectangles,
+        ZoneSelection,
+        Panning,
+        Zooming,
+        TextSelection,
+        FixedSelection,
+        MultiSelection,
+        ZoomSelection
+    }
+}

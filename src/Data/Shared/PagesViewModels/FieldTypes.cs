@@ -1,0 +1,13 @@
+using CEScriptObjects;
+
+namespace CyteNix.Data.Shared.PagesViewModels
+{
+    /// <summary>
+    /// Says whether a field belongs to the whole batch or to a single document.
+    /// </summary>
+    public enum FieldTypes
+    {
+        Batch,
+        Document
+    }
+}

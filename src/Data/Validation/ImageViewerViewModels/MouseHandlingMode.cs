@@ -1,0 +1,19 @@
+namespace CyteNix.Data.Validation.ImageViewerViewModels
+{
+    /// <summary>
+    /// The current meaning of mouse input on the validation image viewer; only one mode is active
+    /// at a time.
+    /// </summary>
+    public enum MouseHandlingMode
+    {
+        None,
+        DraggingRectangles,
+        ZoneSelection,
+        Panning,
+        Zooming,
+        TextSelection,
+        FixedSelection,
+        MultiSelection,
+        ZoomSelection
+    }
+}

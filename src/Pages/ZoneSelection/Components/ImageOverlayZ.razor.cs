@@ -1,0 +1,43 @@
+using ActValidation.Structures.Scan;
+using CECommon.Structures;
+using CEImport;
+using CEImport.Interfaces;
+using CEImport.Structures.Task;
+using CEScriptObjects;
+using MatBlazor;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Localization;
+using Microsoft.JSInterop;
+using CyteNix.Data.ZoneSelection.ImageViewerViewModels;
+using CyteNix.Pages.ZoneSelection.Components;
+using CyteNix.Security.Resources.ZoneSelection;
+using CyteNix.Shared.Menus;
+using CyteNix.Shared.Ui;
+using CyteNix.Shared.Ui.Dialogs;
+
+
+
+namespace CyteNix.Pages.ZoneSelection.Components
+{
+    [Authorize]
+    public partial class ImageOverlayZ
+    {
+
+        /// <summary>
+        /// When null the overlay renders nothing; otherwise it reads Document.DocumentState, which
+        /// must then be set.
+        /// </summary>
+        [Parameter]
+        public ImageViewerViewModelZ ImgVm { get; set; }
+
+        public void NotifyStateHasChanged()
+        {
+            // InvokeAsync marshals the re-render onto the renderer's dispatcher, so this may be
+            // called from threads outside the component, such as view model events.
+            InvokeAsync(StateHasChanged);
+        }
+    }
+}

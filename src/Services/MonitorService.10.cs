@@ -1,0 +1,5 @@
+namespace CyteNix.Services;
+
+public partial class MonitorService
+{
+}
