@@ -65,7 +65,7 @@ public class Startup
         // can create short-lived contexts. Each created context still has to be disposed by its
         // caller.
         services.AddDbContextFactory<SqlDbContext>(options =>
-            options.UseSqlServer(Configuration.GetConnectionString("0:connectionString")), ServiceLifetime.Singleton);
+            _ = Configuration.GetValue<string>("DatabaseProvider") == "PostgreSQL" ? options.UseNpgsql(Configuration.GetConnectionString("0:connectionString")) : options.UseSqlServer(Configuration.GetConnectionString("0:connectionString")), ServiceLifetime.Singleton);
 
         Global.DownloadMaxSize = Configuration.GetValue<int>("DownloadProperties:DownloadMaxSize");
         Global.DownloadPartSize = Configuration.GetValue<int>("DownloadProperties:DownloadPartSize");

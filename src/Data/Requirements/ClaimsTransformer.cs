@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.Mvc.ViewFeatures;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using CyteNix.Services;
-using CyteNix.Utils.Account;
 using Serilog;
 using System.Security.Claims;
 
