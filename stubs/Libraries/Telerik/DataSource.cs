@@ -78,6 +78,15 @@ namespace Telerik.DataSource
         public string Member { get; set; }
         public ListSortDirection SortDirection { get; set; }
     }
+
+    /// <summary>What a grid asks its OnRead handler for: a 1-based page and the active filters and sorts.</summary>
+    public class DataSourceRequest
+    {
+        public int Page { get; set; }
+        public int PageSize { get; set; }
+        public IList<IFilterDescriptor> Filters { get; set; } = new List<IFilterDescriptor>();
+        public IList<SortDescriptor> Sorts { get; set; } = new List<SortDescriptor>();
+    }
 }
 
 namespace Telerik.DataSource.Extensions
