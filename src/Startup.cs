@@ -429,6 +429,11 @@ public class Startup
         _ = services.AddTransient<MonitorService>();
 
         _ = services.AddTransient<ReportingService>();
+        _ = services.AddTransient<IReportCatalogService, ReportCatalogService>();
+        _ = services.AddTransient<IReportExecutionService, ReportExecutionService>();
+        _ = services.AddTransient<IReportConnectionStringProvider, ReportConnectionStringProvider>();
+        _ = services.AddScoped<IUserSettingsService, UserSettingsService>();
+        _ = services.AddSingleton<ApplicationSettings>();
 
         // The handlers are singletons, so they must not capture scoped services such as the
         // database context directly.

@@ -46,9 +46,9 @@ namespace CyteNix.Pages
                 if (!claims.AllowedModules.Contains(-1) && !claims.AllowedModules.Contains(4)) {
                     throw new UnauthorizedAccessException();
                 }
-                // forceReload makes the Accounts read below reflect current data rather than an
+                // includeComponents makes the Accounts read below reflect current data rather than an
                 // earlier load.
-                await svcProjects.GetAllProjectsAsync(forceReload: true);
+                await svcProjects.GetAllProjectsAsync(includeComponents: true);
                 // The account with Id -1 is the admin one and is left out; the rest are ordered by
                 // project, then by name within a project.
                 Accounts = svcProjects.Accounts

@@ -1,16 +1,11 @@
 using CECommon;
 using CECommon.Structures;
 using CEImport.Exceptions;
-using CEImport.Interface;
-using CEScriptObjects;
 using CEStructures;
-using CEStructures.Exceptions;
-using CEStructures.Log;
 using Microsoft.EntityFrameworkCore;
 using System.Diagnostics;
 using System.Reflection;
 using System.Security.Claims;
-using static CECommon.Utilities;
 using Process = CECommon.Structures.Process;
 
 namespace CyteNix.Services;

@@ -3,7 +3,7 @@ using CEImport.BaseConnectors;
 using CEImport.Settings;
 using CECommon;
 using CECommon.Structures;
-using LogTracer;
+using static CyteNix.Data.Monitor.LogTracer;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
@@ -234,7 +234,7 @@ namespace CyteNix.Data.Monitor
                             }
                         }
                     }
-                    var s = new LogTracer.LogTracer(LogFolderPath).Trace(levs, selectedItem.ProcessId);
+                    var s = new LogTracer(LogFolderPath).Trace(levs, selectedItem.ProcessId);
 
                     string file = "LogTrace_" + selectedItem.ProcessId.ToString() + ".txt";
                     

@@ -47,6 +47,8 @@ namespace CECommon.Structures
         public int Id { get; set; }
 
         public string Name { get; set; }
+
+        public Projects Project { get; set; }
     }
 
     public class Workflows

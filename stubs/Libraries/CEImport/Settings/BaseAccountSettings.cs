@@ -1,0 +1,65 @@
+// Stand-in for the maker's CEImport library (not served here): account settings, API import fields, the project settings type and the licensed servers, written from their callers in src/.
+// Reads an AccountSettings/AccountSetting element of a project file (format: ProjectSettingsXml.cs).
+using System.Xml;
+
+namespace CEImport.Settings
+{
+    /// <summary>
+    /// A project's loaded settings.
+    /// </summary>
+    public class CEBaseSettings
+    {
+    }
+
+    /// <summary>
+    /// A field an import through the API or the upload screen may fill.
+    /// </summary>
+    public class ApiImportField
+    {
+        public string Name { get; set; }
+
+        public string DefaultValue { get; set; }
+    }
+
+    public class BaseAccountSettings
+    {
+        public Guid Id { get; set; }
+
+        public string Name { get; set; }
+
+        public List<ApiImportField> ApiImportFields { get; set; } = new();
+
+        /// <summary>
+        /// Reads the account element; with loadLicenses its LicensedServer entries are added to LicenseSettings.Servers.
+        /// </summary>
+        public void LoadFromXml(XmlNode node, bool loadLicenses)
+        {
+            XmlElement element = (XmlElement)node;
+            Id = Guid.Parse(element.GetAttribute("Id"));
+            Name = element.GetAttribute("Name");
+            ApiImportFields = element.SelectNodes("ApiImportField").Cast<XmlElement>()
+                .Select(e => new ApiImportField { Name = e.GetAttribute("Name"), DefaultValue = e.GetAttribute("DefaultValue") })
+                .ToList();
+            if (loadLicenses)
+            {
+                LicenseSettings.Servers.AddRange(element.SelectNodes("LicensedServer").Cast<XmlElement>()
+                    .Select(e => new LicensedServer { Name = e.GetAttribute("Name") }));
+            }
+        }
+    }
+
+    public class LicensedServer
+    {
+        public string Name { get; set; }
+    }
+
+    /// <summary>
+    /// The servers the loaded accounts are licensed for.
+    /// </summary>
+    public static class LicenseSettings
+    {
+        public static List<LicensedServer> Servers { get; set; } = new();
+
+        public static IEnumerable<string> StoredServerList => Servers.Select(p => p.Name).Distinct();
+    }
+}
