@@ -597,7 +597,8 @@ public class FilterCondition
         StartsWith,
         EndsWith,
         GreaterOrEqual,
-        LessOrEqual
+        LessOrEqual,
+        Undefined = None
     }
 }
 

@@ -247,7 +247,7 @@ namespace CyteNix.Services
         /// </summary>
         private static bool GetLegacyOrderDescending(
             IEnumerable<Pages.FilterCondition> filterConditions,
-            bool defaultDescending)
+            bool defaultDescending = false)
         {
             return ((filterConditions?.Any(p =>
                 NormalizeSortField(p?.FieldName) == "order" &&

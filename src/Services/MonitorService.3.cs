@@ -1,17 +1,10 @@
 using CECommon;
-using CECommon.Helpers.Security;
-using CECommon.Helpers.Serialization;
-using CECommon.Interfaces;
 using CECommon.Structures;
 using CEImport;
-using CEImport.Database;
 using CEImport.Exceptions;
-using CEImport.Functions;
-using CEImport.Settings;
 using CEStructures;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.JSInterop;
-using CyteNix.BusinessLogic;
 using CyteNix.Data;
 using CyteNix.Pages;
 using Serilog;
@@ -90,51 +83,16 @@ namespace CyteNix.Services
         }
 
         /// <summary>
-        /// Returns the Id of the first unfinished process visible to the claims group that has a
-        /// step of the given activity type and is not in processedIds. It returns 0 when none
+        /// Returns the Id of the waiting process that GetProcessWithMinimumPriority picks for the
+        /// claims group and processFilter, leaving out processedIds. It returns 0 when none
         /// qualifies.
         /// </summary>
         public async Task<int> GetNextProcess(  ClaimsGroup cg,
             ActivityTypes activityType,
             List<FilterCondition> processFilter, List<int> processedIds)
         {
-
-            try
-            {
-                using (SqlDbContext context = factory.CreateDbContext())
-                {
-                    var query = context.Processes.Where(p => p.ProcessFinished == false);
-
-                    if (!cg.AllowedProjects.Contains((int)ProjectClaims.All))
-                    {
-                        query = query.Where(p => cg.AllowedProjects.Contains((int)p.ProjectId));
-                    }
-
-                    if (!cg.AllowedAccounts.Contains((int)AccountClaims.All))
-                    {
-                        query = query.Where(p => cg.AllowedAccounts.Contains((int)p.AccountId));
-                    }
-
-                    if (!cg.AllowedWorkflows.Contains((int)WorkflowClaims.All))
-                    {
-                        query = query.Where(p => cg.AllowedWorkflows.Contains((int)p.WorkflowId));
-                    }
-
-                    // AsEnumerable ends SQL translation. HasActivityType and the processedIds
-                    // check therefore run in memory over every unfinished visible process.
-                    var processInfos = query.Include(p => p.Account).Include(p => p.Workflow).Include(p => p.ImportedObject).AsEnumerable();
-
-                    var nextProcess = processInfos.Where(p => !processedIds.Contains(p.Id) && p.HasActivityType(activityType, out var step)).FirstOrDefault();
-
-
-                    if (nextProcess == null) return 0;
-                    else return nextProcess.Id;
-                }
-            }
-            catch (Exception ex)
-            {
-                throw ex;
-            }
+            // The process state and activity state are fixed inside GetProcessWithMinimumPriority.
+            return await GetProcessWithMinimumPriority(activityType, cg, ProcessStates.Waiting, ActivityStates.No_state, processFilter ?? new List<FilterCondition>(), processedIds);
         }
 
         internal async Task<UpdateResult> LogEndValidationErrorProcess(int processId, string note, string error)
@@ -252,15 +210,16 @@ namespace CyteNix.Services
                     // Each source is limited to resultLimit on its own, so the combined list can
                     // hold up to twice that many rows. No order is applied before Take, so which
                     // rows are kept is not defined.
+                    // A resultLimit of 0 or less takes every row.
                     var items = query.Include(p => p.Account).Include(p => p.Workflow).Include(p => p.ImportedObject)
-                        .Take(resultLimit).AsEnumerable().ToArray().ToList();
+                        .Take(resultLimit > 0 ? resultLimit : int.MaxValue).AsEnumerable().ToArray().ToList();
 
-                    var infosProcesses = await CreateMonitorProcessInfos(context, items);
+                    var infosProcesses = (await GetExternalProcessInfosRuleEngineAsync(items, context, cg)).Values.ToList();
 
                     var itemsStats = queryStats.Include(p => p.Account).Include(p => p.Workflow)
                         .Include(p => p.StatsProcessSteps)
                         .Include(p => p.ImportedObject)
-                        .Take(resultLimit).AsEnumerable().ToArray().ToList();
+                        .Take(resultLimit > 0 ? resultLimit : int.MaxValue).AsEnumerable().ToArray().ToList();
 
                     var infosStats = ConvertToMonitorStats(itemsStats);
 
@@ -287,7 +246,7 @@ namespace CyteNix.Services
                 // A result limit of 0 is passed here while every row of the filtered set is
                 // wanted. Counting and slicing then happen in memory, so TotalRecords reflects the
                 // in-memory filters.
-                var inMemoryItems = await GetUserProcessOverview(cg, 0, filterConditions);
+                var inMemoryItems = (await GetUserProcessOverview(cg, 0, filterConditions)).Where(p => MatchExternalProcessFilter(p, filterConditions)).ToList();
                 // The descending flag taken from the filter conditions supplies the order when no
                 // sort conditions decide it.
                 inMemoryItems = ApplyExternalProcessInfoSort(inMemoryItems, sortConditions, GetLegacyOrderDescending(filterConditions));
@@ -418,7 +377,7 @@ namespace CyteNix.Services
                             .ToListAsync()
                         : new List<StatsProcess>();
 
-                    var infoMap = await CreateOverviewProcessInfoMap(context, processItems, cg);
+                    var infoMap = await GetExternalProcessInfosRuleEngineAsync(processItems, context, cg);
                     var statsInfoMap = CreateOverviewStatsInfoMap(statsItems);
 
                     var items = new List<ExternalProcessInfo>();
@@ -629,7 +588,7 @@ namespace CyteNix.Services
             return res;
         }
 
-        internal async Task<UpdateResult> LogEndProcessStep(BaseDocumentProcess docProcess, ActivityStates state, string note, bool allowMonitorLastStep)
+        internal async Task<UpdateResult> LogEndProcessStep(BaseDocumentProcess docProcess, ActivityStates state, string note, bool allowMonitorLastStep = false)
         {
             UpdateResult res = new();
 

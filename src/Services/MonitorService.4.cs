@@ -1,11 +1,6 @@
-using CEActValidation.All;
-using CEActValidation.Service;
 using CECommon;
 using CECommon.Structures;
 using CEImport;
-using CEImport.Reachout;
-using CEImport.Settings;
-using CEScriptObjects;
 using CEStructures;
 using Microsoft.EntityFrameworkCore;
 using System.Data;

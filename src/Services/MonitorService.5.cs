@@ -6,7 +6,7 @@ using Serilog;
 
 namespace CyteNix.Services
 {
-    public class MonitorService
+    public partial class MonitorService
     {
         /// <summary>
         /// Builds one display record per process for the monitor list, in the same order as items.

@@ -1,25 +1,14 @@
 using BlazorPro.BlazorSize;
-using CEActRouting.ObjectHandling;
 using CECommon;
-using CECommon.Messaging;
-using CECommon.Messaging.Clients.Base.Zaps;
-using CECommon.Services;
 using CECommon.Structures;
 using CEImport.Exceptions;
-using CEImport.Services;
-using CEScriptObjects;
-using CEScriptObjects.ObjectStates;
 using CEStructures;
-using CEStructures.BaseClasses;
 using Microsoft.AspNetCore.Antiforgery;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.FileProviders;
 using Microsoft.Extensions.Localization;
-using CyteNix.AppGlobals;
-using CyteNix.Data.Pciture;
-using CyteNix.Data.Session;
 using CyteNix.Pages;
 using Serilog;
 using System.Collections.Generic;
@@ -37,7 +26,7 @@ public partial class MonitorService
     /// Returns the Id of one waiting, unfinished process that passes the claim, activity-type and
     /// text filters, or 0 when none passes. Any failure is rethrown as UpdateDbException.
     /// </summary>
-    public async Task<int> GetProcessWithMinimumPriority(ActivityTypes activityType, ClaimsGroup cg, ProcessStates processState, ActivityStates activityState, List<FilterCondition> processFilter)
+    public async Task<int> GetProcessWithMinimumPriority(ActivityTypes activityType, ClaimsGroup cg, ProcessStates processState, ActivityStates activityState, List<FilterCondition> processFilter, List<int> processedIds)
     {
         try
         {

@@ -1,12 +1,7 @@
 using CECommon;
 using CECommon.Exceptions;
 using CECommon.Structures;
-using CECommon.Utilities;
-using CEIFValidation;
-using CERouting.Routing;
-using CEScripting.ExternalServices;
 using CEStructures;
-using ICSharpCode.SharpZipLib.Zip;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Update.Internal;
 using Microsoft.JSInterop;
@@ -37,12 +32,12 @@ namespace CyteNix.Services
             List<ExternalProcessInfo> lst = new List<ExternalProcessInfo>();
             try
             {
-                using CEStructuresContext context = factory.CreateDbContext();
+                using SqlDbContext context = factory.CreateDbContext();
                 List<Process>? searches = null;
                     // Only unfinished processes outside the terminal or handed-off states are
                     // listed. When running as the Windows service client, only the project of the
                     // loaded configuration is listed.
-                    IQueryable<Process> e = context.Processes.Where(p => p.ProcessFinished == false && (CECommon.Global.ExecutingAssembly == CEStructures.Global.WindowsServiceAssemblyClient ? p.Project.ProjectGuid == CECommon.Global.LoadedConfigId : true) && p.ActivityState != ActivityStates.Finished && p.ActivityState != ActivityStates.Error && p.ProcessState != ProcessStates.Copied && p.ProcessState != ProcessStates.TransactionFinished && p.ProcessState != ProcessStates.ProcessingRemoved && p.ProcessState != ProcessStates.ExternalAck);
+                    IQueryable<Process> e = context.Processes.Where(p => p.ProcessFinished == false && (CECommon.Global.ExecutingAssembly == CECommon.Global.Assemblies.PollService ? p.Project.ProjectGuid == CECommon.Global.LoadedConfigId : true) && p.ActivityState != ActivityStates.Finished && p.ActivityState != ActivityStates.Error && p.ProcessState != ProcessStates.Copied && p.ProcessState != ProcessStates.TransactionFinished && p.ProcessState != ProcessStates.ProcessingRemoved && p.ProcessState != ProcessStates.ExternalAck);
 
                     // A -1 in an allowed list means unrestricted. Otherwise only rows whose id is
                     // in the list are kept.

@@ -53,9 +53,9 @@ namespace CyteNix.Services
                 if (!cg.AllowedAccounts.Contains(-1))
                     query = query.Where(p => cg.AllowedAccounts.Contains(p.AccountId));
                 if (!cg.AllowedWorkflows.Contains(-1))
-                    query = query.Where(p => cg.AllowedWorkflows.Contains(p.WorkflowId));
+                    query = query.Where(p => cg.AllowedWorkflows.Contains((int)p.WorkflowId));
                 if (!cg.AllowedProfiles.Contains(-1))
-                    query = query.Where(p => cg.AllowedProfiles.Contains(p.ProfileId));
+                    query = query.Where(p => cg.AllowedProfiles.Contains((int)p.ProfileId));
 
                 // A null state or type array means no restriction, while an empty array matches
                 // nothing.
@@ -276,9 +276,9 @@ namespace CyteNix.Services
                 if (!cg.AllowedAccounts.Contains(-1))
                     query = query.Where(p => cg.AllowedAccounts.Contains(p.AccountId));
                 if (!cg.AllowedWorkflows.Contains(-1))
-                    query = query.Where(p => cg.AllowedWorkflows.Contains(p.WorkflowId));
+                    query = query.Where(p => cg.AllowedWorkflows.Contains((int)p.WorkflowId));
                 if (!cg.AllowedProfiles.Contains(-1))
-                    query = query.Where(p => cg.AllowedProfiles.Contains(p.ProfileId));
+                    query = query.Where(p => cg.AllowedProfiles.Contains((int)p.ProfileId));
 
                 query = ProcessQueryBuilder.ApplySupportedFiltersToProcessQuery(query, filterConditions, false);
 
@@ -316,7 +316,7 @@ namespace CyteNix.Services
 
                 return new PagedResult<ExternalProcessInfo>
                 {
-                    Items = await CreateMonitorProcessInfos(context, showProcessIds),
+                    Items = await GetExternalProcessInfosAsync(showProcessIds, context),
                     TotalRecords = totalRecords,
                     TotalPages = (int)Math.Ceiling((double)totalRecords / safePageSize)
                 };

@@ -10,6 +10,7 @@ namespace CyteNix.Services
         /// Zero is the default value of the enum, so an unset value reads as Undefined.
         /// </summary>
         Undefined = 0,
+        All = Undefined,
         Processing = 1,
         Queue = 2,
         Completing = 3,

@@ -14,7 +14,7 @@ namespace CyteNix.Services;
 /// </summary>
 public static class ProcessQueryBuilder
 {
-    public static IQueryable<Process> ApplySupportedFiltersToProcessQuery(IQueryable<Process> query, IEnumerable<FilterCondition> filterConditions, bool includeOverviewState)
+    public static IQueryable<Process> ApplySupportedFiltersToProcessQuery(IQueryable<Process> query, IEnumerable<FilterCondition> filterConditions, bool includeOverviewState = true)
     {
         foreach (var filterCondition in filterConditions ?? Enumerable.Empty<FilterCondition>())
         {
@@ -31,7 +31,7 @@ public static class ProcessQueryBuilder
     /// Reports whether every condition can run inside the process query. Order conditions are
     /// skipped, and a single condition that cannot be translated makes the whole set fail.
     /// </summary>
-    public static bool CanApplyFiltersToProcessQuery(IEnumerable<FilterCondition> filterConditions, bool includeOverviewState)
+    public static bool CanApplyFiltersToProcessQuery(IEnumerable<FilterCondition> filterConditions, bool includeOverviewState = true)
     {
         foreach (var filterCondition in filterConditions ?? Enumerable.Empty<FilterCondition>())
         {
@@ -49,6 +49,19 @@ public static class ProcessQueryBuilder
         }
 
         return true;
+    }
+
+    /// <summary>
+    /// The conditions the process query can take, applied to it.
+    /// </summary>
+    public static IQueryable<Process> ApplyFilters(this IQueryable<Process> query, IEnumerable<FilterCondition> filterConditions)
+    {
+        return ApplySupportedFiltersToProcessQuery(query, filterConditions);
+    }
+
+    public static IQueryable<StatsProcess> ApplyFilters(this IQueryable<StatsProcess> query, IEnumerable<FilterCondition> filterConditions)
+    {
+        return ApplySupportedFiltersToStatsQuery(query, filterConditions);
     }
 
     public static IQueryable<StatsProcess> ApplySupportedFiltersToStatsQuery(IQueryable<StatsProcess> query, IEnumerable<FilterCondition> filterConditions)

@@ -22,7 +22,7 @@ namespace CECommon
         AdminViewConfigurations = 13,
         ScriptManageTables = 14,
         AllowOverrideBatchOpenRequirements = 15,
-        ReturnAbleFilesInOverview = 16,
+        ReturnAbleFilesInOverview = 32,
         ShowQueuedProcessFromOtherUser = 17,
         ViewAllUsers = 18,
     }
