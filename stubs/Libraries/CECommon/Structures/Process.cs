@@ -28,6 +28,11 @@ namespace CECommon.Structures
         public string To { get; set; }
 
         public string Subject { get; set; }
+
+        public string ParentFolder { get; set; }
+
+        public string UniqueUri { get; set; }
+
     }
 
     /// <summary>
@@ -67,6 +72,19 @@ namespace CECommon.Structures
 
         public ProcessStates ProcessState { get; set; }
 
+        public int? ProfileId { get; set; }
+
+        public int? ImportedObjectId { get; set; }
+
+        public int? ParentProcessId { get; set; }
+
+        public int? CreationUserId { get; set; }
+
+        public bool ProcessFinished { get; set; }
+
+        public ActivityTypes ActivityType { get; set; }
+
+
         public Guid? NextActivityId { get; set; }
 
         public string NextActivityName { get; set; }
@@ -87,13 +105,22 @@ namespace CECommon.Structures
 
         public string Version { get; set; }
 
-        public int? CreationUserId { get; set; }
-
         public int Priority { get; set; }
 
         public string ExternalProcessObjectPath { get; set; }
 
         public string LastActiveUser { get; set; }
+
+        public bool IsExternalActivityFinished { get; set; }
+
+        public string AccountGroup { get; set; }
+
+        public string ProcessResultPath { get; set; }
+
+        public string ProcMailFolder { get; set; }
+
+        public string SrcMailFolder { get; set; }
+
 
         public string ProcessTag1 { get; set; }
 
@@ -106,6 +133,12 @@ namespace CECommon.Structures
         public string ProcessTag5 { get; set; }
 
         public string ProcessTagDescription { get; set; }
+        public string ProcessNote { get; set; }
+
+        public int DocCount { get; set; }
+
+        public int DocCountError { get; set; }
+
     }
 
     public class ProcessStep
@@ -113,6 +146,8 @@ namespace CECommon.Structures
         public int Id { get; set; }
 
         public Process Process { get; set; }
+
+        public ActivityTypes ActivityType { get; set; }
 
         public Guid ActivityId { get; set; }
 
@@ -127,6 +162,8 @@ namespace CECommon.Structures
         public DateTime? StartProcessTime { get; set; }
 
         public DateTime? EndProcessTime { get; set; }
+
+        public string Note { get; set; }
 
         public int DocCountStart { get; set; }
 
@@ -183,6 +220,11 @@ namespace CECommon.Structures
 
         public DateTime? ProcessResultRemovedTime { get; set; }
 
+        public int? ImportedObjectId { get; set; }
+
+        public string AccountGroup { get; set; }
+
+
         public string ProcessTag1 { get; set; }
 
         public string ProcessTag2 { get; set; }
@@ -194,6 +236,8 @@ namespace CECommon.Structures
         public string ProcessTag5 { get; set; }
 
         public string ProcessTagDescription { get; set; }
+        public string ProcessNote { get; set; }
+
     }
 
     public class StatsProcessStep
@@ -212,6 +256,14 @@ namespace CECommon.Structures
 
         public string Note { get; set; }
 
+        public int DocCountStart { get; set; }
+
+        public int DocCountEnd { get; set; }
+
+        public int DocCountErrStart { get; set; }
+
+        public int DocCountErrEnd { get; set; }
+
         public DateTime? StartProcessTime { get; set; }
 
         public DateTime? EndProcessTime { get; set; }
@@ -222,10 +274,16 @@ namespace CECommon.Structures
         public int Id { get; set; }
 
         public ICollection<ExtInfoUser> ExtInfoUsers { get; set; } = new List<ExtInfoUser>();
+
+        public int ProcessId { get; set; }
+
+        public Guid DocumentId { get; set; }
     }
 
     public class ExtInfoUser
     {
         public int Id { get; set; }
+
+        public Guid DocumentId { get; set; }
     }
 }
