@@ -5,8 +5,8 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Routing;
 using Microsoft.Extensions.Configuration;
 using MatBlazor;
-using CyteNix.Helpers;
 using System.Text.Json;
+using RouteData = Microsoft.AspNetCore.Components.RouteData;
 namespace CyteNix
 {
     /// <summary>

@@ -115,5 +115,34 @@ namespace CyteNix
             }
             return AllowedGeneral.Contains((int)claim);
         }
+
+        /// <summary>
+        /// The list that holds the ids of one claim group; null for a group without a list.
+        /// </summary>
+        internal List<int> Allowed(CECommon.ClaimGroups group) => group switch
+        {
+            CECommon.ClaimGroups.Modules => AllowedModules,
+            CECommon.ClaimGroups.Profiles => AllowedProfiles,
+            CECommon.ClaimGroups.Workflows => AllowedWorkflows,
+            CECommon.ClaimGroups.OtherActions => AllowedGeneral,
+            CECommon.ClaimGroups.project_id => AllowedProjects,
+            CECommon.ClaimGroups.account_id => AllowedAccounts,
+            _ => null
+        };
+
+        /// <summary>
+        /// The rights as the sign-in adds them to the user: one claim per non-empty list, named as
+        /// the role claims are (ClaimGroups, read by the requirement handlers), ids joined by ';'.
+        /// </summary>
+        public IEnumerable<System.Security.Claims.Claim> Claims =>
+            Enum.GetValues<CECommon.ClaimGroups>().Distinct().Where(g => Allowed(g)?.Count > 0)
+                .Select(g => new System.Security.Claims.Claim(g.ToString(), string.Join(";", Allowed(g).Distinct())));
+
+        /// <summary>
+        /// A global admin holds every general right (-1, "[ALL ACTIONS]").
+        /// </summary>
+        public bool HasGlobalAdmin() => AllowedGeneral.Contains((int)CECommon.ClaimTypesGeneral.AllActions);
+
+        public bool HasModuleView(CECommon.Modules module) => HasModule(module);
     }
 }

@@ -562,7 +562,7 @@ public class Startup
                         _ = builder.AddFontSrc().Self().Data();
                         _ = builder.AddConnectSrc().Self();
                         _ = builder.AddFrameSrc().None();
-                    }, enabled: false);
+                    }, asReportOnly: true);
 
             _ = app.UseSecurityHeaders(policyCollection);
         }

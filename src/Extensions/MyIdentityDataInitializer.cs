@@ -1,9 +1,7 @@
-using CEStructures.Country;
 
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 
-using CyteNix.Models;
 using CyteNix.Services;
 
 namespace CyteNix.Extensions

@@ -220,6 +220,13 @@ public class CompBase<TLocalize> : CompBase where TLocalize : BaseComponent
     }
 
     /// <summary>
+    /// Toasts with one value for the message's {0}.
+    /// </summary>
+    protected internal void SendMessage(string message, string parameter) => SendMessage(message, parameter == null ? null : new[] { parameter });
+
+    protected internal void SendError(string message, string parameter) => SendError(message, parameter == null ? null : new[] { parameter });
+
+    /// <summary>
     /// Utility
     /// </summary>
     /// <param name="filter"></param>
@@ -520,7 +527,7 @@ public abstract class CompBase : BaseComponent, IDisposable
     /// </summary>
     /// <param name="message"></param>
     /// <param name="parameters"></param>
-    internal virtual void LogDebug(string message, string[] parameters)
+    internal virtual void LogDebug(string message, params string[] parameters)
     {
         Log.Debug(message ?? "", parameters);
     }
@@ -531,7 +538,7 @@ public abstract class CompBase : BaseComponent, IDisposable
     /// <param name="ex"></param>
     /// <param name="message"></param>
     /// <param name="parameters"></param>
-    internal virtual void LogError(Exception ex, string message, string[] parameters)
+    internal virtual void LogError(Exception ex, string message, params string[] parameters)
     {
         Log.Error(ex, message ?? "", parameters);
     }
@@ -597,7 +604,8 @@ public class FilterCondition
         StartsWith,
         EndsWith,
         GreaterOrEqual,
-        LessOrEqual
+        LessOrEqual,
+        Undefined
     }
 }
 

@@ -14,15 +14,17 @@ namespace CyteNix.Services
 
         private readonly IDbContextFactory<SqlDbContext> factory;
         private readonly ILogger logger;
+        private readonly IConfiguration configuration;
 
         public IEnumerable<SecurityUser> Users { get; internal set; }
         public IEnumerable<SecurityRole> Roles { get; internal set; }
 
 
-        public SecurityService(IDbContextFactory<SqlDbContext> factory, ILogger<SecurityService> logger)
+        public SecurityService(IDbContextFactory<SqlDbContext> factory, ILogger<SecurityService> logger, IConfiguration configuration)
         {
             this.factory = factory;
             this.logger = logger;
+            this.configuration = configuration;
         }
 
 
@@ -469,7 +471,7 @@ namespace CyteNix.Services
         /// from direct roles and recognized groups are collected; the same claim can appear more
         /// than once.
         /// </summary>
-        public async Task<IEnumerable<Claim>> InitializeUserLogin(IConfiguration config, ClaimsPrincipal cp)
+        public async Task<IEnumerable<Claim>> InitializeUserLogin(IConfiguration config, ClaimsPrincipal cp, ClaimsGroup claimsGroup = null)
         {
             var claims = new List<Claim>();
             var groups = new List<Claim>();
@@ -553,6 +555,7 @@ namespace CyteNix.Services
                     break;
 
                 case AuthenticationTypes.AzureAD:
+                case AuthenticationTypes.OAUTH2:
                     // Both the short "tid" and the long schema form are accepted, because which
                     // one appears depends on how the token handler maps claim names.
                     var tid = cp.Claims.FirstOrDefault(x => x.Type == "tid" || x.Type == "http://schemas.microsoft.com/identity/claims/tenantid")?.Value;
@@ -571,7 +574,7 @@ namespace CyteNix.Services
                     {
                         userName = cp.Identities.First().Name;
                     }
-                    email = cp.FindFirstValue("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/emailaddress");
+                    email = cp.FindFirstValue("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/emailaddress") ?? cp.FindFirstValue("email");
                     if (string.IsNullOrWhiteSpace(email))
                     {
                         email = cp.Identities.First().Name;
@@ -624,6 +627,11 @@ namespace CyteNix.Services
                     }
                 }
 
+                if (claimsGroup != null)
+                {
+                    claimsGroup.User = user;
+                }
+
                 // A locked user gets no claims from groups either, and their group claims stay on
                 // the identity untouched.
                 if (!user.IsLocked)
@@ -661,5 +669,21 @@ namespace CyteNix.Services
             return claims;
         }
 
+        /// <summary>
+        /// The sign-in's rights as one group: InitializeUserLogin's claims sorted into the lists by
+        /// claim group (every name of a group counts, e.g. Modules and Module), and its user.
+        /// </summary>
+        public async Task<ClaimsGroup> LoadClaims(ClaimsPrincipal cp)
+        {
+            var group = new ClaimsGroup();
+            foreach (var claim in await InitializeUserLogin(configuration, cp, group))
+            {
+                if (Enum.TryParse(claim.Type, true, out ClaimGroups claimGroup))
+                {
+                    group.Allowed(claimGroup)?.AddRange(claim.Value.Split(';', StringSplitOptions.RemoveEmptyEntries).Select(int.Parse));
+                }
+            }
+            return group;
+        }
     }
 }

@@ -25,7 +25,7 @@ namespace CyteNix.Shared
         private IWebHostEnvironment env { get; set; }
 
         [Inject]
-        private IStringLocalizer<Index> L { get; set; }
+        private IStringLocalizer<CyteNix.Pages.Index> L { get; set; }
 
         [Inject]
         private NavigationManager NavigationManager { get; set; }
@@ -60,7 +60,7 @@ namespace CyteNix.Shared
             if (IsWhatsNewVisible)
             {
                 // Read on every open, so edits to the file show without a restart.
-                var filePath = Path.Combine(env.ContentRootPath, "Systemfiles\\whatsnew.md");
+                var filePath = Path.Combine(env.ContentRootPath, "Systemfiles/whatsnew.md");
                 if (File.Exists(filePath))
                 {
                     var markdown = await File.ReadAllTextAsync(filePath);

@@ -17,7 +17,7 @@ namespace CyteNix.Tests
         public SecurityServiceTests(DatabaseFixture db)
         {
             this.db = db;
-            svc = new SecurityService(db.Factory, NullLogger<SecurityService>.Instance);
+            svc = new SecurityService(db.Factory, NullLogger<SecurityService>.Instance, new ConfigurationBuilder().Build());
         }
 
         private async Task<SecurityRole> CreateRole(string name, RoleTypes type, params SecurityRoleClaim[] claims)
@@ -98,6 +98,44 @@ namespace CyteNix.Tests
 
             await svc.UpdateUserAsync(user.Id, true, ["Reviewer"], []);
             Assert.Empty(await svc.InitializeUserLogin(config, cp));
+        }
+
+        [Fact]
+        public async Task OpenIdConnectSignInLoadsRightsUnderEveryClaimNameAndNoneForNewOrLockedUsers()
+        {
+            Global.SetAuthenticationType(AuthenticationTypes.OAUTH2);
+            const string tenant = "fa0c98a7-5b0a-4e96-af6b-6180d741025f";
+            var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string> { ["AzureAD:AllowedTenants"] = tenant }).Build();
+            var signIn = new SecurityService(db.Factory, NullLogger<SecurityService>.Instance, config);
+            ClaimsPrincipal Anna(string tid = tenant) => new(new ClaimsIdentity([new Claim("oid", "oid-anna"), new Claim("tid", tid), new Claim("preferred_username", "anna"), new Claim("email", "anna@cytenix.test")], "oidc"));
+
+            var first = await signIn.LoadClaims(Anna());
+            Assert.Equal(("anna", "anna@cytenix.test"), (first.User.UserName, first.User.Email));
+            Assert.Empty(first.Claims);
+            Assert.False(first.HasGlobalAdmin());
+
+            // Created under Modules/OtherActions, updated under Module/Profile/Screen/General and
+            // LimitAccountStatic/LimitWorkflows: all of them count at sign-in.
+            var role = await CreateRole("Chief", RoleTypes.Security, new SecurityRoleClaim(ClaimGroups.Modules.ToString(), "3"));
+            await CreateRole("Clerks", RoleTypes.Security, new SecurityRoleClaim(ClaimGroups.OtherActions.ToString(), "4"));
+            var department = await CreateRole("North", RoleTypes.department);
+            await svc.UpdateRoleAsync(role.Id, "Chief", "2", "7", ["[ALL MODULES]"], ["[ALL ACTIONS]"]);
+            await svc.UpdateDepartmentAsync(department.Id, "North", "3;4", "5");
+            await svc.UpdateUserAsync(first.User.Id, false, ["Chief", "Clerks"], ["North"]);
+
+            var rights = await signIn.LoadClaims(Anna());
+            Assert.Equal(["Modules=-1", "OtherActions=-1;4", "Profiles=2", "Workflows=7", "account_id=5", "project_id=3;4"],
+                rights.Claims.Select(p => $"{p.Type}={p.Value}").Order(StringComparer.Ordinal));
+            Assert.True(rights.HasGlobalAdmin());
+            Assert.True(rights.HasModuleView(Modules.Admin) && rights.HasProject(4) && rights.HasAccount(5) && rights.HasWorkflow(7));
+            Assert.False(rights.HasProject(5) || rights.HasAccount(3));
+
+            await svc.UpdateUserAsync(first.User.Id, true, ["Chief"], ["North"]);
+            var locked = await signIn.LoadClaims(Anna());
+            Assert.True(locked.User.IsLocked);
+            Assert.Empty(locked.Claims);
+            Assert.False(locked.HasGlobalAdmin());
+            await Assert.ThrowsAsync<Exception>(() => signIn.LoadClaims(Anna(Guid.NewGuid().ToString())));
         }
     }
 }

@@ -7,18 +7,18 @@ namespace CyteNix.Data.Requirements
 {
     public class GeneralClaimRequirementHandler : AuthorizationHandler<GeneralClaimRequirement>
     {
-        private const string GenClaimsTypeName = "Other";
+        private const string GenClaimsTypeName = nameof(CECommon.ClaimGroups.OtherActions);
 
         protected override Task HandleRequirementAsync(AuthorizationHandlerContext context, GeneralClaimRequirement requirement)
         {
-            // Users without any "Other" claim are left unresolved, so other handlers decide.
+            // Users without any OtherActions claim are left unresolved, so other handlers decide.
             if (!context.User.HasClaim(c => c.Type == GenClaimsTypeName))
             {
                 return Task.CompletedTask;
             }
 
-            // The value -2 satisfies every general requirement.
-            if (context.User.FindAll(c => c.Type == GenClaimsTypeName).Any(p => HasClaimValue(p.Value, "-2")))
+            // The value -1 (all actions) satisfies every general requirement.
+            if (context.User.FindAll(c => c.Type == GenClaimsTypeName).Any(p => HasClaimValue(p.Value, "-1")))
             {
                 context.Succeed(requirement);
                 }
