@@ -30,6 +30,12 @@ namespace CyteNix
             {
                 context.Database.EnsureCreated();
             }
+            // The pages read the loaded project collections; nothing else fills them before the
+            // first page does.
+            using (IServiceScope scope = host.Services.CreateScope())
+            {
+                scope.ServiceProvider.GetRequiredService<CyteNix.Services.ProjectManager>().LoadProjectCollections().GetAwaiter().GetResult();
+            }
             host.Run();
         }
 

@@ -433,7 +433,7 @@ public class Startup
         _ = services.AddTransient<IReportExecutionService, ReportExecutionService>();
         _ = services.AddTransient<IReportConnectionStringProvider, ReportConnectionStringProvider>();
         _ = services.AddScoped<IUserSettingsService, UserSettingsService>();
-        _ = services.AddSingleton<ApplicationSettings>();
+        _ = services.AddSingleton(new ApplicationSettings(Program.LevelSwitch));
 
         // The handlers are singletons, so they must not capture scoped services such as the
         // database context directly.

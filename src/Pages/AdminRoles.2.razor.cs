@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Mvc.RazorPages;
 using Microsoft.Extensions.Localization;
 using CyteNix.Data.Admin;
-using CESDK;
 using System.Dynamic;
 using Telerik.Blazor.Components;
 
@@ -13,10 +12,7 @@ using Telerik.DataSource;
 
 using System.Text.Json;
 using System.Net.Http;
-using CyteNix.BlazorHelpers;
-using CERoles = CECommon.Roles;
 using CECommon;
-using CEAdminProcessing;
 using System.Text.Json.Serialization;
 using System.Security.Claims;
 

@@ -1,7 +1,4 @@
 using CECommon;
-using CECommon.ActRouting;
-using CECommon.ScriptObjects;
-using CECommon.Validation;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;

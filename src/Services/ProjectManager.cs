@@ -612,6 +612,7 @@ namespace CyteNix.Services
                         groups = cp.FindAll(configuration.GetValue<string>("Saml2:UserGroupsClaim")).ToList();
                     break;
 
+                case AuthenticationTypes.OAUTH2:
                 case AuthenticationTypes.AzureAD:
                     var miid = cp.Claims.FirstOrDefault(x => x.Type == "tid" || x.Type == "http://schemas.microsoft.com/identity/claims/tenantid")?.Value;
                     if (String.IsNullOrWhiteSpace(miid))
@@ -712,23 +713,32 @@ namespace CyteNix.Services
                 switch (claim.Type.ToLower())
                 {
                     case "projects":
+                    case "project_id":
+                    case "limitaccountstatic":
                         // Values are semicolon-separated integers, for example "3;7;" gives 3 and
                         // 7. A non-numeric entry throws and aborts the whole claims load.
                         claimsGroup.AllowedProjects.AddRange(claim.Value.Split(';', StringSplitOptions.RemoveEmptyEntries).Select(p => int.Parse(p)).ToList());
                         break;
                     case "accounts":
+                    case "account_id":
+                    case "limitworkflows":
                         claimsGroup.AllowedAccounts.AddRange(claim.Value.Split(';', StringSplitOptions.RemoveEmptyEntries).Select(p => int.Parse(p)).ToList());
                         break;
                     case "workflows":
+                    case "screen":
                         claimsGroup.AllowedWorkflows.AddRange(claim.Value.Split(';', StringSplitOptions.RemoveEmptyEntries).Select(p => int.Parse(p)).ToList());
                         break;
                     case "profiles":
+                    case "profile":
                         claimsGroup.AllowedProfiles.AddRange(claim.Value.Split(';', StringSplitOptions.RemoveEmptyEntries).Select(p => int.Parse(p)).ToList());
                         break;
                     case "modules":
+                    case "module":
                         claimsGroup.AllowedModules.AddRange(claim.Value.Split(';', StringSplitOptions.RemoveEmptyEntries).Select(p => int.Parse(p)).ToList());
                         break;
                     case "other":
+                    case "otheractions":
+                    case "general":
                         claimsGroup.AllowedGeneral.AddRange(claim.Value.Split(';', StringSplitOptions.RemoveEmptyEntries).Select(p => int.Parse(p)).ToList());
                         break;
                 }

@@ -54,9 +54,9 @@ namespace CECommon.Structures
 
         public ICollection<ProcessStep> ProcessSteps { get; set; } = new List<ProcessStep>();
 
-        public int? ProjectId { get; set; }
+        public int ProjectId { get; set; }
 
-        public int? AccountId { get; set; }
+        public int AccountId { get; set; }
 
         public int? WorkflowId { get; set; }
 
