@@ -49,6 +49,6 @@ namespace CyteNix
                     .ReadFrom.Configuration(context.Configuration)
                     .MinimumLevel.ControlledBy(LevelSwitch)
                     .Enrich.FromLogContext())
-                .ConfigureWebHostDefaults(webBuilder => webBuilder.UseStartup<Startup>());
+                .ConfigureWebHostDefaults(webBuilder => webBuilder.UseStaticWebAssets().UseStartup<Startup>());
     }
 }
