@@ -1,5 +1,4 @@
 using System.Text.Json;
-using CECommon.ActRouting;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Telerik.Blazor.Components;

@@ -8,7 +8,6 @@ using CyteNix.Data.Dashboard;
 using CyteNix.Data.Dashboard.Dialogs;
 using Microsoft.AspNetCore.Components.Authorization;
 using System.Security.Claims;
-using CyteNix.Data.Dashboard.Dialogs.DataSources;
 using Telerik.Blazor.Components;
 using Telerik.Blazor.Components.Chart;
 using Telerik.DataSource.Extensions;

@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Localization;
-using Octobox.Core.Services;
 using CyteNix.Shared;
 using Telerik.Blazor;
 using Telerik.Blazor.Components;
