@@ -28,7 +28,7 @@ public partial class DynamicReportRunner
     private IReportCatalogService ReportCatalogService { get; set; } = null!;
 
     [Inject]
-    private IStringLocalizer<ReportingGeneral> L { get; set; } = null!;
+    private IStringLocalizer<CyteNix.Pages.ReportingGeneral> L { get; set; } = null!;
 
     private List<DynamicReportListItem> Reports { get; set; } = new();
     private List<DynamicReportParameterInput> Parameters { get; set; } = new();

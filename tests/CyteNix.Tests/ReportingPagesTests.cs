@@ -1,0 +1,116 @@
+using System.IO.Compression;
+using System.Text;
+using System.Text.RegularExpressions;
+using Bunit;
+using CECommon;
+using CECommon.Structures;
+using CyteNix.Pages;
+using MatBlazor;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.JSInterop;
+using Xunit;
+
+namespace CyteNix.Tests
+{
+    // Run alone: SecurityServiceTests switches the global sign-in type that the pages' LoadClaims reads.
+    [CollectionDefinition(nameof(ReportingPagesTests), DisableParallelization = true)]
+    [Collection(nameof(ReportingPagesTests))]
+    public class ReportingPagesTests : IClassFixture<DatabaseFixture>
+    {
+        private static readonly (ClaimGroups, string)[] AllRights =
+            [(ClaimGroups.Modules, "-1"), (ClaimGroups.Workflows, "-1"), (ClaimGroups.project_id, "-1"), (ClaimGroups.account_id, "-1")];
+
+        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
+
+        private readonly DatabaseFixture db;
+
+        public ReportingPagesTests(DatabaseFixture db)
+        {
+            this.db = db;
+        }
+
+        private void AddProcess(string workflow, string description, DateTime start, params string[] steps)
+        {
+            var project = new Projects { Name = "P" + workflow };
+            var process = new StatsProcess
+            {
+                Project = project, Account = new Accounts { Name = "Invoices", Project = project }, Workflow = new Workflows { Name = workflow, Project = project },
+                ProcessTagDescription = description, StartProcessTime = start,
+            };
+            foreach (var step in steps)
+            {
+                process.StatsProcessSteps.Add(new StatsProcessStep { ActivityName = step, User = "nina", StartProcessTime = start });
+            }
+            using var context = db.Factory.CreateDbContext();
+            context.Add(process);
+            context.SaveChanges();
+        }
+
+        [Fact]
+        public void GeneralSearchListsTheMatchingProcessesAndShowsTheHistoryOfTheSelectedOne()
+        {
+            AddProcess("Scan", "Invoice March", DateTime.Now, "Import", "Validation");
+            AddProcess("Scan", "Invoice April", DateTime.Now);
+            using var ctx = new PageTestContext(db);
+            ctx.SignIn("nina", AllRights);
+            var page = ctx.Render<ReportingGeneral>();
+            var description = page.WaitForElement(".reporting-general-field:nth-of-type(2) input", Wait);
+            IEnumerable<string> Rows() => page.FindAll(".reporting-description-results tbody tr").Select(r => r.TextContent);
+            void Click(string label) => page.FindAll("button").First(b => b.TextContent == label).Click();
+
+            description.Input("march");
+            Click("Button_Search");
+            page.WaitForAssertion(() => Assert.Contains("Invoice March", Assert.Single(Rows())), Wait);
+            page.Find(".reporting-general-field:nth-of-type(2) input").Input("");
+            Click("Button_Search");
+            page.WaitForAssertion(() => Assert.Empty(Rows()), Wait);
+
+            page.Find(".reporting-general-field:nth-of-type(2) input").Input("march");
+            Click("Button_Search");
+            page.WaitForAssertion(() => Assert.Single(Rows()), Wait);
+            page.Find(".reporting-description-results tbody tr").Click();
+            Click("Button_History");
+            page.WaitForAssertion(() => Assert.Equal(["Validation", "Import"],
+                page.FindAll(".k-dialog-wrapper tbody tr td:first-child").Select(c => c.TextContent)), Wait);
+        }
+
+        [Fact]
+        public void CustomReportRendersItsQueryWithTheFormsParametersAndReportsAMissingReport()
+        {
+            AddProcess("Scan", "a", DateTime.Now);
+            AddProcess("Archive", "b", DateTime.Now.AddYears(-1));
+            var folder = Directory.CreateTempSubdirectory().FullName;
+            using (var zip = ZipFile.Open(Path.Combine(folder, "per_workflow.trdp"), ZipArchiveMode.Create))
+            using (var writer = new StreamWriter(zip.CreateEntry("report.json").Open()))
+            {
+                writer.Write("""
+                    {"Name": "Processes per workflow", "ReportParameters": [{"Name": "PeriodYear", "Type": "Integer"}, {"Name": "PeriodMonth", "Type": "Integer"}],
+                     "Query": "SELECT w.\"Name\" AS workflow, count(*) AS processes FROM \"StatsProcesses\" p JOIN \"Workflows\" w ON w.\"Id\" = p.\"WorkflowId\" WHERE extract(year FROM p.\"StartProcessTime\") = @PeriodYear AND extract(month FROM p.\"StartProcessTime\") = @PeriodMonth GROUP BY w.\"Name\""}
+                    """);
+            }
+            using var ctx = new PageTestContext(db, new() { ["ReportSrcFolder"] = folder });
+            ctx.SignIn("nina", AllRights);
+            var page = ctx.Render<ReportingCustom>();
+
+            Assert.Equal("Processes per workflow", page.Find("select option[selected]").TextContent);
+            var year = page.FindAll(".dynamic-report-field input")[0];
+            Assert.Equal(DateTime.Now.Year.ToString(), year.GetAttribute("value"));
+            year.Change(DateTime.Now.Year - 1);
+            page.FindAll("button").First(b => b.TextContent == "DownloadPdf").Click();
+            page.WaitForAssertion(() => Assert.Single(ctx.JSInterop.Invocations["downloadFileFromStream"]), Wait);
+            var download = ctx.JSInterop.Invocations["downloadFileFromStream"][0];
+            Assert.StartsWith("per_workflow_", (string)download.Arguments[0]);
+            // The page's text is in its first (deflated) stream, as "(Archive) Tj".
+            var pdf = Encoding.Latin1.GetString(((MemoryStream)((DotNetStreamReference)download.Arguments[1]).Stream).ToArray());
+            var stream = Regex.Match(pdf, "stream\n(.*?)endstream", RegexOptions.Singleline).Groups[1].Value;
+            var text = new StreamReader(new ZLibStream(new MemoryStream(Encoding.Latin1.GetBytes(stream)), CompressionMode.Decompress), Encoding.Latin1).ReadToEnd();
+            Assert.Contains("(Archive) Tj", text);
+            Assert.Contains("(1) Tj", text);
+            Assert.DoesNotContain("Scan", text);
+
+            File.Delete(Path.Combine(folder, "per_workflow.trdp"));
+            page.FindAll("button").First(b => b.TextContent == "DownloadPdf").Click();
+            page.WaitForAssertion(() => Assert.Contains("Report 'per_workflow' was not found.", ctx.Services.GetRequiredService<IMatToaster>().Toasts.Select(t => t.Message)), Wait);
+        }
+    }
+}
