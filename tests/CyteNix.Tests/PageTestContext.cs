@@ -11,6 +11,9 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.FileProviders;
 
+// Tests share the static sign-in type (Global.AuthenticationType) that Startup and SecurityService set.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace CyteNix.Tests
 {
     /// <summary>
