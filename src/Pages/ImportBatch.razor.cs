@@ -4,16 +4,13 @@ using System.Linq;
 using System.Security.Claims;
 using System.Threading;
 using System.Threading.Tasks;
-using CommonBase;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.Extensions.DependencyInjection;
 using CyteNix.Data.ImportBatch;
-using CyteNix.Data.Projects;
 using CyteNix.Services;
 using Telerik.Blazor.Components;
-using static CyteNix.Pages.Shared.Login;
 
 namespace CyteNix.Pages;
 

@@ -28,7 +28,7 @@ namespace CyteNix.Data.ImportBatch
     internal Action StateHasChanged { get; set; }
     internal Action<string, string, string[]> SendMessageAction { get; set; }
     internal Action<string, string, string[]> SendErrorAction { get; set; }
-    internal IStringLocalizer<Index> Localize { get; set; }
+    internal IStringLocalizer<Pages.Index> Localize { get; set; }
     private ClaimsGroup ClaimsGroup { get; set; }
     internal CancellationTokenSource Cts { get; set; }
     internal bool IsUploading { get; set; }
@@ -171,6 +171,9 @@ namespace CyteNix.Data.ImportBatch
           var account = Projects
             .First(p => p.Name == selectedProject)
             .Accounts.FirstOrDefault(p => p.IsActive && p.IsApiVisible && p.Name.Equals(selectedAccount));
+          // The fields of the selected workflow are those of its account's loaded settings.
+          if (!string.IsNullOrWhiteSpace(selectedWorkflow))
+            workflowFields = LoadedProjectsCollection.LoadedProjects.FirstOrDefault(p => p.ProjectGuid == Projects.First(q => q.Name == selectedProject).ProjectGuid)?.AccountList?.FirstOrDefault(p => p.AccountId == account?.AccountGuid)?.ApiImportFields ?? workflowFields;
         }
 
         if (!string.IsNullOrWhiteSpace(selectedWorkflow))

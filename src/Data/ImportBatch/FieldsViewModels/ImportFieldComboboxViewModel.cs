@@ -5,8 +5,6 @@ using CECommon.Interfaces;
 using CECommon.Structures;
 using CEActValidation;
 using CEActValidation.Settings.ValidationRules;
-using CyteNix.Components.Pages.Logged;
-using CyteNix.Shared.Document;
 
 namespace CyteNix.Data.ImportBatch.FieldsViewModels;
 

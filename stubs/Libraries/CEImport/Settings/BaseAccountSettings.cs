@@ -1,6 +1,7 @@
-// Stand-in for the maker's CEImport library (not served here): account settings, API import fields, the project settings type and the licensed servers, written from their callers in src/.
+// Stand-in for the maker's CEImport library (not served here): account settings, the project settings type and the licensed servers, written from their callers in src/.
 // Reads an AccountSettings/AccountSetting element of a project file (format: ProjectSettingsXml.cs).
 using System.Xml;
+using CECommon.Structures;
 
 namespace CEImport.Settings
 {
@@ -9,16 +10,6 @@ namespace CEImport.Settings
     /// </summary>
     public class CEBaseSettings
     {
-    }
-
-    /// <summary>
-    /// A field an import through the API or the upload screen may fill.
-    /// </summary>
-    public class ApiImportField
-    {
-        public string Name { get; set; }
-
-        public string DefaultValue { get; set; }
     }
 
     public class BaseAccountSettings
@@ -38,7 +29,7 @@ namespace CEImport.Settings
             Id = Guid.Parse(element.GetAttribute("Id"));
             Name = element.GetAttribute("Name");
             ApiImportFields = element.SelectNodes("ApiImportField").Cast<XmlElement>()
-                .Select(e => new ApiImportField { Name = e.GetAttribute("Name"), DefaultValue = e.GetAttribute("DefaultValue") })
+                .Select(ApiImportField.FromXml)
                 .ToList();
             if (loadLicenses)
             {

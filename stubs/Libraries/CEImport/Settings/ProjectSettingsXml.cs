@@ -3,12 +3,12 @@
 //   <Configuration Version="1.0.0.0">
 //     <Databases><Database Id="{guid}" Name="..." /></Databases>
 //     <Locators><Locator Id="{guid}" Name="..." /></Locators>
-//     <ValidationRules><ValidationRule Id="{guid}" Name="..." /></ValidationRules>
+//     <ValidationRules><ValidationRule Id="{guid}" Name="..." Type="..." /></ValidationRules>  (Type and its attributes: CEActValidation/ValidationRules.Import.cs)
 //     <FieldFormatters><FieldFormatter Id="{guid}" Name="..." /></FieldFormatters>
 //     <Profiles><Workflow Id="{guid}" Name="..." /></Profiles>
 //     <AccountSettings>
 //       <AccountSetting Id="{guid}" Name="...">
-//         <ApiImportField Name="..." DefaultValue="..." />
+//         <ApiImportField Name="..." Description="..." DefaultValue="..." IsReadOnly="false" ValidationRule="{rule guid}" />
 //         <LicensedServer Name="..." />
 //       </AccountSetting>
 //     </AccountSettings>
