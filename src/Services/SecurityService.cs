@@ -476,7 +476,7 @@ namespace CyteNix.Services
             var claims = new List<Claim>();
             var groups = new List<Claim>();
             string? id = null;
-            // Windows and SAML sign-ins without a tenant claim all share the empty Guid as their
+            // Windows and SAML sign-ins without a tenant claim (or Saml2:TenantIdDefault) share the empty Guid as their
             // tenant.
             string tenantId = Guid.Empty.ToString();
             string? userName;
@@ -547,6 +547,8 @@ namespace CyteNix.Services
                             throw new Exception($"Expected claim '{config.GetValue<string>("Saml2:TenantIdClaim")}' not found. Available claims: {sb}");
                         }
                     }
+                    // As in ProjectManager.LoadClaims, so both find the user under the same tenant.
+                    if (!string.IsNullOrWhiteSpace(config.GetValue<string>("Saml2:TenantIdDefault")) && tenantId == Guid.Empty.ToString()) tenantId = config.GetValue<string>("Saml2:TenantIdDefault");
 
                     if (!string.IsNullOrWhiteSpace(config.GetValue<string>("Saml2:UserGroupsClaim")))
                     {

@@ -1,5 +1,7 @@
-// Stand-in for ITfoxtec.Identity.Saml2.MvcCore (not served here): AddSaml2, UseSaml2, MapToPhysicalFilePath and ToActionResult, written from their callers in src/ on top of the served ITfoxtec.Identity.Saml2.
+// Stand-in for ITfoxtec.Identity.Saml2.MvcCore (not served here): AddSaml2, UseSaml2, MapToPhysicalFilePath, ToActionResult, ToGenericHttpRequest and the session helpers, written from their callers in src/ on top of the served ITfoxtec.Identity.Saml2.
+using System.Security.Claims;
 using ITfoxtec.Identity.Saml2.Schemas;
+using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
@@ -22,6 +24,62 @@ namespace ITfoxtec.Identity.Saml2.MvcCore
         public static ContentResult ToActionResult(this Saml2Metadata metadata)
         {
             return new ContentResult { ContentType = "text/xml", Content = metadata.ToXml() };
+        }
+    }
+
+    public static class Saml2BindingActionResultExtensions
+    {
+        public static IActionResult ToActionResult(this Saml2RedirectBinding binding)
+        {
+            return new RedirectResult(binding.RedirectLocation.OriginalString);
+        }
+
+        // The post binding's page posts its form to the other party when loaded.
+        public static IActionResult ToActionResult(this Saml2PostBinding binding)
+        {
+            return new ContentResult { ContentType = "text/html", Content = binding.PostContent };
+        }
+    }
+
+    public static class HttpRequestExtensions
+    {
+        // The request as the bindings of ITfoxtec.Identity.Saml2 read it.
+        public static Http.HttpRequest ToGenericHttpRequest(this HttpRequest request)
+        {
+            return new Http.HttpRequest
+            {
+                Method = request.Method,
+                QueryString = request.QueryString.Value,
+                Query = ToNameValues(request.Query),
+                Form = request.HasFormContentType ? ToNameValues(request.Form) : null,
+            };
+        }
+
+        private static System.Collections.Specialized.NameValueCollection ToNameValues(IEnumerable<KeyValuePair<string, Microsoft.Extensions.Primitives.StringValues>> values)
+        {
+            System.Collections.Specialized.NameValueCollection result = new();
+            foreach (KeyValuePair<string, Microsoft.Extensions.Primitives.StringValues> pair in values)
+            {
+                result.Add(pair.Key, pair.Value);
+            }
+            return result;
+        }
+    }
+
+    public static class Saml2SessionExtensions
+    {
+        // Signs the response's identity in under the SAML2 cookie scheme.
+        public static async Task<ClaimsPrincipal> CreateSession(this Saml2AuthnResponse response, HttpContext context)
+        {
+            ClaimsPrincipal principal = new(response.ClaimsIdentity);
+            await context.SignInAsync(Saml2Constants.AuthenticationScheme, principal);
+            return principal;
+        }
+
+        public static async Task<Saml2LogoutRequest> DeleteSession(this Saml2LogoutRequest request, HttpContext context)
+        {
+            await context.SignOutAsync(Saml2Constants.AuthenticationScheme);
+            return request;
         }
     }
 }
