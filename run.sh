@@ -3,6 +3,8 @@
 # https://localhost:5101, then the portal on https://localhost:5001 in the foreground.
 # The seed (stubs/SignIn/seed.sql: the stand-in's admin user with every right) is applied once
 # the portal has created the schema. Stops what it started on exit.
+# With Authentication__AuthenticationType=SAML2 in the environment the portal signs in through the
+# stand-in's SAML2 side (its metadata URL is Authentication:Saml2:IdPMetadata in src/appsettings.json).
 set -euo pipefail
 cd "$(dirname "$0")"
 

@@ -1,10 +1,17 @@
 // Stand-in for the sign-in service (an OpenID Connect identity provider), not rebuilt: discovery, JWKS,
-// authorization code flow with a pick from users.json, token, userinfo and end session for the portal's OAUTH2 sign-in.
+// authorization code flow with a pick from users.json, token, userinfo and end session for the portal's OAUTH2 sign-in;
+// and a SAML2 identity provider for its SAML2 sign-in: metadata, single sign-on with the same pick, logout.
 using System.Collections.Concurrent;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
+using System.Security.Claims;
+using System.Security.Cryptography.X509Certificates;
+using ITfoxtec.Identity.Saml2;
+using ITfoxtec.Identity.Saml2.Schemas;
+using ITfoxtec.Identity.Saml2.Schemas.Metadata;
+using Microsoft.IdentityModel.Tokens.Saml2;
 using Microsoft.AspNetCore.WebUtilities;
 
 WebApplication app = WebApplication.CreateBuilder(args).Build();
@@ -23,6 +30,20 @@ ConcurrentDictionary<string, (Dictionary<string, string> User, DateTime Expires)
 string Issuer(HttpRequest request) => $"{request.Scheme}://{request.Host}";
 string Html(string text) => WebUtility.HtmlEncode(text);
 string NewToken() => WebEncoders.Base64UrlEncode(RandomNumberGenerator.GetBytes(32));
+// The pick page sends the same request back with the chosen user.
+IResult PickPage(IQueryCollection query)
+{
+    StringBuilder page = new("<!DOCTYPE html><html><head><title>Sign in</title></head><body><h1>Sign in</h1><p>Choose a user:</p><form method=\"get\">");
+    foreach (KeyValuePair<string, Microsoft.Extensions.Primitives.StringValues> pair in query)
+    {
+        page.Append($"<input type=\"hidden\" name=\"{Html(pair.Key)}\" value=\"{Html(pair.Value)}\">");
+    }
+    foreach (Dictionary<string, string> u in users)
+    {
+        page.Append($"<p><button type=\"submit\" name=\"user\" value=\"{Html(u["preferred_username"])}\">{Html(u["name"])} ({Html(u["email"])})</button></p>");
+    }
+    return Results.Content(page.Append("</form></body></html>").ToString(), "text/html");
+}
 string SignJwt(Dictionary<string, object> payload)
 {
     string signed = WebEncoders.Base64UrlEncode(JsonSerializer.SerializeToUtf8Bytes(new { alg = "RS256", typ = "JWT", kid = keyId }))
@@ -68,17 +89,7 @@ app.MapGet("/authorize", (HttpRequest request) =>
     }
     if (string.IsNullOrEmpty(userName))
     {
-        // The pick page sends the same request back with the chosen user.
-        StringBuilder page = new("<!DOCTYPE html><html><head><title>Sign in</title></head><body><h1>Sign in</h1><p>Choose a user:</p><form method=\"get\">");
-        foreach (KeyValuePair<string, Microsoft.Extensions.Primitives.StringValues> pair in query)
-        {
-            page.Append($"<input type=\"hidden\" name=\"{Html(pair.Key)}\" value=\"{Html(pair.Value)}\">");
-        }
-        foreach (Dictionary<string, string> u in users)
-        {
-            page.Append($"<p><button type=\"submit\" name=\"user\" value=\"{Html(u["preferred_username"])}\">{Html(u["name"])} ({Html(u["email"])})</button></p>");
-        }
-        return Results.Content(page.Append("</form></body></html>").ToString(), "text/html");
+        return PickPage(query);
     }
     Dictionary<string, string> user = users.FirstOrDefault(u => u["preferred_username"] == userName);
     if (user == null)
@@ -142,6 +153,75 @@ app.MapGet("/logout", (HttpRequest request) =>
         return Results.Content("<!DOCTYPE html><html><body><p>Signed out.</p></body></html>", "text/html");
     }
     return Results.Redirect(state == null ? redirectUri : QueryHelpers.AddQueryString(redirectUri, "state", state));
+});
+
+// SAML2: the responses are signed with a certificate made at start and published in the metadata;
+// each attribute is a field of the user in users.json, named as there.
+IConfigurationSection serviceProvider = app.Configuration.GetSection("Saml");
+using X509Certificate2 samlCertificate = new CertificateRequest("CN=CyteNix sign-in stand-in", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+    .CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(1));
+Saml2Configuration SamlConfig(HttpRequest request) => new() { Issuer = Issuer(request), SigningCertificate = samlCertificate };
+async Task<ITfoxtec.Identity.Saml2.Http.HttpRequest> SamlRequest(HttpRequest request) => new()
+{
+    Method = request.Method,
+    QueryString = request.QueryString.Value,
+    Query = System.Web.HttpUtility.ParseQueryString(request.QueryString.Value ?? ""),
+    Form = request.HasFormContentType ? System.Web.HttpUtility.ParseQueryString(await new StreamReader(request.Body).ReadToEndAsync()) : null,
+};
+IResult PostPage(Saml2Response message, string relayState) => Results.Content(new Saml2PostBinding { RelayState = relayState }.Bind(message).PostContent, "text/html");
+
+app.MapGet("/saml/metadata", (HttpRequest request) =>
+{
+    EntityDescriptor entity = new(SamlConfig(request))
+    {
+        IdPSsoDescriptor = new IdPSsoDescriptor
+        {
+            SigningCertificates = [samlCertificate],
+            SingleSignOnServices = [new SingleSignOnService { Binding = ProtocolBindings.HttpRedirect, Location = new Uri(Issuer(request) + "/saml/sso") }],
+            SingleLogoutServices = [new SingleLogoutService { Binding = ProtocolBindings.HttpPost, Location = new Uri(Issuer(request) + "/saml/logout") }],
+        },
+    };
+    return Results.Content(new Saml2Metadata(entity).CreateMetadata().ToXml(), "text/xml");
+});
+
+app.MapGet("/saml/sso", async (HttpRequest request) =>
+{
+    Saml2RedirectBinding binding = new();
+    Saml2AuthnRequest authnRequest = new(SamlConfig(request));
+    binding.Unbind(await SamlRequest(request), authnRequest);
+    string userName = request.Query["user"];
+    if (string.IsNullOrEmpty(userName))
+    {
+        return PickPage(request.Query);
+    }
+    Dictionary<string, string> user = users.FirstOrDefault(u => u["preferred_username"] == userName);
+    if (user == null)
+    {
+        return Results.BadRequest("Unknown user.");
+    }
+    Saml2AuthnResponse response = new(SamlConfig(request))
+    {
+        InResponseTo = authnRequest.Id,
+        Status = Saml2StatusCodes.Success,
+        Destination = new Uri(serviceProvider["AssertionConsumerService"]),
+        NameId = new Saml2NameIdentifier(user["oid"], NameIdentifierFormats.Persistent),
+        ClaimsIdentity = new ClaimsIdentity(user.Select(p => new Claim(p.Key, p.Value))),
+    };
+    response.CreateSecurityToken(authnRequest.Issuer);
+    return PostPage(response, binding.RelayState);
+});
+
+app.MapPost("/saml/logout", async (HttpRequest request) =>
+{
+    Saml2PostBinding binding = new();
+    Saml2LogoutRequest logoutRequest = new(SamlConfig(request));
+    binding.ReadSamlRequest(await SamlRequest(request), logoutRequest);
+    return PostPage(new Saml2LogoutResponse(SamlConfig(request))
+    {
+        InResponseTo = logoutRequest.Id,
+        Status = Saml2StatusCodes.Success,
+        Destination = new Uri(serviceProvider["LoggedOut"]),
+    }, binding.RelayState);
 });
 
 app.Run();
