@@ -9,6 +9,7 @@ using Xunit;
 
 namespace CyteNix.Tests
 {
+    [Collection("Sign-in type")]
     public class SecurityServiceTests : IClassFixture<DatabaseFixture>
     {
         private readonly DatabaseFixture db;
