@@ -73,17 +73,17 @@ namespace CyteNix.Pages
                         // A project counts as loaded only when it is active and its entry in
                         // LoadedProjectsCollection reports IsLoaded; inactive projects
                         // short-circuit before the lookup, so they never need an entry there.
-                        bool isLoaded = p.IsActive && LoadedProjectsCollection.LoadedProjects.FirstOrDefault(q => q.ProjectGuid == p.ProjectGuid).IsLoaded;
+                        bool isLoaded = p.IsActive && LoadedProjectsCollection.LoadedProjects.FirstOrDefault(q => q.ProjectGuid == p.ProjectGuid)?.IsLoaded == true;
                         // The state column shows "OK" for loaded projects, the collection's
                         // LoadedNote for active projects that failed to load, and an empty string
                         // for inactive ones.
-                        string stateNote = isLoaded ? "OK" : p.IsActive ? LoadedProjectsCollection.LoadedProjects.FirstOrDefault(q => q.ProjectGuid == p.ProjectGuid).LoadedNote : "";
+                        string stateNote = isLoaded ? "OK" : p.IsActive ? LoadedProjectsCollection.LoadedProjects.FirstOrDefault(q => q.ProjectGuid == p.ProjectGuid)?.LoadedNote : "";
 
                         Projects.Add(new ProjectViewModel() { Id = p.Id, 
                                                  Name          = p.Name,
                                                  IsActive      = p.IsActive,
                                                  Path          = p.Path,
-                                                 LastModified  = p.IsActive ? LoadedProjectsCollection.LoadedProjects.First(q => q.ProjectGuid == p.ProjectGuid).LastModified : default(DateTime),
+                                                 LastModified  = p.IsActive ? LoadedProjectsCollection.LoadedProjects.FirstOrDefault(q => q.ProjectGuid == p.ProjectGuid)?.LastModified ?? default(DateTime) : default(DateTime),
                                                  ExecutingServices = string.Join(", ", services.Where(s => s.ActivatedProject != null && s.ActivatedProject.Id == p.Id).Select(s => s.DisplayName)),
                                                  State         = stateNote
                         });
@@ -190,14 +190,14 @@ namespace CyteNix.Pages
 
                 bool success = true;
 
-                // Every inactive project sets success to false, because isLoaded is false for it,
-                // so the error message is sent whenever any listed project is inactive.
+                // Only an active project that failed to load sets success to false; inactive
+                // projects are not loaded and do not count as failures.
                 foreach (CECommon.Structures.Projects p in temp)
                 {
                     bool isLoaded = p.IsActive && LoadedProjectsCollection.LoadedProjects.FirstOrDefault(q => q.ProjectGuid == p.ProjectGuid).IsLoaded;
                     string stateNote = isLoaded ? "OK" : p.IsActive ? LoadedProjectsCollection.LoadedProjects.FirstOrDefault(q => q.ProjectGuid == p.ProjectGuid).LoadedNote : "";
 
-                    if (!isLoaded)
+                    if (p.IsActive && !isLoaded)
                         success = false;
 
                     Projects.Add(new ProjectViewModel()

@@ -666,4 +666,105 @@ namespace CyteNix.Pages {
         [global::Microsoft.AspNetCore.Components.InjectAttribute] private global::Microsoft.Extensions.Localization.IStringLocalizer<AdminRoles> L { get; set; }
     }
 }
+namespace __Blazor.CyteNix.Pages.AdminServices
+{
+    /// <summary>
+    /// The type-inference helpers the view above calls: each opens a generic component whose type
+    /// argument comes from the bound value, each value paired with its own sequence number.
+    /// </summary>
+    internal static class TypeInference
+    {
+        /// <summary>
+        /// Opens a TelerikListView whose item type comes from the data argument; the edit template
+        /// comes before the item template, as the view passes them.
+        /// </summary>
+        public static void CreateTelerikListView_0<TItem>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, global::System.Collections.Generic.IEnumerable<TItem> __arg0, int __seq1, string __arg1, int __seq2, string __arg2, int __seq3, bool __arg3, int __seq4, global::Microsoft.AspNetCore.Components.EventCallback<global::Telerik.Blazor.Components.ListViewCommandEventArgs> __arg4, int __seq5, global::Microsoft.AspNetCore.Components.RenderFragment<TItem> __arg5, int __seq6, global::Microsoft.AspNetCore.Components.RenderFragment<TItem> __arg6)
+        {
+            __builder.OpenComponent<global::Telerik.Blazor.Components.TelerikListView<TItem>>(seq);
+            __builder.AddComponentParameter(__seq0, "Data", __arg0);
+            __builder.AddComponentParameter(__seq1, "Width", __arg1);
+            __builder.AddComponentParameter(__seq2, "Height", __arg2);
+            __builder.AddComponentParameter(__seq3, "Pageable", __arg3);
+            __builder.AddComponentParameter(__seq4, "OnUpdate", __arg4);
+            __builder.AddComponentParameter(__seq5, "EditTemplate", __arg5);
+            __builder.AddComponentParameter(__seq6, "Template", __arg6);
+            __builder.CloseComponent();
+        }
+
+        public static void CreateTelerikCheckBox_1<TValue>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, string __arg0, int __seq1, TValue __arg1, int __seq2, global::Microsoft.AspNetCore.Components.EventCallback<TValue> __arg2, int __seq3, global::System.Linq.Expressions.Expression<global::System.Func<TValue>> __arg3)
+        {
+            __builder.OpenComponent<global::Telerik.Blazor.Components.TelerikCheckBox<TValue>>(seq);
+            __builder.AddComponentParameter(__seq0, "Id", __arg0);
+            __builder.AddComponentParameter(__seq1, "Value", __arg1);
+            __builder.AddComponentParameter(__seq2, "ValueChanged", __arg2);
+            __builder.AddComponentParameter(__seq3, "ValueExpression", __arg3);
+            __builder.CloseComponent();
+        }
+
+        public static void CreateTelerikCheckBox_2<TValue>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, string __arg0, int __seq1, TValue __arg1, int __seq2, global::Microsoft.AspNetCore.Components.EventCallback<TValue> __arg2, int __seq3, global::System.Linq.Expressions.Expression<global::System.Func<TValue>> __arg3) => CreateTelerikCheckBox_1(__builder, seq, __seq0, __arg0, __seq1, __arg1, __seq2, __arg2, __seq3, __arg3);
+
+        public static void CreateTelerikCheckBox_3<TValue>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, string __arg0, int __seq1, TValue __arg1, int __seq2, global::Microsoft.AspNetCore.Components.EventCallback<TValue> __arg2, int __seq3, global::System.Linq.Expressions.Expression<global::System.Func<TValue>> __arg3) => CreateTelerikCheckBox_1(__builder, seq, __seq0, __arg0, __seq1, __arg1, __seq2, __arg2, __seq3, __arg3);
+
+        public static void CreateTelerikNumericTextBox_4<TValue>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, TValue __arg0, int __seq1, global::Microsoft.AspNetCore.Components.EventCallback<TValue> __arg1, int __seq2, global::System.Linq.Expressions.Expression<global::System.Func<TValue>> __arg2)
+        {
+            __builder.OpenComponent<global::Telerik.Blazor.Components.TelerikNumericTextBox<TValue>>(seq);
+            __builder.AddComponentParameter(__seq0, "Value", __arg0);
+            __builder.AddComponentParameter(__seq1, "ValueChanged", __arg1);
+            __builder.AddComponentParameter(__seq2, "ValueExpression", __arg2);
+            __builder.CloseComponent();
+        }
+
+        public static void CreateTelerikDateTimePicker_5<TValue>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, string __arg0, int __seq1, string __arg1, int __seq2, TValue __arg2, int __seq3, global::Microsoft.AspNetCore.Components.EventCallback<TValue> __arg3, int __seq4, global::System.Linq.Expressions.Expression<global::System.Func<TValue>> __arg4)
+        {
+            __builder.OpenComponent<global::Telerik.Blazor.Components.TelerikDateTimePicker<TValue>>(seq);
+            __builder.AddComponentParameter(__seq0, "Width", __arg0);
+            __builder.AddComponentParameter(__seq1, "Format", __arg1);
+            __builder.AddComponentParameter(__seq2, "Value", __arg2);
+            __builder.AddComponentParameter(__seq3, "ValueChanged", __arg3);
+            __builder.AddComponentParameter(__seq4, "ValueExpression", __arg4);
+            __builder.CloseComponent();
+        }
+
+        public static void CreateTelerikDateTimePicker_6<TValue>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, string __arg0, int __seq1, string __arg1, int __seq2, TValue __arg2, int __seq3, global::Microsoft.AspNetCore.Components.EventCallback<TValue> __arg3, int __seq4, global::System.Linq.Expressions.Expression<global::System.Func<TValue>> __arg4) => CreateTelerikDateTimePicker_5(__builder, seq, __seq0, __arg0, __seq1, __arg1, __seq2, __arg2, __seq3, __arg3, __seq4, __arg4);
+
+        public static void CreateTelerikCheckBox_7<TValue>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, string __arg0, int __seq1, bool __arg1, int __seq2, TValue __arg2, int __seq3, global::Microsoft.AspNetCore.Components.EventCallback<TValue> __arg3, int __seq4, global::System.Linq.Expressions.Expression<global::System.Func<TValue>> __arg4)
+        {
+            __builder.OpenComponent<global::Telerik.Blazor.Components.TelerikCheckBox<TValue>>(seq);
+            __builder.AddComponentParameter(__seq0, "Id", __arg0);
+            __builder.AddComponentParameter(__seq1, "Enabled", __arg1);
+            __builder.AddComponentParameter(__seq2, "Value", __arg2);
+            __builder.AddComponentParameter(__seq3, "ValueChanged", __arg3);
+            __builder.AddComponentParameter(__seq4, "ValueExpression", __arg4);
+            __builder.CloseComponent();
+        }
+
+        public static void CreateTelerikCheckBox_8<TValue>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, string __arg0, int __seq1, bool __arg1, int __seq2, TValue __arg2, int __seq3, global::Microsoft.AspNetCore.Components.EventCallback<TValue> __arg3, int __seq4, global::System.Linq.Expressions.Expression<global::System.Func<TValue>> __arg4) => CreateTelerikCheckBox_7(__builder, seq, __seq0, __arg0, __seq1, __arg1, __seq2, __arg2, __seq3, __arg3, __seq4, __arg4);
+
+        public static void CreateTelerikCheckBox_9<TValue>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, string __arg0, int __seq1, bool __arg1, int __seq2, TValue __arg2, int __seq3, global::Microsoft.AspNetCore.Components.EventCallback<TValue> __arg3, int __seq4, global::System.Linq.Expressions.Expression<global::System.Func<TValue>> __arg4) => CreateTelerikCheckBox_7(__builder, seq, __seq0, __arg0, __seq1, __arg1, __seq2, __arg2, __seq3, __arg3, __seq4, __arg4);
+
+        public static void CreateTelerikNumericTextBox_10<TValue>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, bool __arg0, int __seq1, TValue __arg1, int __seq2, global::Microsoft.AspNetCore.Components.EventCallback<TValue> __arg2, int __seq3, global::System.Linq.Expressions.Expression<global::System.Func<TValue>> __arg3)
+        {
+            __builder.OpenComponent<global::Telerik.Blazor.Components.TelerikNumericTextBox<TValue>>(seq);
+            __builder.AddComponentParameter(__seq0, "Enabled", __arg0);
+            __builder.AddComponentParameter(__seq1, "Value", __arg1);
+            __builder.AddComponentParameter(__seq2, "ValueChanged", __arg2);
+            __builder.AddComponentParameter(__seq3, "ValueExpression", __arg3);
+            __builder.CloseComponent();
+        }
+
+        public static void CreateTelerikDateTimePicker_11<TValue>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, string __arg0, int __seq1, bool __arg1, int __seq2, string __arg2, int __seq3, TValue __arg3, int __seq4, global::Microsoft.AspNetCore.Components.EventCallback<TValue> __arg4, int __seq5, global::System.Linq.Expressions.Expression<global::System.Func<TValue>> __arg5)
+        {
+            __builder.OpenComponent<global::Telerik.Blazor.Components.TelerikDateTimePicker<TValue>>(seq);
+            __builder.AddComponentParameter(__seq0, "Width", __arg0);
+            __builder.AddComponentParameter(__seq1, "Enabled", __arg1);
+            __builder.AddComponentParameter(__seq2, "Format", __arg2);
+            __builder.AddComponentParameter(__seq3, "Value", __arg3);
+            __builder.AddComponentParameter(__seq4, "ValueChanged", __arg4);
+            __builder.AddComponentParameter(__seq5, "ValueExpression", __arg5);
+            __builder.CloseComponent();
+        }
+
+        public static void CreateTelerikDateTimePicker_12<TValue>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, string __arg0, int __seq1, bool __arg1, int __seq2, string __arg2, int __seq3, TValue __arg3, int __seq4, global::Microsoft.AspNetCore.Components.EventCallback<TValue> __arg4, int __seq5, global::System.Linq.Expressions.Expression<global::System.Func<TValue>> __arg5) => CreateTelerikDateTimePicker_11(__builder, seq, __seq0, __arg0, __seq1, __arg1, __seq2, __arg2, __seq3, __arg3, __seq4, __arg4, __seq5, __arg5);
+    }
+}
 #pragma warning restore 1591

@@ -26,5 +26,34 @@ namespace CyteNix.Data.Admin
         public DateTime PollingEndTime { get; set; }
 
         public int PollingInterval { get; set; }
+
+        public int Id { get; set; }
+
+        public int Index { get; set; }
+
+        public string Name { get; set; }
+
+        public ServiceStates State { get; set; }
+
+        public DateTime? LastMonitorUpdated { get; set; }
+
+        public DateTime? LastLogUpdated { get; set; }
+
+        public bool IsStartPending { get; set; }
+
+        public bool IsStopPending { get; set; }
+
+        public bool IsRestartPending { get; set; }
+
+        public bool IsAbortPending { get; set; }
+
+        public bool IsEditing { get; set; }
+
+        public bool HasPendingAction => IsStartPending || IsStopPending || IsRestartPending || IsAbortPending;
+
+        /// <summary>
+        /// The pending action as the suffix of its button caption key (Start, Stop, Restart, Abort).
+        /// </summary>
+        public string PendingStatus => IsAbortPending ? "Abort" : IsStopPending ? "Stop" : IsRestartPending ? "Restart" : IsStartPending ? "Start" : "";
     }
 }
