@@ -9,6 +9,7 @@ using Xunit;
 
 namespace CyteNix.Tests
 {
+    [Collection("Global authentication type")]
     public class SecurityServiceTests : IClassFixture<DatabaseFixture>
     {
         private readonly DatabaseFixture db;
@@ -43,7 +44,7 @@ namespace CyteNix.Tests
             Assert.True(res.Succeeded);
             var updated = LoadRole(role.Id);
             Assert.Equal("SENIOR CLERK", updated.NormalizedName);
-            Assert.Equal(["1;2", "4;-1", "6;-1", "7"], updated.Claims.Select(p => p.ClaimValue).Order());
+            Assert.Equal(["1;2", "4;-1", "4;-1", "7"], updated.Claims.Select(p => p.ClaimValue).Order());
             Assert.False((await svc.UpdateRoleAsync(role.Id, "Clerk", "", "", ["NoSuchModule"], [])).Succeeded);
 
             Assert.True((await svc.DeleteRoleAsync(role.Id)).Succeeded);

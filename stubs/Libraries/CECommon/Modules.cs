@@ -2,7 +2,7 @@
 namespace CECommon
 {
     /// <summary>
-    /// Portal modules; role claims hold these numbers. Names that callers use for the same module share its value.
+    /// Portal modules; role claims hold these numbers. Names that callers use for the same module share its value; Admin is 4, the number the admin pages check.
     /// </summary>
     public enum Modules
     {
@@ -11,10 +11,10 @@ namespace CECommon
         Zoneselection = 2,
         DisplayOverview = 3,
         OverView = DisplayOverview,
-        Reporting = 4,
+        Reporting = 6,
         Reports = Reporting,
         ReportingCustom = 5,
-        Admin = 6,
+        Admin = 4,
         ADMIN = Admin,
         Administration = Admin,
         AuthAdmin = 7,
