@@ -5,6 +5,7 @@ using Xunit;
 
 namespace CyteNix.Tests
 {
+    [Collection("Global authentication type")]
     public class LayoutTests : IClassFixture<DatabaseFixture>
     {
         private readonly DatabaseFixture db;
