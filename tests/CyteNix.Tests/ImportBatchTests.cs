@@ -55,12 +55,12 @@ namespace CyteNix.Tests
             page.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("first", "a.pdf"), InputFileContent.CreateFromText("second", "b.pdf"));
 
             page.Find("button.btnprimary").Click();
-            page.WaitForAssertion(() => Assert.Equal("Dossier bevat ongeldige velden", toasts.Toasts.First().Message));
+            page.WaitForAssertion(() => Assert.Equal("The batch contains invalid fields.", toasts.Toasts.First().Message));
             Assert.Contains("A value is required", page.Markup);
 
             reference.Change("R-17");
             page.Find("button.btnprimary").Click();
-            page.WaitForAssertion(() => Assert.Equal("Message_Uploaded_Title", ctx.Services.GetRequiredService<ModalService>().Title));
+            page.WaitForAssertion(() => Assert.Equal("Upload complete", ctx.Services.GetRequiredService<ModalService>().Title));
             using (var context = db.Factory.CreateDbContext())
             {
                 var process = context.Processes.Include(p => p.Workflow).Single();
@@ -75,7 +75,7 @@ namespace CyteNix.Tests
             await page.InvokeAsync(() => page.Instance.HandleSelection([new WaitingFile()], false, true));
             page.Find("button.btnprimary").Click();
             page.WaitForElement(".spinnerbtncancel").Click();
-            page.WaitForAssertion(() => Assert.Equal("Error_Cancelled", toasts.Toasts.First().Message));
+            page.WaitForAssertion(() => Assert.Equal("The import was cancelled.", toasts.Toasts.First().Message));
             using (var context = db.Factory.CreateDbContext())
             {
                 Assert.Equal(1, context.Processes.Count());

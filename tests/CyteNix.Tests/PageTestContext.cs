@@ -47,6 +47,11 @@ namespace CyteNix.Tests
             Services.AddSingleton<NavigationManager>(sp => sp.GetRequiredService<BunitNavigationManager>());
             Services.AddSingleton<IJSRuntime>(JSInterop.JSRuntime);
             JSInterop.Mode = JSRuntimeMode.Loose;
+            // The pages' texts in English whatever the machine's culture, unless the test chose one.
+            if (System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName != "nl")
+            {
+                System.Globalization.CultureInfo.CurrentUICulture = new System.Globalization.CultureInfo("en");
+            }
         }
 
         public IConfiguration Configuration { get; }

@@ -12,9 +12,6 @@ using Xunit;
 
 namespace CyteNix.Tests
 {
-    // Run alone: SecurityServiceTests switches the global sign-in type that the pages' LoadClaims reads.
-    [CollectionDefinition(nameof(ReportingPagesTests), DisableParallelization = true)]
-    [Collection(nameof(ReportingPagesTests))]
     public class ReportingPagesTests : IClassFixture<DatabaseFixture>
     {
         private static readonly (ClaimGroups, string)[] AllRights =
@@ -59,17 +56,17 @@ namespace CyteNix.Tests
             void Click(string label) => page.FindAll("button").First(b => b.TextContent == label).Click();
 
             description.Input("march");
-            Click("Button_Search");
+            Click("Search");
             page.WaitForAssertion(() => Assert.Contains("Invoice March", Assert.Single(Rows())), Wait);
             page.Find(".reporting-general-field:nth-of-type(2) input").Input("");
-            Click("Button_Search");
+            Click("Search");
             page.WaitForAssertion(() => Assert.Empty(Rows()), Wait);
 
             page.Find(".reporting-general-field:nth-of-type(2) input").Input("march");
-            Click("Button_Search");
+            Click("Search");
             page.WaitForAssertion(() => Assert.Single(Rows()), Wait);
             page.Find(".reporting-description-results tbody tr").Click();
-            Click("Button_History");
+            Click("History");
             page.WaitForAssertion(() => Assert.Equal(["Validation", "Import"],
                 page.FindAll(".k-dialog-wrapper tbody tr td:first-child").Select(c => c.TextContent)), Wait);
         }
@@ -96,7 +93,7 @@ namespace CyteNix.Tests
             var year = page.FindAll(".dynamic-report-field input")[0];
             Assert.Equal(DateTime.Now.Year.ToString(), year.GetAttribute("value"));
             year.Change(DateTime.Now.Year - 1);
-            page.FindAll("button").First(b => b.TextContent == "DownloadPdf").Click();
+            page.FindAll("button").First(b => b.TextContent == "Download PDF").Click();
             page.WaitForAssertion(() => Assert.Single(ctx.JSInterop.Invocations["downloadFileFromStream"]), Wait);
             var download = ctx.JSInterop.Invocations["downloadFileFromStream"][0];
             Assert.StartsWith("per_workflow_", (string)download.Arguments[0]);
@@ -109,7 +106,7 @@ namespace CyteNix.Tests
             Assert.DoesNotContain("Scan", text);
 
             File.Delete(Path.Combine(folder, "per_workflow.trdp"));
-            page.FindAll("button").First(b => b.TextContent == "DownloadPdf").Click();
+            page.FindAll("button").First(b => b.TextContent == "Download PDF").Click();
             page.WaitForAssertion(() => Assert.Contains("Report 'per_workflow' was not found.", ctx.Services.GetRequiredService<IMatToaster>().Toasts.Select(t => t.Message)), Wait);
         }
     }

@@ -18,19 +18,9 @@ using Xunit;
 namespace CyteNix.Tests
 {
     /// <summary>
-    /// Tests that start Startup in a sign-in type (Global.AuthenticationType is a static) run one
-    /// at a time, after the other classes.
-    /// </summary>
-    [CollectionDefinition("Sign-in type", DisableParallelization = true)]
-    public class SignInTypeCollection
-    {
-    }
-
-    /// <summary>
     /// The real Startup in-process in SAML2 mode, with the settings of src/appsettings.json and the
     /// metadata of an identity provider whose signing certificate the test makes.
     /// </summary>
-    [Collection("Sign-in type")]
     public sealed class Saml2SignInTests : IClassFixture<DatabaseFixture>, IDisposable
     {
         private const string AdminOid = "a4c86361-4fa9-405e-9013-738ac47a6348";
