@@ -4,12 +4,10 @@ using Microsoft.AspNetCore.Components;
 using CyteNix.Data.Overview;
 using Microsoft.Extensions.DependencyInjection;
 using CyteNix.Services;
-using CyteNix.Services.Auth;
 using Serilog;
 using CyteNix.Shared;
 using Microsoft.Extensions.Localization;
 using Microsoft.AspNetCore.Components.Authorization;
-using CECommon.Services;
 using Microsoft.AspNetCore.Components.Web;
 using System.Security.Claims;
 using System.Text.Json;
@@ -17,7 +15,6 @@ using System.Globalization;
 using Microsoft.JSInterop;
 using Telerik.Blazor.Components;
 using CyteNix.Data;
-using CyteNix.Data.Zones;
 
 namespace CyteNix.Pages
 {

@@ -14,14 +14,9 @@ namespace CyteNix.Pages {
     using Serilog;
     using Telerik.Blazor.Components;
     using Telerik.DataSource;
-    using Octobox.Repository.Contracts;
-    using Octobox.Repository.Models;
     using CyteNix.Data.Monitor;
-    using CyteNix.Data.Monitor.Events;
-    using CyteNix.Data.Monitor.Events.Actions;
     using CyteNix.Pages.Monitor;
     using CyteNix.Shared;
-    using CyteNix.Shared.Enums;
     using System.Threading;
     using Microsoft.AspNetCore.Authorization;
     

@@ -79,6 +79,7 @@ public class MonitorListModel : CompBaseWithGrid<MonitorList>
             Columns = await LoadColumnsAsync(GetAvailableColumns());
             InitializeContextMenu();
             StateHasChanged();
+            RefreshDisplayService.OnRefreshTick += HandleRefreshCollection;
         }
     }
 
@@ -534,4 +535,11 @@ public class MonitorListModel : CompBaseWithGrid<MonitorList>
     protected List<int?> PageSizes { get; set; } = [15, 30, 50, null];
     protected int PageSize { get; set; } = 15;
     protected int CurrentPage { get; set; } = 1;
+
+    /// <summary>
+    /// The states the state column's filter offers: the enum name the query parses, shown localized.
+    /// </summary>
+    protected List<SelectFilterOption> StatusFilterOptions =>
+        new[] { ("READY", "Ready"), ("SUSPENDED", "Suspended"), ("COMPLETED", "Completed"), ("ERROR", "Error"), ("PROCESSING", "Processing"), ("RESERVED", "Reserved") }
+            .Select(p => new SelectFilterOption(p.Item1, L["Activity_Status_" + p.Item2])).ToList();
 }

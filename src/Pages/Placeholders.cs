@@ -2,12 +2,8 @@ using Telerik.Blazor.Components.Common;
 
 namespace CyteNix.Pages
 {
-    // Temporary: the overview (Index) and zone-selection pages are the localizer types of the
-    // layout's components; these empty types stand until the issues that bring those pages in.
-    public class Index : BaseComponent
-    {
-    }
-
+    // Temporary: the zone-selection page is a localizer type of the layout's components; this
+    // empty type stands until the issue that brings that page in.
     public class ZoneSelectionBatch : BaseComponent
     {
     }

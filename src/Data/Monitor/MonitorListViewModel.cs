@@ -268,6 +268,7 @@ namespace CyteNix.Data.Monitor
                 {
                     var svc = scope.ServiceProvider.GetService<MonitorService>();
                     HistoryProcessSteps = await svc.GetAllProcessStepsDesc(selectedItem!.ProcessId);
+                    IsHistoryDialogVisible = true;
                     this.StateHasChanged();
                 }
             }

@@ -38,6 +38,8 @@ namespace CEStructures
             modelBuilder.Entity<SecurityGroupRole>().HasKey(p => new { p.GroupId, p.RoleId });
             // A role's claims go with the role.
             modelBuilder.Entity<SecurityRole>().HasMany(p => p.Claims).WithOne(p => p.Role).IsRequired();
+            // The callers of the service list read each service's activated project (its log folder).
+            modelBuilder.Entity<CECommon.Structures.Services>().Navigation(p => p.ActivatedProject).AutoInclude();
         }
     }
 }

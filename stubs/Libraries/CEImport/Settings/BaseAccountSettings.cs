@@ -21,7 +21,7 @@ namespace CEImport.Settings
         public string DefaultValue { get; set; }
     }
 
-    public class BaseAccountSettings
+    public partial class BaseAccountSettings
     {
         public Guid Id { get; set; }
 
