@@ -12,7 +12,7 @@ namespace CEImport.Settings
     {
     }
 
-    public class BaseAccountSettings
+    public partial class BaseAccountSettings
     {
         public Guid Id { get; set; }
 
