@@ -337,6 +337,9 @@ public class Startup
                 }
 
                 services.AddSingleton<IHttpContextAccessor, HttpContextAccessor>();
+                // This sign-in gets no Graph token: the directory import reads the Graph at
+                // DownstreamApi:BaseUrl without authorization, as under Windows and SAML2.
+                services.AddScoped(_ => new GraphServiceClient(new DummyAuthenticationProvider(), Configuration.GetValue<string>("DownstreamApi:BaseUrl")));
 
                 break;
 

@@ -45,7 +45,7 @@ namespace CyteNix.Pages
         #region Constructors
         public AdminDepartmentsModel() : base()
         {
-            ColumnFilters = new List<string> { "Name", "ProjectsString", "AccountsString" };
+            ColumnFilters = new List<string> { "ProjectsString", "AccountsString" };
         }
 
         protected override async Task OnAfterRenderAsync(bool firstRender)
@@ -71,10 +71,10 @@ namespace CyteNix.Pages
 
                 ClaimsGroup claims = await svcProjects.LoadClaims(User);
 
-                // Either the administration module or the user-editing module grants access.
+                // All modules, the administration module or the user-editing module grants access.
                 // Without both, the throw falls into the catch below, which logs it, shows the
                 // initialization error and leaves Roles null.
-                if (!claims.AllowedModules.Contains((int)AllowedModules.administration) &&
+                if (!claims.AllowedModules.Contains(-1) && !claims.AllowedModules.Contains((int)AllowedModules.administration) &&
                     !claims.AllowedModules.Contains((int)AllowedModules.admin_users_editing))
                 {
                     throw new UnauthorizedAccessException();

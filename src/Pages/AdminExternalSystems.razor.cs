@@ -1,6 +1,5 @@
 using CECommon;
 using Microsoft.AspNetCore.Authorization;
-using CyteNix.Code;
 using CyteNix.Data.Admin;
 using ICSharpCode.SharpZipLib.Zip;
 using Microsoft.AspNetCore.Components;
@@ -8,7 +7,6 @@ using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Localization;
-using CyteNix.Data.Users;
 using MatBlazor;
 using CEStructures;
 using ITfoxtec.Identity.Saml2.Schemas.Metadata;

@@ -44,7 +44,7 @@ public class AdminExternalSystemsModel : CompBase<AdminRoles>
 
 	public AdminExternalSystemsModel()
     {
-		ColumnFilters = ["Name", "Notes"];
+		ColumnFilters = ["Name", "Notes", "TenantsString"];
 	}
 
 	/// <summary>

@@ -19,7 +19,7 @@ namespace CyteNix.Pages
         [Inject] private ModalService ModalService { get; set; } = default!;
         [Inject] private SpinnerService SpinnerService { get; set; } = default!;
         [Inject] private IServiceScopeFactory ScopeFactory { get; set; } = default!;
-        private GraphServiceClient GraphServiceClient { get; set; }
+        [Inject] private GraphServiceClient GraphServiceClient { get; set; }
         [Inject] private MicrosoftIdentityConsentAndConditionalAccessHandler ConsentHandler { get; set; }
         [CascadingParameter] private Task<AuthenticationState> AuthenticationStateTask { get; set; }
 
@@ -51,11 +51,11 @@ namespace CyteNix.Pages
 
             LogDebug("AdminGroups OnAfterRenderAsync");
 
-            if (Global.AuthenticationType != AuthenticationTypes.None)
-                throw new Exception("Groups are not available in this authentication type");
-
             try
             {
+                if (Global.AuthenticationType == AuthenticationTypes.None)
+                    throw new Exception("Groups are not available in this authentication type");
+
                 SpinnerService.Show(GetTranslation("Message_Spinner_Groups_Loading"));
 
                 // resolve scoped service into a local variable
@@ -65,10 +65,10 @@ namespace CyteNix.Pages
 
                     var claimGroup = await svcProjMan.LoadClaims((await AuthenticationStateTask).User);
 
-                    // The page opens only when the claims allow the Dashboard or the
+                    // The page opens only when the claims allow all modules, the Dashboard or the
                     // Administration module; otherwise the catch below logs the refusal and shows
                     // the initialization error.
-                    if (!(claimGroup.AllowedModules.Contains((int)Modules.Dashboard))
+                    if (!claimGroup.AllowedModules.Contains(-1) && !(claimGroup.AllowedModules.Contains((int)Modules.Dashboard))
                         && !(claimGroup.AllowedModules.Contains((int)Modules.Administration)))
                         throw new UnauthorizedAccessException();
 

@@ -13,7 +13,6 @@ using Serilog.Events;
 
 using CECommon;
 using CEStructures;
-using CyteNix.Structures;
 using CyteNix.Services;
 
 using System.IO.Compression;

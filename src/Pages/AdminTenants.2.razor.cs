@@ -1,12 +1,9 @@
-using CE.AS.Logic.Tenants;
-using CECommon.Entities;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.Extensions.Localization;
 using CyteNix.Data.Admin;
-using CyteNix.Data.PdfRetriever;
 using CyteNix.Data.Shared;
 using Telerik.Blazor.Components;
 using Telerik.Blazor;

@@ -433,3 +433,67 @@ namespace CyteNix.Pages
         private IStringLocalizer<AdminRoles> L { get; set; } = null!;
     }
 }
+namespace __Blazor.CyteNix.Pages.AdminUsers
+{
+    internal static class TypeInference
+    {
+        /// <summary>
+        /// Opens a TelerikGrid whose row type comes from the data argument; each value is paired
+        /// with its own sequence number, and the reference callback receives the typed grid.
+        /// </summary>
+        public static void CreateTelerikGrid_0<TItem>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, global::System.Collections.Generic.IEnumerable<TItem> __arg0, int __seq1, string __arg1, int __seq2, bool __arg2, int __seq3, bool __arg3, int __seq4, bool __arg4, int __seq5, global::Telerik.Blazor.GridEditMode __arg5, int __seq6, string __arg6, int __seq7, global::Microsoft.AspNetCore.Components.EventCallback<global::Telerik.Blazor.Components.GridCommandEventArgs> __arg7, int __seq8, global::Telerik.Blazor.GridFilterMode __arg8, int __seq9, global::Microsoft.AspNetCore.Components.RenderFragment __arg9, int __seq10, global::System.Action<global::Telerik.Blazor.Components.TelerikGrid<TItem>> __arg10)
+        {
+            __builder.OpenComponent<global::Telerik.Blazor.Components.TelerikGrid<TItem>>(seq);
+            __builder.AddComponentParameter(__seq0, "Data", __arg0);
+            __builder.AddComponentParameter(__seq1, "Height", __arg1);
+            __builder.AddComponentParameter(__seq2, "Pageable", __arg2);
+            __builder.AddComponentParameter(__seq3, "Sortable", __arg3);
+            __builder.AddComponentParameter(__seq4, "Groupable", __arg4);
+            __builder.AddComponentParameter(__seq5, "EditMode", __arg5);
+            __builder.AddComponentParameter(__seq6, "Class", __arg6);
+            __builder.AddComponentParameter(__seq7, "OnUpdate", __arg7);
+            __builder.AddComponentParameter(__seq8, "FilterMode", __arg8);
+            __builder.AddComponentParameter(__seq9, "GridColumns", __arg9);
+            __builder.AddComponentReferenceCapture(__seq10, (__value) => {
+                __arg10((global::Telerik.Blazor.Components.TelerikGrid<TItem>)__value);
+            });
+            __builder.CloseComponent();
+        }
+
+        /// <summary>
+        /// Opens the roles TelerikMultiSelect, item and value types taken from the data and value
+        /// arguments.
+        /// </summary>
+        public static void CreateTelerikMultiSelect_1<TItem, TValue>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, global::System.Collections.Generic.IEnumerable<TItem> __arg0, int __seq1, bool __arg1, int __seq2, string __arg2, int __seq3, string __arg3, int __seq4, global::System.Collections.Generic.List<TValue> __arg4, int __seq5, global::Microsoft.AspNetCore.Components.EventCallback<global::System.Collections.Generic.List<TValue>> __arg5, int __seq6, global::System.Linq.Expressions.Expression<global::System.Func<global::System.Collections.Generic.List<TValue>>> __arg6, int __seq7, global::Microsoft.AspNetCore.Components.RenderFragment<TItem> __arg7)
+        {
+            __builder.OpenComponent<global::Telerik.Blazor.Components.TelerikMultiSelect<TItem, TValue>>(seq);
+            __builder.AddComponentParameter(__seq0, "Data", __arg0);
+            __builder.AddComponentParameter(__seq1, "AutoClose", __arg1);
+            __builder.AddComponentParameter(__seq2, "Width", __arg2);
+            __builder.AddComponentParameter(__seq3, "Placeholder", __arg3);
+            __builder.AddComponentParameter(__seq4, "Value", __arg4);
+            __builder.AddComponentParameter(__seq5, "ValueChanged", __arg5);
+            __builder.AddComponentParameter(__seq6, "ValueExpression", __arg6);
+            __builder.AddComponentParameter(__seq7, "ItemTemplate", __arg7);
+            __builder.CloseComponent();
+        }
+
+        /// <summary>
+        /// Opens the departments TelerikMultiSelect: as the roles one, with Enabled.
+        /// </summary>
+        public static void CreateTelerikMultiSelect_2<TItem, TValue>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, global::System.Collections.Generic.IEnumerable<TItem> __arg0, int __seq1, bool __arg1, int __seq2, string __arg2, int __seq3, bool __arg3, int __seq4, string __arg4, int __seq5, global::System.Collections.Generic.List<TValue> __arg5, int __seq6, global::Microsoft.AspNetCore.Components.EventCallback<global::System.Collections.Generic.List<TValue>> __arg6, int __seq7, global::System.Linq.Expressions.Expression<global::System.Func<global::System.Collections.Generic.List<TValue>>> __arg7, int __seq8, global::Microsoft.AspNetCore.Components.RenderFragment<TItem> __arg8)
+        {
+            __builder.OpenComponent<global::Telerik.Blazor.Components.TelerikMultiSelect<TItem, TValue>>(seq);
+            __builder.AddComponentParameter(__seq0, "Data", __arg0);
+            __builder.AddComponentParameter(__seq1, "AutoClose", __arg1);
+            __builder.AddComponentParameter(__seq2, "Width", __arg2);
+            __builder.AddComponentParameter(__seq3, "Enabled", __arg3);
+            __builder.AddComponentParameter(__seq4, "Placeholder", __arg4);
+            __builder.AddComponentParameter(__seq5, "Value", __arg5);
+            __builder.AddComponentParameter(__seq6, "ValueChanged", __arg6);
+            __builder.AddComponentParameter(__seq7, "ValueExpression", __arg7);
+            __builder.AddComponentParameter(__seq8, "ItemTemplate", __arg8);
+            __builder.CloseComponent();
+        }
+    }
+}

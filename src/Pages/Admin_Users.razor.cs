@@ -12,6 +12,7 @@ using Telerik.Blazor.Components;
 using Telerik.Blazor;
 using Serilog;
 
+using CECommon;
 using CECommon.Structures;
 using CyteNix;
 using CyteNix.Data.Admin;

@@ -406,14 +406,13 @@ namespace CyteNix.Services
 
                     // The role is refused while any user or group still references it. A missing
                     // role returns Succeeded false with no error.
-                    var role = await context.SecurityRoles.Include(p => p.UserRoles).Include(p => p.GroupRoles).FirstOrDefaultAsync(p => p.Id == roleId);
+                    var role = await context.SecurityRoles.Include(p => p.UserRoles).ThenInclude(p => p.User).Include(p => p.GroupRoles).ThenInclude(p => p.Group).FirstOrDefaultAsync(p => p.Id == roleId);
                     if (role != null)
                     {
                         if (role.UserRoles.Any())
                         {
-                            // The user navigation is not included here, so p.User may not be
-                            // loaded. The format string also has no placeholder, so only the key
-                            // text is returned.
+                            // The format string has no placeholder, so only the key text is
+                            // returned.
                             res.Errors.Add(new UpdateError() { Description = String.Format("Message_Error_RoleInUse", String.Join(", ", role.UserRoles.Select(p => p.User.Email))) });
                         }
                         else if (role.GroupRoles.Any())
@@ -684,6 +683,98 @@ namespace CyteNix.Services
                 }
             }
             return group;
+        }
+
+        public async Task<List<Tenants>> GetAllTenantsAsync()
+        {
+            using (var context = factory.CreateDbContext())
+            {
+                return await context.Tenants.OrderBy(p => p.Name).ToListAsync();
+            }
+        }
+
+        internal Task<UpdateResult> CreateTenantAsync(Tenants tenant) => Change(context => Task.FromResult(context.Tenants.Add(tenant)));
+
+        internal Task<UpdateResult> UpdateTenantAsync(int id, string name, Guid tenantId, bool isActive) => Change(async context =>
+        {
+            var tenant = await context.Tenants.FindAsync(id) ?? throw new Exception("Tenant no longer exists");
+            tenant.Name = name;
+            tenant.TenantId = tenantId;
+            tenant.IsActive = isActive;
+        });
+
+        internal Task<UpdateResult> DeleteTenantAsync(int id) => Change(async context =>
+            context.Tenants.Remove(await context.Tenants.FindAsync(id) ?? throw new Exception("Tenant no longer exists")));
+
+        public async Task<List<ExternalSystems>> GetAllExternalSystemsAsync()
+        {
+            using (var context = factory.CreateDbContext())
+            {
+                return await context.ExternalSystems.Include(p => p.ExternalSystemTenants).OrderBy(p => p.Name).ToListAsync();
+            }
+        }
+
+        /// <summary>
+        /// Stores a new external system serving the tenants named.
+        /// </summary>
+        internal Task<UpdateResult> CreateExternalSystemAsync(ExternalSystems externalSystem, List<string> tenants) => Change(async context =>
+        {
+            await SetTenantsAsync(context, externalSystem, tenants);
+            context.ExternalSystems.Add(externalSystem);
+        });
+
+        /// <summary>
+        /// An empty clientSecret keeps the stored one (the grid never shows it).
+        /// </summary>
+        internal Task<UpdateResult> UpdateExternalSystemAsync(int id, string name, string clientSecret, bool allowUserCreation, bool isActive, string notes, List<string> tenants) => Change(async context =>
+        {
+            var externalSystem = await context.ExternalSystems.Include(p => p.ExternalSystemTenants).FirstOrDefaultAsync(p => p.Id == id) ?? throw new Exception("External system no longer exists");
+            externalSystem.Name = name;
+            if (!string.IsNullOrEmpty(clientSecret))
+            {
+                externalSystem.ClientSecret = clientSecret;
+            }
+            externalSystem.AllowUserCreation = allowUserCreation;
+            externalSystem.IsActive = isActive;
+            externalSystem.Notes = notes;
+            context.RemoveRange(externalSystem.ExternalSystemTenants);
+            await SetTenantsAsync(context, externalSystem, tenants);
+        });
+
+        internal Task<UpdateResult> DeleteExternalSystemAsync(int id) => Change(async context =>
+        {
+            var externalSystem = await context.ExternalSystems.Include(p => p.ExternalSystemTenants).FirstOrDefaultAsync(p => p.Id == id) ?? throw new Exception("External system no longer exists");
+            context.RemoveRange(externalSystem.ExternalSystemTenants);
+            context.ExternalSystems.Remove(externalSystem);
+        });
+
+        private static async Task SetTenantsAsync(SqlDbContext context, ExternalSystems externalSystem, List<string> tenants)
+        {
+            externalSystem.ExternalSystemTenants = await context.Tenants.Where(p => tenants.Contains(p.Name))
+                .Select(p => new ExternalSystemTenants { TenantId = p.Id }).ToListAsync();
+        }
+
+        /// <summary>
+        /// Runs a change on a new context and saves it; errors come back in the result, as in the
+        /// methods above.
+        /// </summary>
+        private async Task<UpdateResult> Change(Func<SqlDbContext, Task> change)
+        {
+            var res = new UpdateResult();
+            try
+            {
+                using (var context = factory.CreateDbContext())
+                {
+                    await change(context);
+                    await context.SaveChangesAsync();
+                    res.Succeeded = true;
+                }
+            }
+            catch (Exception ex)
+            {
+                res.Errors.Add(new UpdateError() { Description = ex.Message });
+            }
+            return res;
         }
     }
 }

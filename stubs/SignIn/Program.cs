@@ -1,5 +1,6 @@
 // Stand-in for the sign-in service (an OpenID Connect identity provider), not rebuilt: discovery, JWKS,
-// authorization code flow with a pick from users.json, token, userinfo and end session for the portal's OAUTH2 sign-in.
+// authorization code flow with a pick from users.json, token, userinfo and end session for the portal's OAUTH2 sign-in;
+// and for the directory import, a small Microsoft Graph: /v1.0/users (the users of users.json) and /v1.0/groups (groups.json).
 using System.Collections.Concurrent;
 using System.Net;
 using System.Security.Cryptography;
@@ -14,6 +15,8 @@ string clientId = client["ClientId"], clientSecret = client["ClientSecret"];
 string[] redirectUris = client.GetSection("RedirectUris").Get<string[]>();
 List<Dictionary<string, string>> users = JsonSerializer.Deserialize<List<Dictionary<string, string>>>(
     File.ReadAllText(Path.Combine(app.Environment.ContentRootPath, "users.json")));
+List<Dictionary<string, string>> groups = JsonSerializer.Deserialize<List<Dictionary<string, string>>>(
+    File.ReadAllText(Path.Combine(app.Environment.ContentRootPath, "groups.json")));
 
 using RSA rsa = RSA.Create(2048);
 string keyId = Guid.NewGuid().ToString("N");
@@ -133,6 +136,13 @@ app.MapMethods("/userinfo", ["GET", "POST"], (HttpRequest request) =>
     }
     return Results.Json(new Dictionary<string, string>(token.User) { ["sub"] = token.User["oid"] });
 });
+
+app.MapGet("/v1.0/users", () => Results.Json(new
+{
+    value = users.Select(u => new { id = u["oid"], userPrincipalName = u["preferred_username"], mail = u["email"], givenName = u["name"].Split(' ', 2)[0], surname = u["name"].Split(' ', 2).ElementAtOrDefault(1) }),
+}));
+
+app.MapGet("/v1.0/groups", () => Results.Json(new { value = groups }));
 
 app.MapGet("/logout", (HttpRequest request) =>
 {

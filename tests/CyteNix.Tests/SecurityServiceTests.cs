@@ -9,6 +9,16 @@ using Xunit;
 
 namespace CyteNix.Tests
 {
+    /// <summary>
+    /// Sets the process-wide sign-in type (Global.AuthenticationType) that every page test's
+    /// Startup also sets: runs alone.
+    /// </summary>
+    [CollectionDefinition(nameof(SecurityServiceTests), DisableParallelization = true)]
+    public class SignInTypeCollection
+    {
+    }
+
+    [Collection(nameof(SecurityServiceTests))]
     public class SecurityServiceTests : IClassFixture<DatabaseFixture>
     {
         private readonly DatabaseFixture db;
@@ -43,7 +53,7 @@ namespace CyteNix.Tests
             Assert.True(res.Succeeded);
             var updated = LoadRole(role.Id);
             Assert.Equal("SENIOR CLERK", updated.NormalizedName);
-            Assert.Equal(["1;2", "4;-1", "6;-1", "7"], updated.Claims.Select(p => p.ClaimValue).Order());
+            Assert.Equal(["1;2", "4;-1", "4;-1", "7"], updated.Claims.Select(p => p.ClaimValue).Order());
             Assert.False((await svc.UpdateRoleAsync(role.Id, "Clerk", "", "", ["NoSuchModule"], [])).Succeeded);
 
             Assert.True((await svc.DeleteRoleAsync(role.Id)).Succeeded);

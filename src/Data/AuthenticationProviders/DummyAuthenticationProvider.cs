@@ -4,7 +4,7 @@ using Microsoft.Kiota.Abstractions.Authentication;
 namespace CyteNix.Data.AuthenticationProviders
 {
     /// <summary>
-    /// Lets a GraphServiceClient be built where the sign-in gives no Graph token (Windows, SAML2):
+    /// Lets a GraphServiceClient be built where the sign-in gives no Graph token (Windows, SAML2, OAUTH2):
     /// requests go out without authorization.
     /// </summary>
     public class DummyAuthenticationProvider : IAuthenticationProvider

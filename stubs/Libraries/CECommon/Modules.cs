@@ -11,10 +11,10 @@ namespace CECommon
         Zoneselection = 2,
         DisplayOverview = 3,
         OverView = DisplayOverview,
-        Reporting = 4,
+        Reporting = 6,
         Reports = Reporting,
         ReportingCustom = 5,
-        Admin = 6,
+        Admin = 4, // the administration pages check module 4
         ADMIN = Admin,
         Administration = Admin,
         AuthAdmin = 7,
