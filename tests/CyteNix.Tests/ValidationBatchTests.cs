@@ -20,9 +20,19 @@ using Xunit;
 namespace CyteNix.Tests
 {
     /// <summary>
+    /// Runs apart from the other classes: loading projects fills process-wide collections that a parallel load
+    /// empties.
+    /// </summary>
+    [CollectionDefinition(nameof(ValidationBatchTests), DisableParallelization = true)]
+    public class ValidationBatchCollection
+    {
+    }
+
+    /// <summary>
     /// A project file with a validation profile (Number; Currency required, checked by a list rule), and a Ready
     /// batch of two documents with a page image and OCR words ("EUR"), made per test in a temp folder.
     /// </summary>
+    [Collection(nameof(ValidationBatchTests))]
     public class ValidationBatchTests : IClassFixture<DatabaseFixture>, IDisposable
     {
         private static readonly (ClaimGroups, string)[] AllRights = Enum.GetValues<ClaimGroups>().Distinct().Select(p => (p, "-1")).ToArray();
@@ -134,7 +144,7 @@ namespace CyteNix.Tests
             using var ctx = new PageTestContext(db);
             ctx.SignIn("vera", AllRights);
             var cut = await OpenBatch(ctx);
-            Assert.Contains("2 / 2", cut.Markup);
+            Assert.Equal("A-2", cut.Find("#Number").GetAttribute("value"));
 
             Enter(cut, "GBP");
             cut.WaitForAssertion(() => Assert.Contains("Unknown currency", cut.Find("#Currency").ParentElement.ParentElement.TextContent));
