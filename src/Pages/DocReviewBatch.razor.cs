@@ -22,7 +22,6 @@ using System.Runtime.CompilerServices;
 using Telerik.Reporting.Processing;
 using DocumentsContainer = CyteNix.Pages.Components.DocumentsContainer;
 using System.Security.Claims;
-using CyteNix.Pages.DocReview.Components.ZoneDocumentsContainer;
 
 namespace CyteNix.Pages;
 

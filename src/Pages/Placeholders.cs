@@ -25,15 +25,6 @@ namespace CyteNix.Pages.Components
     }
 }
 
-namespace CyteNix.Data.DocReview
-{
-    // Temporary: the document review view model, until the document review issue brings it in.
-    public abstract class DocReviewBatchViewModel : BaseBatchViewModel
-    {
-        public CECommon.Settings.SettingsProfile Settings { get; set; }
-    }
-}
-
 namespace CyteNix.Data.ZoneSelection.StructureViewModels
 {
     // Temporary: the zone selection document entry, until the zone selection issue brings it in.

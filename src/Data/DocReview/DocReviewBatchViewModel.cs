@@ -9,7 +9,6 @@ using CEActDocReview.Settings;
 using CEActZoneSelection;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Localization;
-using CyteNix.Config;
 using CyteNix.Data.DocReview.Dialogs;
 using CyteNix.Data.DocReview.FieldsViewModels;
 using CyteNix.Data.DocReview.ImageViewerViewModels;
@@ -18,7 +17,7 @@ using CyteNix.Data.Shared.PagesViewModels;
 using CyteNix.Data.Shared.StructureViewModels;
 using CyteNix.Pages;
 using CyteNix.Services;
-using CyteNix.ViewModels;
+using CyteNix.Resources.Pages;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -33,11 +32,8 @@ using CEStructures;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using CEActExtraction.Settings;
-using CECommon.Properties;
-using CEStructures.Settings;
 using System.Text.Json;
 using System.Threading;
-using CyteNix.Data.SignaturePage.StructureViewModels;
 
 namespace CyteNix.Data.DocReview
 {
@@ -802,8 +798,8 @@ namespace CyteNix.Data.DocReview
                 bool processDocumentValidated;
                 try
                 {
-                    processDocumentValidated = ScriptEventHelper.ProcessDocumentValidated(
-                        CurrentDocument.Document, Settings.Name);
+                    ScriptEventHelper.ProcessDocumentValidated(
+                        CurrentDocument.Document, Settings.Name); processDocumentValidated = true;
                 }
                 catch (Exception)
                 {

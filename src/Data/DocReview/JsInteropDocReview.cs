@@ -5,10 +5,8 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using CyteNix.Data.DocReview.Dialogs;
-using CyteNix.Data.Shared.Dialogs;
 using Serilog;
 using CyteNix.Data.DocReview.StructureViewModels;
-using CEActRouting.Enums;
 
 namespace CyteNix.Data.DocReview
 {

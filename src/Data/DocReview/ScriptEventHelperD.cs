@@ -1,5 +1,4 @@
 using CEImport;
-using CECommon.Extensions;
 using System;
 using Serilog;
 using CECommon.Structures;
@@ -14,7 +13,7 @@ namespace CyteNix.Data.DocReview
     /// Runs customer validation scripts for review events. A script class is looked up by name
     /// without regard to case; when no class matches, the event does nothing.
     /// </summary>
-    internal class ScriptEventHelperD : Shared.ScriptEventHelperBase
+    internal class ScriptEventHelperD : ScriptEventHelperBase
     {
         public event Action RefreshFields;
 

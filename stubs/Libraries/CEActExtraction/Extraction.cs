@@ -208,5 +208,8 @@ namespace CEActExtraction.Settings.ExtractionTypes.OtherTypes
         MSSql,
         MySql,
         Sqlite,
+        Oracle,
+        Microsoft = MSSql,
+        OleDb,
     }
 }

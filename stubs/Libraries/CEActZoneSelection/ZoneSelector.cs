@@ -9,6 +9,10 @@ namespace CEActZoneSelection
 {
     public class ZoneSelector
     {
+        public ZoneSelector(IProgress<CECommon.Structures.ProgressMessage> progress) : this(progress, 0, default)
+        {
+        }
+
         public ZoneSelector(IProgress<CECommon.Structures.ProgressMessage> progress, int index, CancellationToken ct)
         {
         }

@@ -21,6 +21,10 @@ namespace CEScriptObjects
         MySql,
         MsSql,
         Sqlite,
+        Oracle,
+        Microsoft = MsSql,
+        OLEDB,
+        File = Local,
     }
 
     /// <summary>

@@ -6,6 +6,7 @@ using CECommon.Interfaces;
 using CECommon.Structures;
 using CEScriptObjects;
 using CyteNix.Data.Validation.FieldsViewModels;
+using CEActExtraction.Settings.ExtractionTypes.OtherTypes;
 using System.IO;
 
 namespace CyteNix.Data.DocReview.FieldsViewModels

@@ -1,6 +1,7 @@
 using System.Linq;
 using CECommon.Structures;
 using CEActDocReview.Settings;
+using CECommon.Enums;
 using System.IO;
 using CyteNix.Data.Validation.FieldsViewModels;
 using CECommon.Interfaces;

@@ -1,5 +1,4 @@
 using BlazorPro.BlazorSize;
-using CECommon.Utilities;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Rendering;

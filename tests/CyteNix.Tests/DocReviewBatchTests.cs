@@ -1,0 +1,157 @@
+using System.Drawing;
+using System.Drawing.Imaging;
+using Bunit;
+using CECommon;
+using CECommon.Enums;
+using CECommon.Structures;
+using CEActExtraction.Settings;
+using CEImport;
+using CyteNix.Pages;
+using CyteNix.Services;
+using Microsoft.AspNetCore.Components;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace CyteNix.Tests
+{
+    /// <summary>
+    /// A project file with a document review profile (Invoice and Receipt assignable) and a classification profile
+    /// (Invoice: Number; Receipt: Number, Total), and a Ready batch of two invoices with a page image and OCR words
+    /// ("Total: 12.50", "Number R-7"); the first invoice is reviewed already.
+    /// </summary>
+    [Collection(nameof(ValidationBatchTests))]
+    public class DocReviewBatchTests : IClassFixture<DatabaseFixture>, IDisposable
+    {
+        private static readonly (ClaimGroups, string)[] AllRights = Enum.GetValues<ClaimGroups>().Distinct().Select(p => (p, "-1")).ToArray();
+        private readonly DatabaseFixture db;
+        private readonly string root = Path.Combine(Path.GetTempPath(), "cytenixdr" + Guid.NewGuid().ToString("N"));
+        private string objectPath;
+        private int processId;
+
+        public DocReviewBatchTests(DatabaseFixture db)
+        {
+            this.db = db;
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(root))
+            {
+                Directory.Delete(root, true);
+            }
+        }
+
+        private async Task<IRenderedComponent<DocReviewBatch>> OpenBatch(PageTestContext ctx, bool allReviewed)
+        {
+            Guid projectGuid = Guid.NewGuid(), profileId = Guid.NewGuid(), clsId = Guid.NewGuid(), invoiceId = Guid.NewGuid(), receiptId = Guid.NewGuid();
+            string projectDir = Directory.CreateDirectory(Path.Combine(root, "project", "Assemblies")).Parent.FullName;
+            File.Copy(typeof(CEScriptObjects.ScriptBase).Assembly.Location, Path.Combine(projectDir, "Assemblies", projectGuid + ".dll"));
+            File.WriteAllText(Path.Combine(projectDir, "Invoices.ocf_active"), $@"<Configuration Version=""1.0.0.0"">
+  <Profiles>
+    <DocReview Id=""{profileId}"" Name=""Review""><Field Name=""Classification.Invoice"" Assignable=""true"" /><Field Name=""Classification.Receipt"" Assignable=""true"" /></DocReview>
+    <Classification Id=""{clsId}"" Name=""Types"">
+      <DocumentType Id=""{invoiceId}"" Name=""Invoice""><Field Name=""Number"" /></DocumentType>
+      <DocumentType Id=""{receiptId}"" Name=""Receipt""><Field Name=""Number"" /><Field Name=""Total"" /></DocumentType>
+    </Classification>
+  </Profiles>
+</Configuration>");
+            Directory.CreateDirectory(Path.Combine(root, "pages"));
+            string page = Path.Combine(root, "pages", "p1.png"), ocr = Path.Combine(root, "pages", "p1.json");
+            using (var bitmap = new Bitmap(200, 100))
+            {
+                bitmap.Save(page, ImageFormat.Png);
+            }
+            var words = new OcrPage { Words = { new OcrWord { Text = "Total:", Left = 0.1, Top = 0.1, Width = 0.2, Height = 0.1 }, new OcrWord { Text = "12.50", Left = 0.4, Top = 0.1, Width = 0.2, Height = 0.1 },
+                new OcrWord { Text = "Number", Left = 0.1, Top = 0.3, Width = 0.2, Height = 0.1 }, new OcrWord { Text = "R-7", Left = 0.4, Top = 0.3, Width = 0.2, Height = 0.1 } } };
+            Crypto.SerializeOcrResults(ocr, new List<OcrResult> { new OcrResult { ResultType = RecogResultTypes.WordTotals, Pages = { words } } }, 0);
+
+            var project = new Projects { Name = "Invoices", Path = projectDir, ProjectGuid = projectGuid, IsActive = true };
+            objectPath = Path.Combine(Directory.CreateDirectory(Path.Combine(root, "batches", "b1")).FullName, "batch.json");
+            var process = new Process
+            {
+                Project = project,
+                Account = new Accounts { Name = "A", Project = project },
+                ProcessState = ProcessStates.Ready,
+                ActivityState = ActivityStates.Editable,
+                ActivityType = ActivityTypes.DocReview,
+                ExternalProcessObjectPath = objectPath,
+                ProcessSteps = { new ProcessStep { ActivityName = "Import", ActivityType = ActivityTypes.Import, User = "Service_1", Note = "imported", ObjectPath = objectPath, StartProcessTime = DateTime.Now, EndProcessTime = DateTime.Now } }
+            };
+            using (var context = db.Factory.CreateDbContext())
+            {
+                context.Add(process);
+                await context.SaveChangesAsync();
+            }
+            processId = process.Id;
+            WorkflowDocumentType Type(Guid id, string name, params string[] fields) => new WorkflowDocumentType
+            {
+                Id = id,
+                Name = name,
+                DisplayName = name,
+                DocumentTypeFields = fields.Select(p => new DocumentTypeField { Name = p, ExtractionField = new ExtractionField { Name = p } }).ToList(),
+            };
+            WorkflowDocument Document(string number, bool reviewed)
+            {
+                var medium = new Medium(page) { PageCount = 1, ValidationPages = { new ValidationPage { FileName = page } }, OcrResultsExportFile = ocr };
+                var doc = new WorkflowDocument("invoice.png", medium) { IsDocReviewConfirmed = reviewed, DocumentTypes = { Type(invoiceId, "Invoice", "Number") } };
+                var result = new ExtractionResult { ExtractionField = { Name = "Number" }, IsValidationModified = !reviewed };
+                result.Value = number;
+                doc.ExtractionResults.Results.Add(result);
+                return doc;
+            }
+            Crypto.SerializeDocProcess(objectPath, new BaseDocumentProcess
+            {
+                EntityProcess = new Process { Id = processId },
+                ConfigId = projectGuid,
+                ExternalActivitySettingsId = profileId,
+                SessionWorkingFolder = root,
+                ValidationWorkingFolder = Directory.CreateDirectory(Path.Combine(root, "work")).FullName,
+                ProcessedClassificationIds = { clsId },
+                AssignableDocumentTypes = { Type(invoiceId, "Invoice", "Number"), Type(receiptId, "Receipt", "Number", "Total") },
+                Attachments = { Document("A-1", true), Document("A-2", allReviewed) }
+            });
+
+            await ctx.Services.GetRequiredService<ProjectManager>().LoadProjectCollections();
+            var cut = ctx.Render<DocReviewBatch>(p => p.Add(x => x.ProcessId, processId.ToString()));
+            cut.WaitForAssertion(() => Assert.NotNull(cut.Find("#Number")), TimeSpan.FromSeconds(30));
+            cut.WaitForAssertion(() => Assert.NotEmpty(ctx.JSInterop.Invocations["initializeCanvas"]));
+            return cut;
+        }
+
+        private Process StoredProcess()
+        {
+            using var context = db.Factory.CreateDbContext();
+            return context.Processes.Include(p => p.ProcessSteps).Single(p => p.Id == processId);
+        }
+
+        [Fact]
+        public async Task OpeningShowsTheFirstDocumentToReviewAndRetypingItExtractsTheNewTypesFields()
+        {
+            using var ctx = new PageTestContext(db);
+            ctx.SignIn("rita", AllRights);
+            var cut = await OpenBatch(ctx, false);
+            Assert.Equal("A-2", cut.Find("#Number").GetAttribute("value"));
+            Assert.Empty(cut.FindAll("#Total"));
+
+            cut.FindAll(".k-treeview-leaf").Single(p => p.TextContent == "Receipt").Click();
+            cut.WaitForAssertion(() => Assert.Equal("12.50", cut.Find("#Total").GetAttribute("value")));
+            Assert.Equal("R-7", cut.Find("#Number").GetAttribute("value"));
+        }
+
+        [Fact]
+        public async Task TheCloseDialogAllowsCloseWhenTheBatchCanCloseAndClosingEndsTheStep()
+        {
+            using var ctx = new PageTestContext(db);
+            ctx.SignIn("otto", AllRights);
+            var cut = await OpenBatch(ctx, true);
+
+            cut.Find("#batchclose").Click();
+            Assert.False(cut.Find("#close").HasAttribute("disabled"));
+            cut.Find("#close").Change(new ChangeEventArgs { Value = "2" });
+            cut.Find(".windowfooter button.btnprimary").Click();
+            cut.WaitForAssertion(() => Assert.Equal(ActivityStates.Completed, StoredProcess().ActivityState), TimeSpan.FromSeconds(10));
+            Assert.Equal(ActivityStates.Completed, StoredProcess().ProcessSteps.OrderBy(p => p.Id).Last().State);
+        }
+    }
+}
