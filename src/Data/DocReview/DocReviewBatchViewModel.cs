@@ -799,7 +799,8 @@ namespace CyteNix.Data.DocReview
                 try
                 {
                     ScriptEventHelper.ProcessDocumentValidated(
-                        CurrentDocument.Document, Settings.Name); processDocumentValidated = true;
+                        CurrentDocument.Document, Settings.Name);
+                    processDocumentValidated = true;
                 }
                 catch (Exception)
                 {
