@@ -118,7 +118,7 @@ public class DocReviewBatchModel : CompBase<ZoneSelectionBatch>
                         // The view model reaches the page only through these delegates, so it can
                         // ask for a region refresh, focus a field or leave the page without
                         // holding a reference to the component.
-                        Action<ViewRegions> stateHasChanged = async (region) => await UpdateView(region);
+                        Action<ViewRegions> stateHasChanged = async (region) => await InvokeAsync(() => UpdateView(region));
                         Action navigateToBatchCollection = () => { NavigationManager?.NavigateTo($"/{this.Filter}", false, false); };
                         Action<FieldBaseViewModel> moveToField = (field) => { MoveToField(field); };
 
