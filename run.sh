@@ -22,7 +22,7 @@ pids=()
 cleanup() { for p in "${pids[@]}"; do kill "$p" 2>/dev/null || true; done; }
 trap cleanup EXIT INT TERM
 
-(cd stubs/SignIn && exec dotnet run --no-build) &
+(cd stubs/SignIn && exec dotnet bin/Debug/net10.0/SignIn.dll) &
 pids+=($!)
 
 # Apply the seed once the schema exists.
@@ -39,4 +39,4 @@ pids+=($!)
 pids+=($!)
 
 cd src
-dotnet run --no-build
+dotnet bin/Debug/net10.0/CyteNix.dll
