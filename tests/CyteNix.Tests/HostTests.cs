@@ -1,11 +1,14 @@
 using System.Security.Claims;
 using System.Text.Encodings.Web;
 using Microsoft.AspNetCore.Authentication;
+using Microsoft.AspNetCore.Authentication.OpenIdConnect;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
+using Microsoft.IdentityModel.Protocols;
+using Microsoft.IdentityModel.Protocols.OpenIdConnect;
 using Xunit;
 
 namespace CyteNix.Tests
@@ -30,6 +33,8 @@ namespace CyteNix.Tests
                 .UseSetting("ConnectionStrings:0:connectionString", db.ConnectionString)
                 .ConfigureTestServices(services => services
                     .PostConfigure<Microsoft.AspNetCore.Authentication.AuthenticationOptions>(o => o.DefaultAuthenticateScheme = "Test")
+                    // The sign-in server's discovery document, as the handler would fetch it.
+                    .PostConfigure<OpenIdConnectOptions>(OpenIdConnectDefaults.AuthenticationScheme, o => o.ConfigurationManager = new StaticConfigurationManager<OpenIdConnectConfiguration>(new OpenIdConnectConfiguration { AuthorizationEndpoint = "https://localhost:5101/authorize" }))
                     .AddAuthentication().AddScheme<AuthenticationSchemeOptions, TestUser>("Test", null)));
 
             var anonymous = await factory.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false }).GetAsync("/");
