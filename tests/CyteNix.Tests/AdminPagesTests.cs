@@ -139,8 +139,11 @@ namespace CyteNix.Tests
                 Assert.True(context.SecurityUsers.Single(p => p.Id == leo.Id).IsLocked);
             });
             var again = Open<AdminUsers>(ctx);
-            Assert.Contains(">uma<", again.Markup);
-            Assert.DoesNotContain(">leo<", again.Markup);
+            again.WaitForAssertion(() =>
+            {
+                Assert.Contains(">uma<", again.Markup);
+                Assert.DoesNotContain(">leo<", again.Markup);
+            });
         }
 
         [Fact]
