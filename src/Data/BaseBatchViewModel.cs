@@ -1,16 +1,8 @@
 using CECommon;
-using CECommon.Caching;
-using CECommon.Data.Propagation;
-using CECommon.Extensions;
-using CECommon.Globals;
-using CECommon.Helpers;
 using CECommon.Interfaces;
-using CECommon.ScriptEvents;
 using CECommon.Structures;
 using CEImport;
-using CEImport.Data.Propagation;
 using CEScriptObjects;
-using CEScriptObjects.Data;
 using CEStructures;
 using ICSharpCode.SharpZipLib.Zip;
 using Microsoft.EntityFrameworkCore;

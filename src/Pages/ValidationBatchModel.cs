@@ -80,14 +80,14 @@ namespace CyteNix.Pages
 
                 // SelectedTabIndex is used as an index with no range check, so it must point at an
                 // existing tab.
-                var field = ViewModel.FieldsViewModel.Tabs[ViewModel.FieldsViewModel.SelectedTabIndex];
-                if (field.TabWidth < 300)
+                var @field = ViewModel.FieldsViewModel.Tabs[ViewModel.FieldsViewModel.SelectedTabIndex];
+                if (@field.TabWidth < 300)
                 {
                     return "";
                 }
                 else
                 {
-                    return "flex: 0 0 " + field.TabWidth + "px";
+                    return "flex: 0 0 " + @field.TabWidth + "px";
                 }
             }
         }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using CECommon;
 using CyteNix.Data.Validation.ImageViewerViewModels;
-using CyteNix.Data.Validation.HtmlControls;
 
 namespace CyteNix.Data.Validation
 {

@@ -691,7 +691,7 @@ public class ValidationBatchViewModel : BaseBatchViewModel, IDisposable
         catch (Exception ex)
         {
             LogError(ex, "Error moving to the next document");
-            SendError("Message_Error_MoveToDocument", "Move_Next");
+            SendError("Message_Error_MoveToDocument", new[] { "Move_Next" });
         }
         LogDebug("End MoveToNextDocument");
         return true;
@@ -729,8 +729,8 @@ public class ValidationBatchViewModel : BaseBatchViewModel, IDisposable
                 // evaluated only when it is first created, and only the close flags are refreshed.
                 if (BatchCloseOptionsDialogVm == null)
                 {
-                    BatchCloseOptionsDialogVm = new BatchCloseOptionsDialogViewModel(canClose: canClose, canClosePartial: canClosePartial, isPartialVisible: isPartialVisible, lastProcessNote: LastProcessNote,
-                        isDeleteAvailable: HasGeneralClaim(ClaimTypesGeneral.Delete), isErrorAvailable: HasGeneralClaim(ClaimTypesGeneral.MoveToError), isRejectAvailable: HasGeneralClaim(ClaimTypesGeneral.Reject));
+                    BatchCloseOptionsDialogVm = new BatchCloseOptionsDialogViewModel(canClose: canClose, canClosePartial: canClosePartial, isPartialVisible: isPartialVisible, lastNote: LastProcessNote,
+                        isDeleteVisible: HasGeneralClaim(ClaimTypesGeneral.Delete), isMoveToVisible: HasGeneralClaim(ClaimTypesGeneral.MoveToError), isRejectVisible: HasGeneralClaim(ClaimTypesGeneral.Reject));
                 }
                 else
                 {
@@ -1443,7 +1443,7 @@ public class ValidationBatchViewModel : BaseBatchViewModel, IDisposable
                 }
                 else
                 {
-                    SendMessage("Message_SavingBatchWithDelete_Result", removedPagesCount.ToString());
+                    SendMessage("Message_SavingBatchWithDelete_Result", new[] { removedPagesCount.ToString() });
                 }
             }
             LogDebug("End BatchSaveAsync");

@@ -18,5 +18,7 @@ namespace CEActRouting.Settings
     public static class ProjectsCollection
     {
         public static List<Project> Projects { get; } = new();
+
+        public static Project GetItem(Guid id) => Projects.FirstOrDefault(p => p.Id == id);
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the maker's CEImport library (not served here): ImportInfo and ImportField, written from their callers in src/.
 using CECommon;
+using CECommon.Structures;
 
 namespace CEImport
 {

@@ -1,10 +1,10 @@
-// Stand-in for the maker's CEImport library (not served here): WorkflowDocument and Medium, written from their callers in src/.
-namespace CEImport
+// Stand-in for the maker's CEImport library (not served here): WorkflowDocument and Medium (namespace CECommon.Structures, as their callers use them), written from their callers in src/.
+namespace CECommon.Structures
 {
     /// <summary>
     /// A document of a batch and the files (media) it is made of.
     /// </summary>
-    public class WorkflowDocument
+    public partial class WorkflowDocument
     {
         public WorkflowDocument()
         {
@@ -24,7 +24,7 @@ namespace CEImport
     /// <summary>
     /// A file on disk.
     /// </summary>
-    public class Medium
+    public partial class Medium
     {
         public Medium()
         {

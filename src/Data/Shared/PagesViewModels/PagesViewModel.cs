@@ -8,10 +8,8 @@ using CyteNix.Data.DocReview;
 using CyteNix.Data.Shared.StructureViewModels;
 using CyteNix.Data.Validation;
 using CyteNix.Services;
-using CyteNix.Utils;
 using Serilog;
 using System.Collections.Concurrent;
-using static CyteNix.Data.Shared.StructureViewModels.TreeModels;
 
 namespace CyteNix.Data.Shared.PagesViewModels
 {

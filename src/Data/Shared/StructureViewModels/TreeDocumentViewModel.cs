@@ -6,7 +6,6 @@ using CECommon;
 using CECommon.Settings;
 using CECommon.Structures;
 using CEImport;
-using CEImport.Pdf;
 using CEScriptObjects;
 using CyteNix.Pages;
 using Serilog;

@@ -4,7 +4,6 @@ using CECommon.Structures;
 using CEActExtraction.Settings.ExtractionTypes;
 using CEActValidation.Settings;
 using CEActValidation.Settings.ValidationRules;
-using CyteNix.Shared.DocumentView;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

@@ -1,16 +1,13 @@
 using CEActExtraction.Settings.ExtractionTypes.OtherTypes;
 using CEActRouting.Settings;
-using CEActValidation.Helper;
+using CEActValidation;
 using CEActValidation.Settings;
 using CEActValidation.Settings.ValidationRules;
 using CECommon;
-using CECommon.Repositories.Batch;
 using CECommon.Structures;
 using MatBlazor;
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
-using CyteNix.Data.Base;
-using CyteNix.Data.Classification;
 using System.Threading;
 using System.Threading.Tasks;
 using Telerik.SvgIcons;
@@ -725,6 +722,8 @@ namespace CyteNix.Data.Validation.FieldsViewModels
         #endregion Methods
 
         #region Dispose
+        private bool disposedValue;
+
 
         /// <summary>
         /// Releases references and disposes each field once. Later calls return at once.

@@ -10,10 +10,8 @@ using CECommon.Enums;
 using CECommon.Interfaces;
 using CECommon.Structures;
 using CEImport;
-using IoC.Data;
 using CyteNix.Data.Validation.FieldsViewModels;
 using CyteNix.Services;
-using static CyteNix.Data.Validation.ValidationFormExtractionFieldViewModel;
 
 namespace CyteNix.Data.Validation.ImageViewerViewModels
 {

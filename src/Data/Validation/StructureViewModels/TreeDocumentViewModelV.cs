@@ -5,10 +5,8 @@ using CECommon.Interfaces;
 using CECommon.Settings;
 using CECommon.Structures;
 using CEImport;
-using CyteNix.Data.Shared.Dialogs;
 using CyteNix.Data.Shared.StructureViewModels;
 using CyteNix.Data.Validation.Dialogs;
-using static CyteNix.Data.Shared.Props;
 
 namespace CyteNix.Data.Validation.StructureViewModels
 {

@@ -8,7 +8,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using Telerik.Blazor.Components;
 
-using CEActRouting.ExtraClasses;
 
 namespace CyteNix.Pages.Validation.Components;
 

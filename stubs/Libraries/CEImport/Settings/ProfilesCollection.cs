@@ -11,7 +11,7 @@ namespace CEImport.Settings
     /// <summary>
     /// The profiles of every loaded project.
     /// </summary>
-    public static class ProfilesCollection
+    public static partial class ProfilesCollection
     {
         /// <summary>
         /// Null until the first project is loaded.
@@ -26,6 +26,7 @@ namespace CEImport.Settings
         {
             WorkflowProfiles ??= new List<Workflow>();
             ProjectSettingsXml.Load(WorkflowProfiles, configuration, "Profiles/Workflow", append, projectId);
+            LoadValidationProfiles(configuration, append, projectId);
         }
     }
 }
