@@ -11,6 +11,9 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.FileProviders;
 
+// Tests share the static sign-in type (Global.AuthenticationType) that Startup and SecurityService set.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace CyteNix.Tests
 {
     /// <summary>
@@ -44,6 +47,11 @@ namespace CyteNix.Tests
             Services.AddSingleton<NavigationManager>(sp => sp.GetRequiredService<BunitNavigationManager>());
             Services.AddSingleton<IJSRuntime>(JSInterop.JSRuntime);
             JSInterop.Mode = JSRuntimeMode.Loose;
+            // The pages' texts in English whatever the machine's culture, unless the test chose one.
+            if (System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName != "nl")
+            {
+                System.Globalization.CultureInfo.CurrentUICulture = new System.Globalization.CultureInfo("en");
+            }
         }
 
         public IConfiguration Configuration { get; }
