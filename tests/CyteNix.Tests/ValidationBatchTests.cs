@@ -119,7 +119,7 @@ namespace CyteNix.Tests
         {
             cut.Find("button.btnprimary[title='Button_Batch_Close_ToolTip']").Click();
             cut.Find("#" + option).Change(new ChangeEventArgs { Value = cut.Find("#" + option).GetAttribute("value") });
-            cut.FindAll("button").Single(p => p.TextContent == "Button_Execute").Click();
+            cut.FindAll("button").Single(p => p.TextContent == "Execute").Click();
         }
 
         private async Task<Process> StoredProcess()

@@ -9,6 +9,7 @@ using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Xml;
 using CECommon;
+using CEActExtraction.Settings;
 using CECommon.Interfaces;
 using CECommon.Structures;
 using CEImport;
@@ -29,19 +30,19 @@ namespace CEActValidation.Settings.ValidationRules
             string error = string.IsNullOrEmpty(alternative.Value) ? (AllowEmptyField ? null : "A value is required") : Check(alternative.Value);
             alternative.IsValidationRuleValid = error == null;
             alternative.ErrDescription = error ?? "";
-            return new ValidationRuleResult(error == null);
+            return new ValidationRuleResult { IsValidAll = error == null, ErrDescription = error ?? "" };
         }
 
         /// <summary>
-        /// Returns why the value (not empty) is invalid, or null when it is valid.
+        /// Returns why the value (not empty) is invalid, or null when it is valid; rules that only tell IsValid give their Message.
         /// </summary>
-        protected abstract string Check(string value);
+        protected virtual string Check(string value) => IsValid(value) ? null : Message;
 
         internal static ValidationRuleBase FromXml(XmlElement e)
         {
             ValidationRuleBase rule = e.GetAttribute("Type") switch
             {
-                "List" => new ValidationRuleList { ListTypeObject = new ValidationListType { Items = e.SelectNodes("Item").Cast<XmlElement>().Select(i => new ValidationListItem(i.GetAttribute("DisplayValue"), i.GetAttribute("Value"))).ToList() } },
+                "List" => new ValidationRuleList { ListTypeObject = new ValidationListType { Values = e.SelectNodes("Item").Cast<XmlElement>().Select(i => new ValidationListItem(i.GetAttribute("DisplayValue"), i.GetAttribute("Value"))).ToList() } },
                 "Date" => new ValidationRuleDate { Format = e.GetAttribute("Format") },
                 "Regex" => new ValidationRuleRegex { Pattern = e.GetAttribute("Pattern") },
                 "Simple" => new ValidationRuleSimple { MinLength = int.TryParse(e.GetAttribute("MinLength"), out int min) ? min : 0, MaxLength = int.TryParse(e.GetAttribute("MaxLength"), out int max) ? max : 0 },
@@ -49,37 +50,6 @@ namespace CEActValidation.Settings.ValidationRules
             };
             rule.AllowEmptyField = e.GetAttribute("AllowEmptyField") == "true";
             return rule;
-        }
-
-        private sealed record ValidationRuleResult(bool IsValidAll) : IValidationRuleResult;
-    }
-
-    /// <summary>
-    /// The value must be one of the list's values (case ignored).
-    /// </summary>
-    public partial class ValidationRuleList : ValidationRuleBase
-    {
-        public ValidationListType ListTypeObject { get; set; }
-
-        protected override string Check(string value)
-        {
-            ListTypeObject.GenerateValues(null, null, AllowEmptyField);
-            return ListTypeObject.ValuesList.Any(p => value.Equals(p.Value, StringComparison.OrdinalIgnoreCase)) ? null : $"'{value}' is not in the list";
-        }
-    }
-
-    public class ValidationListType
-    {
-        internal List<ValidationListItem> Items { get; set; } = new();
-
-        public List<ValidationListItem> ValuesList { get; private set; } = new();
-
-        /// <summary>
-        /// Fills ValuesList with the list's items, after an empty item when allowEmpty.
-        /// </summary>
-        public void GenerateValues(WorkflowDocument document, BaseDocumentProcess docProcess, bool allowEmpty)
-        {
-            ValuesList = (allowEmpty ? new List<ValidationListItem> { new("", "") } : new List<ValidationListItem>()).Concat(Items).ToList();
         }
     }
 
@@ -89,6 +59,8 @@ namespace CEActValidation.Settings.ValidationRules
     public partial class ValidationRuleDate : ValidationRuleBase
     {
         public string Format { get; set; }
+
+        protected override bool IsValid(string value) => Check(value) == null;
 
         protected override string Check(string value)
         {
@@ -103,6 +75,8 @@ namespace CEActValidation.Settings.ValidationRules
     public partial class ValidationRuleRegex : ValidationRuleBase
     {
         public string Pattern { get; set; }
+
+        protected override bool IsValid(string value) => Check(value) == null;
 
         protected override string Check(string value)
         {
@@ -119,21 +93,13 @@ namespace CEActValidation.Settings.ValidationRules
 
         public int MaxLength { get; set; }
 
+        protected override bool IsValid(string value) => Check(value) == null;
+
         protected override string Check(string value)
         {
             if (value.Length < MinLength)
                 return $"At least {MinLength} characters are required";
             return MaxLength > 0 && value.Length > MaxLength ? $"At most {MaxLength} characters are allowed" : null;
         }
-    }
-}
-
-namespace CEActValidation
-{
-    /// <summary>
-    /// What a combobox field shows; no caller sets or reads a value yet.
-    /// </summary>
-    public enum ComboboxContentTypes
-    {
     }
 }

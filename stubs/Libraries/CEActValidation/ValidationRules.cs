@@ -24,7 +24,7 @@ namespace CEActValidation.Settings.ValidationRules
     /// <summary>
     /// A rule checking each value on its own; a refused value gets the rule's Message.
     /// </summary>
-    public abstract class ValidationRuleBase
+    public abstract partial class ValidationRuleBase
     {
         public Guid Id { get; set; }
 
@@ -118,8 +118,6 @@ namespace CEActValidation.Settings.ValidationRules
         }
 
         public ValidationListType ListTypeObject { get; set; } = new();
-
-        public bool AllowEmptyField { get; set; }
 
         /// <summary>
         /// A value taken from the page is checked against the list at once.

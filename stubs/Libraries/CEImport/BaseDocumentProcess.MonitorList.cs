@@ -20,8 +20,6 @@ namespace CEImport
 
         public MailAccountUser CurrentMailAccountUser { get; set; }
 
-        public string ValidationWorkingFolder { get; set; }
-
         public string ZoneSelectionWorkingFolder { get; set; }
 
         public string InsertedFilesFolder { get; set; }
