@@ -6,6 +6,7 @@ namespace CyteNix.Data
     public enum FieldTypes
     {
         Batch,
-        Document
+        Document,
+        DocumentProcess
     }
 }

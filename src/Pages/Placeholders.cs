@@ -1,14 +1,3 @@
-using Telerik.Blazor.Components.Common;
-
-namespace CyteNix.Pages
-{
-    // Temporary: the zone-selection page is a localizer type of the layout's components; this
-    // empty type stands until the issue that brings that page in.
-    public class ZoneSelectionBatch : BaseComponent
-    {
-    }
-}
-
 namespace CyteNix.Pages.Components
 {
     // Temporary: the shared documents panel of the batch screens, until the overview issue brings it in.
@@ -31,17 +20,5 @@ namespace CyteNix.Data.DocReview
     public abstract class DocReviewBatchViewModel : BaseBatchViewModel
     {
         public CECommon.Settings.SettingsProfile Settings { get; set; }
-    }
-}
-
-namespace CyteNix.Data.ZoneSelection.StructureViewModels
-{
-    // Temporary: the zone selection document entry, until the zone selection issue brings it in.
-    public abstract class TreeDocumentViewModelZ : CyteNix.Data.Shared.StructureViewModels.TreeDocumentViewModel
-    {
-        protected TreeDocumentViewModelZ(CECommon.Structures.WorkflowDocument doc, BaseBatchViewModel parent, CEImport.BaseDocumentProcess docProcess, CECommon.Settings.SettingsProfile settings)
-            : base(doc, parent, docProcess, settings)
-        {
-        }
     }
 }

@@ -101,8 +101,8 @@ namespace CyteNix.Pages
                     ViewModel.NavigateToBatchCollection = navigateToBatchCollection;
                     // This maps the view model's (title, message) order onto SendMessage, where
                     // the title becomes the header.
-                    ViewModel.SendMessageAction = (title, message, parameters) => SendMessage(message, parameters: parameters, header: title);
-                    ViewModel.SendErrorAction = (title, message, parameters) => SendError(message, parameters: parameters, header: title);
+                    ViewModel.SendMessageAction = (title, message, parameters) => SendMessage(message, parameters: parameters, title: title);
+                    ViewModel.SendErrorAction = (title, message, parameters) => SendError(message, parameters: parameters, title: title);
                     ViewModel.Localize = Localize;
 
                     // Load the batchProcess

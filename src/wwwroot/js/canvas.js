@@ -5,7 +5,7 @@
 (function () {
     const state = { ref: null, canvas: null, image: null, zones: null, scale: 1, x: 0, y: 0, drag: null, onKey: null };
     const modes = { textSelection: 5, fixedSelection: 6 };
-    const colors = { green: '#00a000', r: '#e00000', g: '#39da8a' };
+    const colors = { green: '#00a000', r: '#e00000', g: '#39da8a', b: '#5a8dee', o: '#ff9f43', sr: '#ff9f43', srg: '#00a000' };
 
     function container() {
         return document.getElementById('canvascontainer');
@@ -73,7 +73,44 @@
         }
     }
 
+    // Zones the page lets move (no isZoneMoveLocked): the topmost zone under the point, in image pixels.
+    function zoneAt(p) {
+        const zones = state.zones && !state.zones.isZoneMoveLocked ? (state.zones.zones ?? []) : [];
+        return zones.slice().reverse().find(z => p.x >= z.x && p.x <= z.x + z.width && p.y >= z.y && p.y <= z.y + z.height);
+    }
+
+    // A click on a zone selects it (Ctrl adds it); dragging a selected zone moves it, or resizes it from its lower
+    // right corner.
+    function zoneDown(e, p) {
+        const zone = e.button === 0 ? zoneAt(p) : null;
+        if (!zone) {
+            return false;
+        }
+        if ((zone.color === 'green' || zone.color === 'srg') && !e.ctrlKey) {
+            const grip = 8 / state.scale;
+            state.drag = { zone: zone, resize: p.x > zone.x + zone.width - grip && p.y > zone.y + zone.height - grip, start: p, box: Object.assign({}, zone) };
+        } else {
+            state.ref?.invokeMethodAsync('UpdateSelectedZones', [zone.id], [], !e.ctrlKey);
+        }
+        return true;
+    }
+
+    function zoneMove(d, p) {
+        const dx = p.x - d.start.x, dy = p.y - d.start.y;
+        if (d.resize) {
+            d.zone.width = Math.max(1, d.box.width + dx);
+            d.zone.height = Math.max(1, d.box.height + dy);
+        } else {
+            d.zone.x = d.box.x + dx;
+            d.zone.y = d.box.y + dy;
+        }
+        d.moved = true;
+    }
+
     function mouseDown(e) {
+        if (zoneDown(e, toImage(e))) {
+            return;
+        }
         const select = (state.zones?.isModeSelection ?? true) && e.button === 0;
         state.drag = { select: select, start: toImage(e), end: toImage(e), px: e.clientX, py: e.clientY };
     }
@@ -83,7 +120,9 @@
         if (!d) {
             return;
         }
-        if (d.select) {
+        if (d.zone) {
+            zoneMove(d, toImage(e));
+        } else if (d.select) {
             d.end = toImage(e);
         } else {
             state.x += e.clientX - d.px;
@@ -97,7 +136,9 @@
     function mouseUp(e) {
         const d = state.drag;
         state.drag = null;
-        if (d && d.select && state.ref && state.image) {
+        if (d && d.zone && d.moved && state.ref) {
+            state.ref.invokeMethodAsync('UpdateZoneModified', d.zone.id, d.zone.x, d.zone.y, d.zone.width, d.zone.height);
+        } else if (d && d.select && state.ref && state.image) {
             d.end = toImage(e);
             // Shift draws a free box (no words); a click (no size) picks the word under the point.
             state.ref.invokeMethodAsync('HandleZoneSelection', d.start.x, d.start.y, d.end.x - d.start.x, d.end.y - d.start.y,
@@ -153,6 +194,12 @@
         state.canvas.addEventListener('mousemove', mouseMove);
         state.canvas.addEventListener('mouseup', mouseUp);
         state.canvas.addEventListener('wheel', wheel, { passive: false });
+        state.canvas.addEventListener('dblclick', (e) => {
+            const zone = zoneAt(toImage(e));
+            if (zone && state.ref) {
+                state.ref.invokeMethodAsync('ZoneDoubleClick', zone.id);
+            }
+        });
         window.addEventListener('resize', resize);
         resize();
         return 'ok';

@@ -38,3 +38,30 @@ window.scrollActiveDocIntoView = () => scrollFirstIntoView('.treeview-doc-active
 window.scrollToSelectedItem = () => scrollFirstIntoView('.treeview-doc-active, .selected-item');
 window.scrollActiveSearchResultIntoView = () => scrollFirstIntoView('.sr-selected');
 window.scrollActiveZoneIntoView = () => scrollFirstIntoView('.zonesview .k-state-selected, .zonesview .k-selected');
+
+// The zone selection page's comment bubble: placed at the top left of the page image, then shown.
+window.positionPageCommentBubble = () => {
+    const bubble = document.querySelector('.pagecommentbubble');
+    const box = document.getElementById('canvascontainer')?.getBoundingClientRect();
+    if (!bubble) {
+        return;
+    }
+    if (box) {
+        bubble.style.top = (box.top + 16) + 'px';
+        bubble.style.left = (box.left + 16) + 'px';
+    }
+    bubble.classList.add('positioned');
+    bubble.style.visibility = 'visible';
+};
+
+// Lets a dialog window (selector) be dragged by its header.
+window.makeDialogDraggable = (selector) => {
+    const dialog = document.querySelector(selector);
+    const header = dialog?.querySelector('.windowheader');
+    header?.addEventListener('mousedown', (down) => {
+        const start = { x: down.clientX - dialog.offsetLeft, y: down.clientY - dialog.offsetTop };
+        const move = (e) => Object.assign(dialog.style, { left: (e.clientX - start.x) + 'px', top: (e.clientY - start.y) + 'px' });
+        document.addEventListener('mousemove', move);
+        document.addEventListener('mouseup', () => document.removeEventListener('mousemove', move), { once: true });
+    });
+};

@@ -40,7 +40,7 @@ namespace CEActExtraction.Settings
     /// <summary>
     /// The value of an extraction field: the first alternative's, and its validation state.
     /// </summary>
-    public class ExtractionResult : IExtractionResult
+    public partial class ExtractionResult : IExtractionResult
     {
         public ExtractionField ExtractionField { get; set; } = new();
 

@@ -7,7 +7,7 @@ namespace CECommon.Interfaces
     /// <summary>
     /// One candidate value of an extraction result, with the OCR line it was read from.
     /// </summary>
-    public interface IAlternative
+    public partial interface IAlternative
     {
         string Value { get; set; }
         string DisplayValue { get; set; }
@@ -31,7 +31,7 @@ namespace CECommon.Interfaces
     /// <summary>
     /// The value found for one extraction field, its alternatives and its validation state.
     /// </summary>
-    public interface IExtractionResult
+    public partial interface IExtractionResult
     {
         ExtractionField ExtractionField { get; set; }
         List<IAlternative> Alternatives { get; set; }

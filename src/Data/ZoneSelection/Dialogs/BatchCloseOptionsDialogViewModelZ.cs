@@ -1,6 +1,4 @@
-using CEConvert;
 using CEImport;
-using CEScriptObjects.FrameWork;
 
 namespace CyteNix.Data.ZoneSelection.Dialogs
 {

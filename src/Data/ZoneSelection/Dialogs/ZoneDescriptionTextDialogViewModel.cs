@@ -3,8 +3,6 @@ using CEImport;
 using Microsoft.AspNetCore.Http.Extensions;
 using Microsoft.Extensions.Localization;
 using CyteNix.Data.Shared;
-using CyteNix.Data.Shared.Dialogs;
-using CyteNix.HtmlHelpers;
 using CyteNix.Pages;
 using Serilog;
 using System;

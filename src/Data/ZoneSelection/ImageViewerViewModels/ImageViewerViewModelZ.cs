@@ -1,4 +1,5 @@
 using CECommon;
+using CECommon.Enums;
 using CECommon.Interfaces;
 using CECommon.Structures;
 using CEImport;
@@ -27,7 +28,7 @@ using CyteNix.Data.ZoneSelection.StructureViewModels;
 
 namespace CyteNix.Data.ZoneSelection.ImageViewerViewModels
 {
-    public class ImageViewerViewModelZ : IDisposable
+    public partial class ImageViewerViewModelZ : IDisposable
     {
         public ZoomingModes ZoomingMode { get; set; } = ZoomingModes.PageWidth;
 
@@ -830,14 +831,14 @@ namespace CyteNix.Data.ZoneSelection.ImageViewerViewModels
                         IAlternative alt = zone.GetCurrentAlternative();
                         // Promoted search hits take the last refusal ground as their description.
                         alt.DescriptionValue = Parent.LastRefusalGround;
-                        // A hit becomes a new zone only when no zone already has the same
-                        // alternative, line or rectangle. Adding it fires the Add handler, which
+                        // A hit becomes a new zone only when no other zone (search hits aside)
+                        // already has the same alternative, line or rectangle. Adding it fires the Add handler, which
                         // moves it into the current field as confirmed.
-                        if (!Zones.Any(p => p.GetCurrentAlternative() == alt ||
+                        if (!Zones.Any(p => !p.GetSearchResultVisibility() && (p.GetCurrentAlternative() == alt ||
                             p.GetCurrentAlternative().Line == alt.Line ||
                         (p.GetCurrentAlternative().Line.Left == alt.Line.Left && p.GetCurrentAlternative().Line.Top == alt.Line.Top &&
                         p.GetCurrentAlternative().Line.Width == alt.Line.Width && p.GetCurrentAlternative().Line.Height == alt.Line.Height
-                    )))
+                    ))))
                         {
                             // Promoted zones are not recorded for undo. The undo list only holds
                             // the confidence changes made above.

@@ -54,7 +54,6 @@ namespace CyteNix.Data.ZoneSelection.ImageViewerViewModels
         internal ValidationPage GetActiveValidationPage() => ActivePage;
         private double ImgWidth { get; set; }
         private double ImgHeight { get; set; }
-        [JsonIgnore]
         public string Header
         {
             get
@@ -120,7 +119,6 @@ namespace CyteNix.Data.ZoneSelection.ImageViewerViewModels
         private bool SearchResultVisibility { get; set; }
         public bool GetSearchResultVisibility() => SearchResultVisibility;
 
-        [JsonIgnore]
         public virtual double X
         {
             get
@@ -140,7 +138,6 @@ namespace CyteNix.Data.ZoneSelection.ImageViewerViewModels
             }
         }
 
-        [JsonIgnore]
         public virtual double Y
         {
             get
@@ -159,7 +156,6 @@ namespace CyteNix.Data.ZoneSelection.ImageViewerViewModels
             }
         }
 
-        [JsonIgnore]
         public double Width
         {
             get
@@ -176,7 +172,6 @@ namespace CyteNix.Data.ZoneSelection.ImageViewerViewModels
             }
         }
 
-        [JsonIgnore]
         public double Height
         {
             get
@@ -211,7 +206,6 @@ namespace CyteNix.Data.ZoneSelection.ImageViewerViewModels
                 isSelected = value;
             }
         }
-        [JsonIgnore]
         public bool IsActive { get; set; }
 
         [JsonIgnore]

@@ -4,10 +4,7 @@ using CyteNix.Data.ZoneSelection.Dialogs;
 using CEActZoneSelection.Settings;
 using System;
 using System.Collections.Generic;
-using CEConvert;
 using System.IO;
-using CEExport;
-using CECommon.Classes;
 using Serilog;
 using CEImport;
 using CyteNix.Data.Shared.StructureViewModels;
@@ -16,11 +13,7 @@ using CECommon.Settings;
 using Microsoft.Extensions.Localization;
 using Microsoft.AspNetCore.Mvc.ViewFeatures;
 using Microsoft.IdentityModel.Tokens;
-using CEScriptObjects.FrameWork;
-using CEScriptObjects.Interface;
-using CyteNix.Data.ZoneSelection.Utils;
 using CECommon.Interfaces;
-using CEActValidation.Settings.FieldSettings;
 
 namespace CyteNix.Data.ZoneSelection.StructureViewModels
 {
@@ -28,10 +21,10 @@ namespace CyteNix.Data.ZoneSelection.StructureViewModels
     /// Tree node for one document in the zone selection batch. Captions and dialogs read and write
     /// the wrapped WorkflowDocument through the batch parent.
     /// </summary>
-    public class TreeDocumentViewModelZ : TreeDocumentViewModel
+    public partial class TreeDocumentViewModelZ : TreeDocumentViewModel
      {
         public TreeDocumentViewModelZ(WorkflowDocument doc, ZoneSelectionBatchViewModel parent,
-            BaseDocumentProcess docProcess) : base(doc, parent,docProcess)
+            BaseDocumentProcess docProcess) : base(doc, parent,docProcess, null)
         {
         }
 

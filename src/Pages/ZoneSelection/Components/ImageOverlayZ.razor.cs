@@ -1,8 +1,5 @@
-using ActValidation.Structures.Scan;
 using CECommon.Structures;
 using CEImport;
-using CEImport.Interfaces;
-using CEImport.Structures.Task;
 using CEScriptObjects;
 using MatBlazor;
 using Microsoft.AspNetCore.Authorization;
@@ -13,10 +10,6 @@ using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
 using CyteNix.Data.ZoneSelection.ImageViewerViewModels;
 using CyteNix.Pages.ZoneSelection.Components;
-using CyteNix.Security.Resources.ZoneSelection;
-using CyteNix.Shared.Menus;
-using CyteNix.Shared.Ui;
-using CyteNix.Shared.Ui.Dialogs;
 
 
 

@@ -1,9 +1,5 @@
-using ActValidation;
-using ActValidation.Structures.Scan;
 using CECommon.Structures;
 using CEImport;
-using CEImport.Interfaces;
-using CEImport.Structures.Task;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
@@ -14,9 +10,6 @@ using Microsoft.JSInterop;
 using CyteNix.Data.ZoneSelection.ImageViewerViewModels;
 using CyteNix.Data.ZoneSelection;
 using CyteNix.Pages.ZoneSelection.Components;
-using CyteNix.Security.Resources.ZoneSelection;
-using CyteNix.Shared.Blazor;
-using CyteNix.Shared.Blazor.Interfaces;
 using System.Runtime.CompilerServices;
 
 namespace CyteNix.Pages.ZoneSelection.Components

@@ -19,7 +19,7 @@ public class ZoneDescriptionTextDialog : ComponentBase
     public ZoneSelectionBatchViewModel ViewModel { get; set; }
 
     [Inject]
-    private IStringLocalizer<ZoneSelection.ZoneSelectionBatch> L { get; set; }
+    private IStringLocalizer<CyteNix.Pages.ZoneSelectionBatch> L { get; set; }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {

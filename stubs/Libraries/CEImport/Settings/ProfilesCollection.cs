@@ -27,6 +27,7 @@ namespace CEImport.Settings
             WorkflowProfiles ??= new List<Workflow>();
             ProjectSettingsXml.Load(WorkflowProfiles, configuration, "Profiles/Workflow", append, projectId);
             LoadValidationProfiles(configuration, append, projectId);
+            LoadZoneSelectionProfiles(configuration, append, projectId);
         }
     }
 }
