@@ -181,8 +181,9 @@ namespace CyteNix.Tests
             var cut = await OpenBatch(ctx);
             var vm = cut.Instance.ViewModel;
 
-            cut.Find("input.searchbox").Input("jansen");
-            cut.Find("[title='Start searching']").Click();
+            var actions = cut.FindComponent<CyteNix.Pages.ZoneSelection.Components.ActionsContainer>();
+            actions.Find("input.searchbox").Input("jansen");
+            actions.Find("[title='Start searching']").Click();
             cut.WaitForAssertion(() => Assert.Equal(3, vm.ContentSearchCount));
             var hit = cut.Instance.ImgVm.Zones.Single(p => p.GetSearchResultVisibility());
             await cut.InvokeAsync(() => Canvas(ctx).UpdateSelectedZones([hit.Id], [], true));
