@@ -28,6 +28,7 @@ namespace CEImport.Settings
             ProjectSettingsXml.Load(WorkflowProfiles, configuration, "Profiles/Workflow", append, projectId);
             LoadValidationProfiles(configuration, append, projectId);
             LoadDocReviewProfiles(configuration, projectId);
+            LoadZoneSelectionProfiles(configuration, append, projectId);
         }
     }
 }
