@@ -201,7 +201,7 @@ public class ZoneSelectionBatchViewModel : BaseBatchViewModel, IDisposable
             ImageViewerViewModel.PageIndex = 0;
             DocumentIndexViewer = Documents.IndexOf(value) + 1;
         }
-        StateHasChanged?.Invoke(ViewRegions.Documents);
+        StateHasChanged?.Invoke(ViewRegions.All);
         StateHasChanged?.Invoke(ViewRegions.ActiveDocIntoView);
         StateHasChanged?.Invoke(ViewRegions.Image);
     }
