@@ -1,5 +1,3 @@
-using System.Drawing;
-using System.Drawing.Imaging;
 using Bunit;
 using CECommon;
 using CECommon.Enums;
@@ -21,33 +19,17 @@ namespace CyteNix.Tests
     /// ("Total: 12.50", "Number R-7"); the first invoice is reviewed already.
     /// </summary>
     [Collection(nameof(ValidationBatchTests))]
-    public class DocReviewBatchTests : IClassFixture<DatabaseFixture>, IDisposable
+    public class DocReviewBatchTests : BatchPageTests
     {
-        private static readonly (ClaimGroups, string)[] AllRights = Enum.GetValues<ClaimGroups>().Distinct().Select(p => (p, "-1")).ToArray();
-        private readonly DatabaseFixture db;
-        private readonly string root = Path.Combine(Path.GetTempPath(), "cytenixdr" + Guid.NewGuid().ToString("N"));
-        private string objectPath;
-        private int processId;
-
         public DocReviewBatchTests(DatabaseFixture db)
+            : base(db)
         {
-            this.db = db;
-        }
-
-        public void Dispose()
-        {
-            if (Directory.Exists(root))
-            {
-                Directory.Delete(root, true);
-            }
         }
 
         private async Task<IRenderedComponent<DocReviewBatch>> OpenBatch(PageTestContext ctx, bool allReviewed)
         {
-            Guid projectGuid = Guid.NewGuid(), profileId = Guid.NewGuid(), clsId = Guid.NewGuid(), invoiceId = Guid.NewGuid(), receiptId = Guid.NewGuid();
-            string projectDir = Directory.CreateDirectory(Path.Combine(root, "project", "Assemblies")).Parent.FullName;
-            File.Copy(typeof(CEScriptObjects.ScriptBase).Assembly.Location, Path.Combine(projectDir, "Assemblies", projectGuid + ".dll"));
-            File.WriteAllText(Path.Combine(projectDir, "Invoices.ocf_active"), $@"<Configuration Version=""1.0.0.0"">
+            Guid profileId = Guid.NewGuid(), clsId = Guid.NewGuid(), invoiceId = Guid.NewGuid(), receiptId = Guid.NewGuid();
+            var projectGuid = await CreateBatch("Invoices", $@"<Configuration Version=""1.0.0.0"">
   <Profiles>
     <DocReview Id=""{profileId}"" Name=""Review""><Field Name=""Classification.Invoice"" Assignable=""true"" /><Field Name=""Classification.Receipt"" Assignable=""true"" /></DocReview>
     <Classification Id=""{clsId}"" Name=""Types"">
@@ -55,35 +37,12 @@ namespace CyteNix.Tests
       <DocumentType Id=""{receiptId}"" Name=""Receipt""><Field Name=""Number"" /><Field Name=""Total"" /></DocumentType>
     </Classification>
   </Profiles>
-</Configuration>");
-            Directory.CreateDirectory(Path.Combine(root, "pages"));
-            string page = Path.Combine(root, "pages", "p1.png"), ocr = Path.Combine(root, "pages", "p1.json");
-            using (var bitmap = new Bitmap(200, 100))
-            {
-                bitmap.Save(page, ImageFormat.Png);
-            }
+</Configuration>", ActivityTypes.DocReview);
+            string page = PageImage("p1"), ocr = Path.Combine(root, "pages", "p1.json");
             var words = new OcrPage { Words = { new OcrWord { Text = "Total:", Left = 0.1, Top = 0.1, Width = 0.2, Height = 0.1 }, new OcrWord { Text = "12.50", Left = 0.4, Top = 0.1, Width = 0.2, Height = 0.1 },
                 new OcrWord { Text = "Number", Left = 0.1, Top = 0.3, Width = 0.2, Height = 0.1 }, new OcrWord { Text = "R-7", Left = 0.4, Top = 0.3, Width = 0.2, Height = 0.1 } } };
             Crypto.SerializeOcrResults(ocr, new List<OcrResult> { new OcrResult { ResultType = RecogResultTypes.WordTotals, Pages = { words } } }, 0);
 
-            var project = new Projects { Name = "Invoices", Path = projectDir, ProjectGuid = projectGuid, IsActive = true };
-            objectPath = Path.Combine(Directory.CreateDirectory(Path.Combine(root, "batches", "b1")).FullName, "batch.json");
-            var process = new Process
-            {
-                Project = project,
-                Account = new Accounts { Name = "A", Project = project },
-                ProcessState = ProcessStates.Ready,
-                ActivityState = ActivityStates.Editable,
-                ActivityType = ActivityTypes.DocReview,
-                ExternalProcessObjectPath = objectPath,
-                ProcessSteps = { new ProcessStep { ActivityName = "Import", ActivityType = ActivityTypes.Import, User = "Service_1", Note = "imported", ObjectPath = objectPath, StartProcessTime = DateTime.Now, EndProcessTime = DateTime.Now } }
-            };
-            using (var context = db.Factory.CreateDbContext())
-            {
-                context.Add(process);
-                await context.SaveChangesAsync();
-            }
-            processId = process.Id;
             WorkflowDocumentType Type(Guid id, string name, params string[] fields) => new WorkflowDocumentType
             {
                 Id = id,
@@ -117,12 +76,6 @@ namespace CyteNix.Tests
             cut.WaitForAssertion(() => Assert.NotNull(cut.Find("#Number")), TimeSpan.FromSeconds(30));
             cut.WaitForAssertion(() => Assert.NotEmpty(ctx.JSInterop.Invocations["initializeCanvas"]));
             return cut;
-        }
-
-        private Process StoredProcess()
-        {
-            using var context = db.Factory.CreateDbContext();
-            return context.Processes.Include(p => p.ProcessSteps).Single(p => p.Id == processId);
         }
 
         [Fact]

@@ -1,5 +1,3 @@
-using System.Drawing;
-using System.Drawing.Imaging;
 using Bunit;
 using CECommon;
 using CECommon.Enums;
@@ -33,63 +31,24 @@ namespace CyteNix.Tests
     /// batch of two documents with a page image and OCR words ("EUR"), made per test in a temp folder.
     /// </summary>
     [Collection(nameof(ValidationBatchTests))]
-    public class ValidationBatchTests : IClassFixture<DatabaseFixture>, IDisposable
+    public class ValidationBatchTests : BatchPageTests
     {
-        private static readonly (ClaimGroups, string)[] AllRights = Enum.GetValues<ClaimGroups>().Distinct().Select(p => (p, "-1")).ToArray();
-        private readonly DatabaseFixture db;
-        private readonly string root = Path.Combine(Path.GetTempPath(), "cytenixval" + Guid.NewGuid().ToString("N"));
-        private string objectPath;
-        private int processId;
-
         public ValidationBatchTests(DatabaseFixture db)
+            : base(db)
         {
-            this.db = db;
-        }
-
-        public void Dispose()
-        {
-            if (Directory.Exists(root))
-            {
-                Directory.Delete(root, true);
-            }
         }
 
         private async Task<IRenderedComponent<ValidationBatch>> OpenBatch(PageTestContext ctx)
         {
-            Guid projectGuid = Guid.NewGuid(), profileId = Guid.NewGuid(), ruleId = Guid.NewGuid();
-            string projectDir = Directory.CreateDirectory(Path.Combine(root, "project", "Assemblies")).Parent.FullName;
-            File.Copy(typeof(CEScriptObjects.ScriptBase).Assembly.Location, Path.Combine(projectDir, "Assemblies", projectGuid + ".dll"));
-            File.WriteAllText(Path.Combine(projectDir, "Invoices.ocf_active"), $@"<Configuration Version=""1.0.0.0"">
+            Guid profileId = Guid.NewGuid(), ruleId = Guid.NewGuid();
+            var projectGuid = await CreateBatch("Invoices", $@"<Configuration Version=""1.0.0.0"">
   <ValidationRules><ValidationRule Id=""{ruleId}"" Name=""Currencies"" Type=""List"" Values=""EUR;USD"" Message=""Unknown currency"" /></ValidationRules>
   <Profiles><Validation Id=""{profileId}"" Name=""InvoiceCheck""><Field Name=""Number"" /><Field Name=""Currency"" Required=""true"" Rule=""{ruleId}"" /></Validation></Profiles>
-</Configuration>");
-            Directory.CreateDirectory(Path.Combine(root, "pages"));
-            string page = Path.Combine(root, "pages", "p1.png"), ocr = Path.Combine(root, "pages", "p1.json");
-            using (var bitmap = new Bitmap(200, 100))
-            {
-                bitmap.Save(page, ImageFormat.Png);
-            }
+</Configuration>", ActivityTypes.Validation);
+            string page = PageImage("p1"), ocr = Path.Combine(root, "pages", "p1.json");
             var words = new OcrPage { Words = { new OcrWord { Text = "EUR", Left = 0.1, Top = 0.1, Width = 0.2, Height = 0.1 } } };
             Crypto.SerializeOcrResults(ocr, new List<OcrResult> { new OcrResult { ResultType = RecogResultTypes.WordTotals, Pages = { words } } }, 0);
 
-            var project = new Projects { Name = "Invoices", Path = projectDir, ProjectGuid = projectGuid, IsActive = true };
-            objectPath = Path.Combine(Directory.CreateDirectory(Path.Combine(root, "batches", "b1")).FullName, "batch.json");
-            var process = new Process
-            {
-                Project = project,
-                Account = new Accounts { Name = "A", Project = project },
-                ProcessState = ProcessStates.Ready,
-                ActivityState = ActivityStates.Editable,
-                ActivityType = ActivityTypes.Validation,
-                ExternalProcessObjectPath = objectPath,
-                ProcessSteps = { new ProcessStep { ActivityName = "Import", ActivityType = ActivityTypes.Import, User = "Service_1", Note = "imported", ObjectPath = objectPath, StartProcessTime = DateTime.Now, EndProcessTime = DateTime.Now } }
-            };
-            using (var context = db.Factory.CreateDbContext())
-            {
-                context.Add(process);
-                await context.SaveChangesAsync();
-            }
-            processId = process.Id;
             WorkflowDocument Document(string number, string currency)
             {
                 var medium = new Medium(page) { PageCount = 1, ValidationPages = { new ValidationPage { FileName = page } }, OcrResultsExportFile = ocr };
@@ -130,12 +89,6 @@ namespace CyteNix.Tests
             cut.Find("button.btnprimary[title='Button_Batch_Close_ToolTip']").Click();
             cut.Find("#" + option).Change(new ChangeEventArgs { Value = cut.Find("#" + option).GetAttribute("value") });
             cut.FindAll("button").Single(p => p.TextContent == "Execute").Click();
-        }
-
-        private Process StoredProcess()
-        {
-            using var context = db.Factory.CreateDbContext();
-            return context.Processes.Include(p => p.ProcessSteps).Single(p => p.Id == processId);
         }
 
         [Fact]

@@ -1,5 +1,3 @@
-using System.Drawing;
-using System.Drawing.Imaging;
 using System.Text.Json;
 using Bunit;
 using CECommon;
@@ -24,35 +22,19 @@ namespace CyteNix.Tests
     /// batch of two documents, made per test in a temp folder: the first has two pages, the second one, and every page
     /// holds the word "Jansen" (200 x 100 pixel images; OCR words as fractions of the page).
     /// </summary>
-    public class ZoneSelectionBatchTests : IClassFixture<DatabaseFixture>, IDisposable
+    public class ZoneSelectionBatchTests : BatchPageTests
     {
-        private static readonly (ClaimGroups, string)[] AllRights = Enum.GetValues<ClaimGroups>().Distinct().Select(p => (p, "-1")).ToArray();
-        private readonly DatabaseFixture db;
-        private readonly string root = Path.Combine(Path.GetTempPath(), "cytenixzs" + Guid.NewGuid().ToString("N"));
-        private string objectPath;
-        private int processId;
-
         public ZoneSelectionBatchTests(DatabaseFixture db)
+            : base(db)
         {
-            this.db = db;
-        }
-
-        public void Dispose()
-        {
-            if (Directory.Exists(root))
-            {
-                Directory.Delete(root, true);
-            }
         }
 
         private async Task<IRenderedComponent<ZoneSelectionBatch>> OpenBatch(PageTestContext ctx)
         {
-            Guid projectGuid = Guid.NewGuid(), profileId = Guid.NewGuid();
-            string projectDir = Directory.CreateDirectory(Path.Combine(root, "project", "Assemblies")).Parent.FullName;
-            File.Copy(typeof(CEScriptObjects.ScriptBase).Assembly.Location, Path.Combine(projectDir, "Assemblies", projectGuid + ".dll"));
-            File.WriteAllText(Path.Combine(projectDir, "Anonymize.ocf_active"), $@"<Configuration Version=""1.0.0.0"">
+            Guid profileId = Guid.NewGuid();
+            var projectGuid = await CreateBatch("Anonymize", $@"<Configuration Version=""1.0.0.0"">
   <Profiles><ZoneSelection Id=""{profileId}"" Name=""Anonymize""><Field Name=""Zones"" /><Field Name=""WL_Names"" /></ZoneSelection></Profiles>
-</Configuration>");
+</Configuration>", ActivityTypes.ZoneSelection);
             string pages = Directory.CreateDirectory(Path.Combine(root, "pages")).FullName;
             Medium Medium(string name, params (string Text, double Left, bool Confirmed)[] pageWords)
             {
@@ -60,11 +42,7 @@ namespace CyteNix.Tests
                 var ocr = new OcrResult { ResultType = RecogResultTypes.Generic };
                 for (int i = 0; i < pageWords.Length; i++)
                 {
-                    string image = Path.Combine(pages, $"{name}_{i}.png");
-                    using (var bitmap = new Bitmap(200, 100))
-                    {
-                        bitmap.Save(image, ImageFormat.Png);
-                    }
+                    string image = PageImage($"{name}_{i}");
                     medium.ValidationPages.Add(new ValidationPage { Index = i, FileName = image, IsZoneSelectionConfirmed = pageWords[i].Confirmed });
                     ocr.Pages.Add(new OcrPage { PageIndex = i, Words = { new OcrWord { Text = "Mr", Left = 0.05, Top = 0.1, Width = 0.03, Height = 0.1, PageIndex = i },
                         new OcrWord { Text = pageWords[i].Text, Left = pageWords[i].Left, Top = 0.1, Width = 0.2, Height = 0.1, PageIndex = i } } });
@@ -80,24 +58,6 @@ namespace CyteNix.Tests
                 return doc;
             }
 
-            var project = new Projects { Name = "Anonymize", Path = projectDir, ProjectGuid = projectGuid, IsActive = true };
-            objectPath = Path.Combine(Directory.CreateDirectory(Path.Combine(root, "batches", "b1")).FullName, "batch.json");
-            var process = new Process
-            {
-                Project = project,
-                Account = new Accounts { Name = "A", Project = project },
-                ProcessState = ProcessStates.Ready,
-                ActivityState = ActivityStates.Editable,
-                ActivityType = ActivityTypes.ZoneSelection,
-                ExternalProcessObjectPath = objectPath,
-                ProcessSteps = { new ProcessStep { ActivityName = "Import", ActivityType = ActivityTypes.Import, User = "Service_1", Note = "imported", ObjectPath = objectPath, StartProcessTime = DateTime.Now, EndProcessTime = DateTime.Now } }
-            };
-            using (var context = db.Factory.CreateDbContext())
-            {
-                context.Add(process);
-                await context.SaveChangesAsync();
-            }
-            processId = process.Id;
             Crypto.SerializeDocProcess(objectPath, new BaseDocumentProcess
             {
                 EntityProcess = new Process { Id = processId },
@@ -148,8 +108,7 @@ namespace CyteNix.Tests
             cut.Find("#close").Change(new ChangeEventArgs { Value = "2" });
             cut.FindAll("button").Single(p => p.TextContent == "Execute").Click();
             cut.WaitForAssertion(() => Assert.Null(cut.Instance.ViewModel.DocProcess), TimeSpan.FromSeconds(10));
-            using var context = db.Factory.CreateDbContext();
-            var stored = await context.Processes.Include(p => p.ProcessSteps).SingleAsync(p => p.Id == processId);
+            var stored = StoredProcess();
             Assert.Equal(ActivityStates.Completed, stored.ActivityState);
             Assert.Equal(ActivityStates.Completed, stored.ProcessSteps.OrderBy(p => p.Id).Last().State);
             var saved = Crypto.DeserializeDocProcess<BaseDocumentProcess>(objectPath);
