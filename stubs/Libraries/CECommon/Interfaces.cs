@@ -22,7 +22,6 @@ namespace CECommon.Interfaces
         bool? IsValidationRuleValid { get; set; }
         bool IsValidationModified { get; set; }
         bool IsValidationConfirmed { get; set; }
-        bool IsValidationFieldRequired { get; set; }
         bool IsValidationAlwaysValid { get; set; }
         bool IsValidationZoneInvalid { get; set; }
         bool IsValidationValid { get; }

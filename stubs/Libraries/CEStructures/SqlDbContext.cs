@@ -20,7 +20,6 @@ namespace CEStructures
         public DbSet<UserSetting> UserSettings { get; set; }
         public DbSet<Projects> Projects { get; set; }
         public DbSet<Accounts> Accounts { get; set; }
-        public DbSet<Profiles> Profiles { get; set; }
         public DbSet<Workflows> Workflows { get; set; }
         public DbSet<Services> Services { get; set; }
         public DbSet<Tenants> Tenants { get; set; }

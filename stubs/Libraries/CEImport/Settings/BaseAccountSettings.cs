@@ -16,8 +16,6 @@ namespace CEImport.Settings
     {
         public Guid Id { get; set; }
 
-        public string Name { get; set; }
-
         public List<ApiImportField> ApiImportFields { get; set; } = new();
 
         /// <summary>
@@ -27,7 +25,6 @@ namespace CEImport.Settings
         {
             XmlElement element = (XmlElement)node;
             Id = Guid.Parse(element.GetAttribute("Id"));
-            Name = element.GetAttribute("Name");
             ApiImportFields = element.SelectNodes("ApiImportField").Cast<XmlElement>()
                 .Select(ApiImportField.FromXml)
                 .ToList();
@@ -50,7 +47,5 @@ namespace CEImport.Settings
     public static class LicenseSettings
     {
         public static List<LicensedServer> Servers { get; set; } = new();
-
-        public static IEnumerable<string> StoredServerList => Servers.Select(p => p.Name).Distinct();
     }
 }
