@@ -100,7 +100,6 @@ namespace Telerik.Blazor.Components
 
     public class ChartSeriesTooltipTemplateContext
     {
-        public object DataItem { get; set; }
         public object Category { get; set; }
         public double Value { get; set; }
     }

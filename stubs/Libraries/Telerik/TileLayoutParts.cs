@@ -64,7 +64,6 @@ namespace Telerik.Blazor.Components
 
     public class TileLayoutItemState
     {
-        public int Order { get; set; }
         public int ColSpan { get; set; }
         public int RowSpan { get; set; }
     }

@@ -12,6 +12,5 @@ namespace Telerik.Blazor.Components
 
     public class TreeViewItemDoubleClickEventArgs : EventArgs
     {
-        public object Item { get; set; }
     }
 }
