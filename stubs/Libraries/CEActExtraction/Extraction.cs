@@ -141,8 +141,6 @@ namespace CEActExtraction.Settings.ExtractionTypes
 
     public abstract class BaseDatabase
     {
-        public Guid Id { get; set; }
-
         public string Name { get; set; }
 
         public string ConnectionString { get; set; }
@@ -165,7 +163,6 @@ namespace CEActExtraction.Settings.ExtractionTypes
             BaseDatabase db = xml.GetAttribute("Type") == "Relational"
                 ? new RelationalDatabase { DbType = Enum.Parse<RelationalDbTypes>(xml.GetAttribute("DbType")), Table = xml.GetAttribute("Table"), Prefix = xml.GetAttribute("Prefix") }
                 : new LocalDatabase { Delimiter = xml.HasAttribute("Delimiter") ? xml.GetAttribute("Delimiter") : ";" };
-            db.Id = id;
             db.Name = entry.Name;
             db.ConnectionString = xml.GetAttribute("ConnectionString");
             db.RecordIdColumn = xml.GetAttribute("RecordIdColumn");

@@ -234,10 +234,6 @@ namespace CEActValidation.Settings.ValidationRules
     /// </summary>
     public class FieldFormatter
     {
-        public Guid Id { get; set; }
-
-        public string Name { get; set; }
-
         public string Type { get; set; }
 
         public bool Execute(WorkflowDocument doc, IExtractionResult result, int alternativeIndex, IProgress<ProgressMessage> progress, CancellationToken ct, SrcApplications source)
@@ -262,7 +258,7 @@ namespace CEActValidation.Settings.ValidationRules
         public static FieldFormatter Get(Guid id)
         {
             var entry = FieldFormattersCollection.FieldFormatters.FirstOrDefault(p => p.Id == id);
-            return entry == null ? null : new FieldFormatter { Id = id, Name = entry.Name, Type = entry.Xml.GetAttribute("Type") };
+            return entry == null ? null : new FieldFormatter { Type = entry.Xml.GetAttribute("Type") };
         }
     }
 }
