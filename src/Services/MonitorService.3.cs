@@ -1,7 +1,9 @@
 using CECommon;
+using CECommon.Interfaces;
 using CECommon.Structures;
 using CEImport;
 using CEImport.Exceptions;
+using CEImport.Settings;
 using CEStructures;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.JSInterop;

@@ -1,6 +1,8 @@
 using CECommon;
 using CECommon.Structures;
 using CEImport;
+using CEImport.Settings;
+using CEScriptObjects;
 using CEStructures;
 using Microsoft.EntityFrameworkCore;
 using System.Data;

@@ -2,6 +2,7 @@ using BlazorPro.BlazorSize;
 using CECommon;
 using CECommon.Structures;
 using CEImport.Exceptions;
+using CEScriptObjects;
 using CEStructures;
 using Microsoft.AspNetCore.Antiforgery;
 using Microsoft.AspNetCore.Components.Authorization;

@@ -2,6 +2,7 @@ using CECommon;
 using CECommon.Exceptions;
 using CECommon.Structures;
 using CEStructures;
+using ICSharpCode.SharpZipLib.Zip;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Update.Internal;
 using Microsoft.JSInterop;

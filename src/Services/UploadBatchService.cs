@@ -1,6 +1,7 @@
 using CECommon;
 using CECommon.Structures;
 using CEImport.Exceptions;
+using CEScriptObjects;
 using CEStructures;
 using Microsoft.EntityFrameworkCore;
 using System.Diagnostics;
