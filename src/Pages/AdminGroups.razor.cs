@@ -51,11 +51,11 @@ namespace CyteNix.Pages
 
             LogDebug("AdminGroups OnAfterRenderAsync");
 
+            if (Global.AuthenticationType == AuthenticationTypes.None)
+                throw new Exception("Groups are not available in this authentication type");
+
             try
             {
-                if (Global.AuthenticationType == AuthenticationTypes.None)
-                    throw new Exception("Groups are not available in this authentication type");
-
                 SpinnerService.Show(GetTranslation("Message_Spinner_Groups_Loading"));
 
                 // resolve scoped service into a local variable

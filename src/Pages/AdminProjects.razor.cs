@@ -190,14 +190,14 @@ namespace CyteNix.Pages
 
                 bool success = true;
 
-                // Only an active project that failed to load sets success to false; inactive
-                // projects are not loaded and do not count as failures.
+                // Every inactive project sets success to false, because isLoaded is false for it,
+                // so the error message is sent whenever any listed project is inactive.
                 foreach (CECommon.Structures.Projects p in temp)
                 {
                     bool isLoaded = p.IsActive && LoadedProjectsCollection.LoadedProjects.FirstOrDefault(q => q.ProjectGuid == p.ProjectGuid).IsLoaded;
                     string stateNote = isLoaded ? "OK" : p.IsActive ? LoadedProjectsCollection.LoadedProjects.FirstOrDefault(q => q.ProjectGuid == p.ProjectGuid).LoadedNote : "";
 
-                    if (p.IsActive && !isLoaded)
+                    if (!isLoaded)
                         success = false;
 
                     Projects.Add(new ProjectViewModel()

@@ -131,7 +131,7 @@ public class AdminRolesModel : CompBase<AdminRoles>
                 await svcProjects.GetAllProjectsAsync(true);
                 Profiles = svcProjects.Profiles;
                 Workflows = svcProjects.Workflows;
-                AllModules = [.. modules.Distinct()];
+                AllModules = modules;
                 AllOther = otherActions;
                 AllProfiles = [.. svcProjects.Profiles.Select(p => p.Name)];
                 AllWorkflows = [.. svcProjects.Workflows.Select(p => p.Name)];
