@@ -29,14 +29,14 @@ namespace CyteNix.Tests
             page.Find(".outer .below button").Click();
             page.Find("#chkeditmode").Change(true);
             page.FindAll("button").Single(b => b.TextContent == "Add new tile").Click();
-            Assert.Equal("placeholder", Charts()[3]);
+            page.WaitForAssertion(() => Assert.Equal("placeholder", Charts()[3]));
 
             // The edit dialog draws the new tile as a bar chart by rule; then the first tile is removed.
             page.FindAll(".k-tilelayout-item")[3].QuerySelectorAll(".iconbutton")[1].Click();
             page.Find(".k-dialog-wrapper select").Change(((int)Data.Dashboard.ChartTypes.BarByRule).ToString());
-            Assert.Equal("k-chart-series k-chart-line", Charts()[3]);
+            page.WaitForAssertion(() => Assert.Equal("k-chart-series k-chart-line", Charts()[3]));
             page.FindAll(".k-tilelayout-item")[0].QuerySelectorAll(".iconbutton")[0].Click();
-            Assert.Equal(["k-chart-series k-chart-line", "k-chart-series k-chart-donut", "k-chart-series k-chart-line"], Charts());
+            page.WaitForAssertion(() => Assert.Equal(["k-chart-series k-chart-line", "k-chart-series k-chart-donut", "k-chart-series k-chart-line"], Charts()));
         }
     }
 }

@@ -126,10 +126,13 @@ namespace CyteNix.Tests
 
             await cut.InvokeAsync(() => cut.Instance.ImgVm.RunContext("WHITELIST_WL_Names"));
             var docs = cut.Instance.ViewModel.Documents.Select(p => p.Document).ToList();
-            cut.WaitForAssertion(() => Assert.Equal([0, 1], Field(docs[0], "WL_Names").Select(p => p.Line.PageIndex).Order()));
-            Assert.Empty(Field(docs[0], "Zones"));
-            var memo = Field(docs[1], "WL_Names").Single();
-            Assert.Equal(("Jansen", 0.3), (memo.Value, memo.Line.Left));
+            cut.WaitForAssertion(() =>
+            {
+                Assert.Equal([0, 1], Field(docs[0], "WL_Names").Select(p => p.Line.PageIndex).Order());
+                Assert.Empty(Field(docs[0], "Zones"));
+                var memo = Field(docs[1], "WL_Names").Single();
+                Assert.Equal(("Jansen", 0.3), (memo.Value, memo.Line.Left));
+            });
         }
 
         [Fact]
