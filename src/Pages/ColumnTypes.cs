@@ -31,7 +31,6 @@ namespace CyteNix.Pages
     public enum ExternalProcessInfoColumn
     {
         ProcessId = 0,
-        ActivityName = 1,
         ProcessTag1 = 2,
         ProcessTag2 = 3,
         ProcessTag3 = 4,

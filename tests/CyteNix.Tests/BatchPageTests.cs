@@ -3,7 +3,10 @@ using System.Drawing.Imaging;
 using CECommon;
 using CECommon.Enums;
 using CECommon.Structures;
+using CEImport;
+using CyteNix.Services;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace CyteNix.Tests
@@ -63,6 +66,20 @@ namespace CyteNix.Tests
             }
             processId = process.Id;
             return projectGuid;
+        }
+
+        /// <summary>
+        /// Gives the batch's object file its process, project, profile and session folder, writes it, and loads the
+        /// projects as the program does at start.
+        /// </summary>
+        protected async Task WriteBatch(PageTestContext ctx, Guid projectGuid, Guid profileId, BaseDocumentProcess docProcess)
+        {
+            docProcess.EntityProcess = new Process { Id = processId };
+            docProcess.ConfigId = projectGuid;
+            docProcess.ExternalActivitySettingsId = profileId;
+            docProcess.SessionWorkingFolder = root;
+            Crypto.SerializeDocProcess(objectPath, docProcess);
+            await ctx.Services.GetRequiredService<ProjectManager>().LoadProjectCollections();
         }
 
         protected string PageImage(string name)

@@ -59,19 +59,13 @@ namespace CyteNix.Tests
                 doc.ExtractionResults.Results.Add(result);
                 return doc;
             }
-            Crypto.SerializeDocProcess(objectPath, new BaseDocumentProcess
+            await WriteBatch(ctx, projectGuid, profileId, new BaseDocumentProcess
             {
-                EntityProcess = new Process { Id = processId },
-                ConfigId = projectGuid,
-                ExternalActivitySettingsId = profileId,
-                SessionWorkingFolder = root,
                 ValidationWorkingFolder = Directory.CreateDirectory(Path.Combine(root, "work")).FullName,
                 ProcessedClassificationIds = { clsId },
                 AssignableDocumentTypes = { Type(invoiceId, "Invoice", "Number"), Type(receiptId, "Receipt", "Number", "Total") },
                 Attachments = { Document("A-1", true), Document("A-2", allReviewed) }
             });
-
-            await ctx.Services.GetRequiredService<ProjectManager>().LoadProjectCollections();
             var cut = ctx.Render<DocReviewBatch>(p => p.Add(x => x.ProcessId, processId.ToString()));
             cut.WaitForAssertion(() => Assert.NotNull(cut.Find("#Number")), TimeSpan.FromSeconds(30));
             cut.WaitForAssertion(() => Assert.NotEmpty(ctx.JSInterop.Invocations["initializeCanvas"]));

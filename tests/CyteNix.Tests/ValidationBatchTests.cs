@@ -61,17 +61,11 @@ namespace CyteNix.Tests
                 }
                 return doc;
             }
-            Crypto.SerializeDocProcess(objectPath, new BaseDocumentProcess
+            await WriteBatch(ctx, projectGuid, profileId, new BaseDocumentProcess
             {
-                EntityProcess = new Process { Id = processId },
-                ConfigId = projectGuid,
-                ExternalActivitySettingsId = profileId,
-                SessionWorkingFolder = root,
                 ValidationWorkingFolder = Directory.CreateDirectory(Path.Combine(root, "work")).FullName,
                 Attachments = { Document("A-1", "EUR"), Document("A-2", "") }
             });
-
-            await ctx.Services.GetRequiredService<ProjectManager>().LoadProjectCollections();
             var cut = ctx.Render<ValidationBatch>(p => p.Add(x => x.ProcessId, processId.ToString()));
             cut.WaitForAssertion(() => Assert.Equal("", cut.Find("#Currency").GetAttribute("value")), TimeSpan.FromSeconds(30));
             cut.WaitForAssertion(() => Assert.NotEmpty(ctx.JSInterop.Invocations["initializeCanvas"]));

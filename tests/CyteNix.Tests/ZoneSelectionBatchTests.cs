@@ -58,16 +58,10 @@ namespace CyteNix.Tests
                 return doc;
             }
 
-            Crypto.SerializeDocProcess(objectPath, new BaseDocumentProcess
+            await WriteBatch(ctx, projectGuid, profileId, new BaseDocumentProcess
             {
-                EntityProcess = new Process { Id = processId },
-                ConfigId = projectGuid,
-                ExternalActivitySettingsId = profileId,
-                SessionWorkingFolder = root,
                 Attachments = { Document("letter", Medium("letter", ("Jansen", 0.1, false), ("Jansen", 0.5, true))), Document("memo", Medium("memo", ("Jansen", 0.3, true))) }
             });
-
-            await ctx.Services.GetRequiredService<ProjectManager>().LoadProjectCollections();
             var cut = ctx.Render<ZoneSelectionBatch>(p => p.Add(x => x.ProcessId, processId.ToString()));
             cut.WaitForAssertion(() => Assert.Contains("1 / 2", cut.Markup), TimeSpan.FromSeconds(10));
             cut.WaitForAssertion(() => Assert.NotEmpty(ctx.JSInterop.Invocations["initializeCanvas"]));
