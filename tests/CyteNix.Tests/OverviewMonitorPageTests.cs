@@ -47,6 +47,7 @@ namespace CyteNix.Tests
                 ProfileId = 1,
                 Priority = 5,
                 ProcessTag1 = tag,
+                LastActiveUser = "anna",
                 ExternalProcessObjectPath = objectPath,
                 StartProcessTime = DateTime.Now,
                 LastUpdateTime = DateTime.Now,
@@ -92,18 +93,20 @@ namespace CyteNix.Tests
             var page = ctx.Render<CyteNix.Pages.Index>();
             page.WaitForAssertion(() => Assert.Contains("ov-error", page.Markup));
             Assert.Contains("ov-inuse", page.Markup);
-            // The state column's select filter: only the batch in error stays.
+            // The Gebruiker column shows the batch's last active user.
+            Assert.Contains(page.FindAll("div.grid-cell-ellipsis"), d => d.TextContent == "anna");
+            // The state column's select filter: "Processing" keeps the ready batch and drops the one in error.
             void Click(string selector, string text = null) =>
                 page.WaitForAssertion(() => page.FindAll(selector).Single(e => text == null || e.TextContent.Trim() == text).Click());
             Click("th:nth-child(10) button.k-grid-filter"); // the state column (DefaultColumns:Overview)
             page.WaitForAssertion(() =>
             {
                 var select = page.Find(".k-filter-menu select");
-                select.Change(select.QuerySelectorAll("option").Single(o => o.TextContent == "Error").GetAttribute("value"));
+                select.Change(select.QuerySelectorAll("option").Single(o => o.TextContent == "Processing").GetAttribute("value"));
             });
             Click(".k-filter-menu button", "Filter");
-            page.WaitForAssertion(() => Assert.DoesNotContain("ov-ready", page.Markup));
-            Assert.Contains("ov-error", page.Markup);
+            page.WaitForAssertion(() => Assert.DoesNotContain("ov-error", page.Markup));
+            Assert.Contains("ov-ready", page.Markup);
             Click("th:nth-child(10) button.k-grid-filter");
             Click(".k-filter-menu button", "Clear");
             // Only the ready batch has a process button; it opens the validation screen.

@@ -38,7 +38,10 @@ namespace CECommon.Structures
         public bool IsExternalProcess { get; set; }
         public bool IsExternalActivityFinished { get; set; }
         public string User { get; set; }
-        public string UserCreation { get; set; }
+        /// <summary>
+        /// The grids' Gebruiker column: the same user as User, which the callers set.
+        /// </summary>
+        public string UserCreation { get => User; set => User = value; }
         public string ExternalProcessNote { get; set; }
         public int DocumentCount { get; set; }
         public int DocumentCountError { get; set; }
