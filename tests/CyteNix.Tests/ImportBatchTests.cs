@@ -52,7 +52,6 @@ namespace CyteNix.Tests
             // The only project, account and workflow are chosen at once, and the workflow's field shows.
             var reference = page.WaitForElement("input.k-input-inner");
             page.Find("input.fieldtextbox").Input("Batch one");
-            page.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("first", "a.pdf"), InputFileContent.CreateFromText("second", "b.pdf"));
 
             page.Find("button.btnprimary").Click();
             page.WaitForAssertion(() => Assert.Equal("The batch contains invalid fields.", toasts.Toasts.First().Message));
@@ -60,10 +59,15 @@ namespace CyteNix.Tests
 
             reference.Change("R-17");
             page.Find("button.btnprimary").Click();
-            page.WaitForAssertion(() => Assert.Equal("Upload complete", ctx.Services.GetRequiredService<ModalService>().Title));
+            page.WaitForAssertion(() => Assert.Equal("Add at least one file.", toasts.Toasts.First().Message));
+            page.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("first", "a.pdf"), InputFileContent.CreateFromText("second", "b.pdf"));
+            page.Find("button.btnprimary").Click();
+            var modal = ctx.Services.GetRequiredService<ModalService>();
+            page.WaitForAssertion(() => Assert.Equal("Upload complete", modal.Title));
             using (var context = db.Factory.CreateDbContext())
             {
                 var process = context.Processes.Include(p => p.Workflow).Single();
+                Assert.Equal($"Batch number {process.Id} has been uploaded.", modal.Message);
                 Assert.Equal((ActivityStates.Waiting, ProcessStates.StartProcess, "Flow", "Batch one"), (process.ActivityState, process.ProcessState, process.Workflow.Name, process.ProcessTagDescription));
                 var files = Directory.GetFiles(Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(process.ExternalProcessObjectPath)), "0"));
                 Assert.Equal(["first", "second"], files.Order().Select(File.ReadAllText));

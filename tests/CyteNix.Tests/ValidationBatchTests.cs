@@ -119,7 +119,8 @@ namespace CyteNix.Tests
             var saved = Crypto.DeserializeDocProcess<BaseDocumentProcess>(objectPath);
             Assert.Equal("EUR", saved.Attachments[1].ExtractionResults.Results[1].Value);
             Assert.True(File.Exists(objectPath + ".bck"));
-            Assert.Equal(ActivityStates.Completed, StoredProcess().ProcessSteps.OrderBy(p => p.Id).Last().State);
+            var step = StoredProcess().ProcessSteps.OrderBy(p => p.Id).Last();
+            Assert.Equal((ActivityStates.Completed, 2, 0), (step.State, step.DocCountEnd, step.DocCountErrEnd));
         }
 
         [Fact]

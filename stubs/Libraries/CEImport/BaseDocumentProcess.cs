@@ -69,9 +69,10 @@ namespace CEImport
         public string ApiImportFolder { get; set; }
 
         /// <summary>
-        /// The batch's documents.
+        /// The batch's documents: those the batch screens work on (Attachments), or, while there are none, the
+        /// imported ones (Info.Children).
         /// </summary>
-        public IEnumerable<WorkflowDocument> AllExportDocumentsAll => Info?.Children ?? Enumerable.Empty<WorkflowDocument>();
+        public IEnumerable<WorkflowDocument> AllExportDocumentsAll => Attachments.Count > 0 ? Attachments : Info?.Children ?? Enumerable.Empty<WorkflowDocument>();
 
         /// <summary>
         /// The documents that hold no file to export.
