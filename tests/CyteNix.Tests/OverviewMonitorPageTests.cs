@@ -102,6 +102,7 @@ namespace CyteNix.Tests
             page.WaitForAssertion(() =>
             {
                 var select = page.Find(".k-filter-menu select");
+                Assert.Equal("Select...", select.QuerySelector("option").TextContent);
                 select.Change(select.QuerySelectorAll("option").Single(o => o.TextContent == "Processing").GetAttribute("value"));
             });
             Click(".k-filter-menu button", "Filter");
@@ -167,6 +168,7 @@ namespace CyteNix.Tests
             ctx.Services.GetRequiredService<NavigationManager>().NavigateTo("/monitorlog?service=h1_1");
             var page = ctx.Render<MonitorLog>();
             page.WaitForAssertion(() => Assert.Contains("first line", page.Find("pre").TextContent), TimeSpan.FromSeconds(5));
+            Assert.Equal(("Monitor log", "Select a service"), (page.Find(".title").TextContent, page.Find("select option").TextContent));
             File.AppendAllText(log, "appended line\n");
             page.WaitForAssertion(() => Assert.Contains("appended line", page.Find("pre").TextContent), TimeSpan.FromSeconds(5));
             cts.Cancel();

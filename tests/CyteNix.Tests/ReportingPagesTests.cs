@@ -1,6 +1,7 @@
 using System.IO.Compression;
 using System.Text;
 using System.Text.RegularExpressions;
+using AngleSharp.Dom;
 using Bunit;
 using CECommon;
 using CECommon.Structures;
@@ -72,42 +73,41 @@ namespace CyteNix.Tests
         }
 
         [Fact]
-        public void CustomReportRendersItsQueryWithTheFormsParametersAndReportsAMissingReport()
+        public void ShippedCustomReportRendersItsQueryOverTheChosenDatesAndReportsAMissingReport()
         {
             AddProcess("Scan", "a", DateTime.Now);
             AddProcess("Archive", "b", DateTime.Now.AddYears(-1));
+            // The report shipped in src/wwwroot/Reports, in a folder of its own so that it can be removed.
             var folder = Directory.CreateTempSubdirectory().FullName;
-            using (var zip = ZipFile.Open(Path.Combine(folder, "per_workflow.trdp"), ZipArchiveMode.Create))
-            using (var writer = new StreamWriter(zip.CreateEntry("report.json").Open()))
-            {
-                writer.Write("""
-                    {"Name": "Processes per workflow", "ReportParameters": [{"Name": "PeriodYear", "Type": "Integer"}, {"Name": "PeriodMonth", "Type": "Integer"}],
-                     "Query": "SELECT w.\"Name\" AS workflow, count(*) AS processes FROM \"StatsProcesses\" p JOIN \"Workflows\" w ON w.\"Id\" = p.\"WorkflowId\" WHERE extract(year FROM p.\"StartProcessTime\") = @PeriodYear AND extract(month FROM p.\"StartProcessTime\") = @PeriodMonth GROUP BY w.\"Name\""}
-                    """);
-            }
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "../../../../../src/wwwroot/Reports/finished_processes.trdp"), Path.Combine(folder, "finished_processes.trdp"));
             using var ctx = new PageTestContext(db, new() { ["ReportSrcFolder"] = folder });
             ctx.SignIn("nina", AllRights);
             var page = ctx.Render<ReportingCustom>();
+            IElement Download() => page.FindAll("button").First(b => b.TextContent == "Download PDF");
 
-            Assert.Equal("Processes per workflow", page.Find("select option[selected]").TextContent);
-            var year = page.FindAll(".dynamic-report-field input")[0];
-            Assert.Equal(DateTime.Now.Year.ToString(), year.GetAttribute("value"));
-            year.Change(DateTime.Now.Year - 1);
-            page.FindAll("button").First(b => b.TextContent == "Download PDF").Click();
+            Assert.Equal("Finished processes per account and workflow", page.Find("select option[selected]").TextContent);
+            // Both dates are required: without them the report can't be run.
+            Assert.True(Download().HasAttribute("disabled"));
+            Assert.Equal(2, page.FindAll(".dynamic-report-validation").Count);
+            var day = DateTime.Now.AddYears(-1).ToString("yyyy-MM-dd");
+            page.FindAll(".dynamic-report-field input")[0].Change(day);
+            page.FindAll(".dynamic-report-field input")[1].Change(day);
+            Download().Click();
             page.WaitForAssertion(() => Assert.Single(ctx.JSInterop.Invocations["downloadFileFromStream"]), Wait);
             var download = ctx.JSInterop.Invocations["downloadFileFromStream"][0];
-            Assert.StartsWith("per_workflow_", (string)download.Arguments[0]);
+            Assert.StartsWith("finished_processes_", (string)download.Arguments[0]);
             // The page's text is in its first (deflated) stream, as "(Archive) Tj".
             var pdf = Encoding.Latin1.GetString(((MemoryStream)((DotNetStreamReference)download.Arguments[1]).Stream).ToArray());
             var stream = Regex.Match(pdf, "stream\n(.*?)endstream", RegexOptions.Singleline).Groups[1].Value;
             var text = new StreamReader(new ZLibStream(new MemoryStream(Encoding.Latin1.GetBytes(stream)), CompressionMode.Decompress), Encoding.Latin1).ReadToEnd();
+            Assert.Contains("(Invoices) Tj", text);
             Assert.Contains("(Archive) Tj", text);
             Assert.Contains("(1) Tj", text);
             Assert.DoesNotContain("Scan", text);
 
-            File.Delete(Path.Combine(folder, "per_workflow.trdp"));
-            page.FindAll("button").First(b => b.TextContent == "Download PDF").Click();
-            page.WaitForAssertion(() => Assert.Contains("Report 'per_workflow' was not found.", ctx.Services.GetRequiredService<IMatToaster>().Toasts.Select(t => t.Message)), Wait);
+            File.Delete(Path.Combine(folder, "finished_processes.trdp"));
+            Download().Click();
+            page.WaitForAssertion(() => Assert.Contains("Report 'finished_processes' was not found.", ctx.Services.GetRequiredService<IMatToaster>().Toasts.Select(t => t.Message)), Wait);
         }
     }
 }

@@ -80,7 +80,7 @@ namespace CyteNix.Tests
 
         private static void CloseWith(IRenderedComponent<ValidationBatch> cut, string option)
         {
-            cut.Find("button.btnprimary[title='Button_Batch_Close_ToolTip']").Click();
+            cut.Find("button.btnprimary[title='Close batch']").Click();
             cut.Find("#" + option).Change(new ChangeEventArgs { Value = cut.Find("#" + option).GetAttribute("value") });
             cut.FindAll("button").Single(p => p.TextContent == "Execute").Click();
         }
@@ -92,6 +92,7 @@ namespace CyteNix.Tests
             ctx.SignIn("vera", AllRights);
             var cut = await OpenBatch(ctx);
             Assert.Equal("A-2", cut.Find("#Number").GetAttribute("value"));
+            Assert.DoesNotContain("Button_", cut.Find(".batchheader").InnerHtml);
 
             Enter(cut, "GBP");
             cut.WaitForAssertion(() => Assert.Contains("Unknown currency", cut.Find("#Currency").ParentElement.ParentElement.TextContent));
