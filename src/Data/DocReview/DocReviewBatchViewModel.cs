@@ -1116,7 +1116,7 @@ namespace CyteNix.Data.DocReview
                         // one medium.
                         foreach (var wfDoc in DocProcess.CurrentExportDocumentsAll)
                         {
-                            if (wfDoc.Media[0].FileName.EndsWith(".tmp"))
+                            if (wfDoc.Media.Any() && wfDoc.Media[0].FileName.EndsWith(".tmp"))
                             {
                                 var strFileName = wfDoc.Media[0].FileName.Replace(".tmp", "");
                                 File.Move(wfDoc.Media[0].FileName, strFileName);
@@ -1129,7 +1129,10 @@ namespace CyteNix.Data.DocReview
                             DocProcess.ValidationUsers.Add(ClaimsGroup.UserDisplayName);
                         }
 
-                        await BatchSaveAsync(useTask).ConfigureAwait(false);
+                        if (!await BatchSaveAsync(useTask).ConfigureAwait(false))
+                        {
+                            throw new Exception("Batch save did not complete");
+                        }
                     }
 
                     // Swap order matters: BatchSaveAsync wrote to "<path>.temp". The current file
@@ -1159,7 +1162,7 @@ namespace CyteNix.Data.DocReview
                     LogDebug("End SaveBatchState");
 
                     bool doDispose = true;
-                    if (this.IsAutoLoadNextBatch && ScopeFactory != null)
+                    if (this.IsAutoLoadNextBatch && ScopeFactory != null && !isDisposing)
                     {
                         using (var ssc = ScopeFactory.CreateScope())
                         {
@@ -1431,6 +1434,7 @@ namespace CyteNix.Data.DocReview
         /// </summary>
         internal async Task<bool> BatchSaveAsync(bool useTask)
         {
+            bool ownsOperation = false;
             try
             {
                 if (this.DocProcess != null)
@@ -1440,6 +1444,7 @@ namespace CyteNix.Data.DocReview
                         return false;
                     }
                     IsOperationRunning = true;
+                    ownsOperation = true;
 
                     LogInformation("Start BatchSaveAsync");
                     GenerateMissingAlternatives();
@@ -1476,7 +1481,10 @@ namespace CyteNix.Data.DocReview
             }
             finally
             {
-                IsOperationRunning = false;
+                if (ownsOperation)
+                {
+                    IsOperationRunning = false;
+                }
             }
 
             return true;
@@ -1505,8 +1513,9 @@ namespace CyteNix.Data.DocReview
             // After serialising, the viewer's OCR results are reloaded from the export file when
             // they are empty. A ".tmp" beside the export means an unfinished OCR save, and the
             // method stops rather than read stale data.
-            if (ImageViewerViewModel.CurrentMedium.OcrResults == null ||
-                !ImageViewerViewModel.CurrentMedium.OcrResults.Any())
+            if (ImageViewerViewModel.CurrentMedium != null &&
+                (ImageViewerViewModel.CurrentMedium.OcrResults == null ||
+                !ImageViewerViewModel.CurrentMedium.OcrResults.Any()))
             {
                 if (!string.IsNullOrWhiteSpace(ImageViewerViewModel.CurrentMedium.OcrResultsExportFile))
                 {
@@ -1551,6 +1560,7 @@ namespace CyteNix.Data.DocReview
 
         #region IDisposable
         bool isDisposed;
+        bool isDisposing;
 
         /// <summary>
         /// Main Dispose method
@@ -1575,6 +1585,7 @@ namespace CyteNix.Data.DocReview
 
             if (disposing)
             {
+                isDisposing = true;
                 try
                 {
                     this.DocumentSearchText = "";
