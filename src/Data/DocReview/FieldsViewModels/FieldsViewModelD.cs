@@ -99,10 +99,10 @@ namespace CyteNix.Data.DocReview.FieldsViewModels
                 foreach (var field in docTypeFields)
                 {
                     var fieldVal = field.ValidationField as ValidationField;
-                    // This match is case-sensitive and uses First, so a document field with no
-                    // exactly named extraction result throws here, before AddFields runs its own
+                    // This match is case-sensitive, so a document field with no exactly named
+                    // extraction result gets null here, before AddFields runs its own
                     // case-insensitive match.
-                    fieldVal.ExtractionResult = results.Results.First(p => p.ExtractionField.Name.Equals(field.Name));
+                    fieldVal.ExtractionResult = results.Results.FirstOrDefault(p => p.ExtractionField.Name.Equals(field.Name));
                     var rule = fieldVal.ValidationRule;
 
                     AddFields(results, fieldVal);
@@ -576,8 +576,8 @@ namespace CyteNix.Data.DocReview.FieldsViewModels
                         throw new Exception($"Mapped field '{ef.Name}' does not exist for this document");
                     }
 
-                    externalKeyLookup.InitialValues.Add(field.FieldName, ef.ExtractionResult.Value);
-                    externalKeyLookup.ColumnHeaders.First(p => p.BindingName.Equals(field.FieldName, StringComparison.InvariantCultureIgnoreCase)).SearchValue = ef.ExtractionResult.Value;
+                    externalKeyLookup.InitialValues.Add(field.LookupName, ef.ExtractionResult.Value);
+                    externalKeyLookup.ColumnHeaders.First(p => p.BindingName.Equals(field.LookupName, StringComparison.InvariantCultureIgnoreCase)).SearchValue = ef.ExtractionResult.Value;
                 }
 
                 ActiveLookupDialogDatabase = db;
@@ -597,7 +597,7 @@ namespace CyteNix.Data.DocReview.FieldsViewModels
         /// confirmed. The result must contain every mapping's LookupName. The remembered database
         /// is cleared in all cases.
         /// </summary>
-        internal override void ExecuteLookupDatabaseClosed(SCLookupResult result)
+        internal override async void ExecuteLookupDatabaseClosed(SCLookupResult result)
         {
             if (result != null && result.Results.Any())
             {
@@ -616,9 +616,9 @@ namespace CyteNix.Data.DocReview.FieldsViewModels
 
                 BaseParent.ScriptEventHelper.ProcessLookupDialogClosed(Document, ActiveLookupDialogDatabase.Database.Name, Settings.Name, result);
 
-                MoveToNextField();
+                await MoveToNextField();
                 // Revalidates whatever field is selected after navigation.
-                SelectedField.ValidateField(BaseParent.DocProcess, true);
+                SelectedField?.ValidateField(BaseParent.DocProcess, true);
             }
 
             ActiveLookupDialogDatabase = null;
