@@ -255,7 +255,7 @@ public class ImageViewerViewModelD : IDisposable
         // OCR results tied to a profile take precedence over an unprofiled result of the same
         // type.
         var ocr = wordsResult?.FirstOrDefault(p => p.ResultType == RecogResultTypes.AbbyOcr && p.ProfileId != Guid.Empty)
-                  ?? CurrentMedium.OcrResults.FirstOrDefault(p => p.ResultType == RecogResultTypes.AbbyOcr);
+                  ?? wordsResult?.FirstOrDefault(p => p.ResultType == RecogResultTypes.AbbyOcr);
         if (ocr != null)
         {
             try
