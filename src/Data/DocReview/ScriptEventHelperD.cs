@@ -221,7 +221,7 @@ namespace CyteNix.Data.DocReview
             if (docClass == null)
                 return;
             var scriptObj = (CEScriptObjects.ValidationScriptBase)Activator.CreateInstance(docClass);
-            scriptObj.SourceApplication = CEScriptObjects.SourceApplications.Validation;
+            scriptObj.SourceApplication = CEScriptObjects.SourceApplications.DocReview;
             scriptObj.Batch = new CEScriptObjects.SCProcess();
             scriptObj.Batch.Initialize(DocProcess);
 
