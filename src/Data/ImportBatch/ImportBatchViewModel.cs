@@ -84,6 +84,8 @@ namespace CyteNix.Data.ImportBatch
 
           AccountsList.Clear();
           WorkflowsList.Clear();
+          selectedAccount = null;
+          selectedWorkflow = null;
 
           if (selectedProject != null)
           {
