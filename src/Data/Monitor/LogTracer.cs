@@ -18,6 +18,10 @@ internal class LogTracer(string logFolder)
             // Substring throws. A service "Service_X" on host H for date D maps to
             // "svc_x_H_D.txt".
             string logFilePath = Path.Combine(LogFolder, logFile.Host, logFile.Date.Substring(0, 6), $"{logFile.Service.ToLower().Replace("service_", "svc_")}_{logFile.Host}_{logFile.Date}.txt");
+            if (!File.Exists(logFilePath))
+            {
+                continue;
+            }
             var traceResult = ReadAllLinesNonExclusive(logFilePath, processId);
             if (!string.IsNullOrEmpty(traceResult))
             {
@@ -90,10 +94,11 @@ internal class LogTracer(string logFolder)
             // included.
             for (int i = firstLine - 1; i >= 0; --i)
             {
-                firstLine = i + 1;
+                firstLine = i;
                 if (loglines[i].Contains("[PID=") || loglines[i].Contains("already being processed") ||
                     loglines[i].Contains("Checking first") || loglines[i].Contains("count:"))
                 {
+                    firstLine = i + 1;
                     break;
                 }
             }
@@ -133,7 +138,17 @@ internal class LogTracer(string logFolder)
         List<string> limitLineList = ["[pid=", "already being processed", "checking first", "count:", "parsing", "corrupted"];
         var finalresult = new System.Text.StringBuilder();
 
-        string[] lines = File.ReadAllLines(logFilePath, System.Text.Encoding.GetEncoding("iso-8859-1"));
+        var lineList = new List<string>();
+        using (var fs = new FileStream(logFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+        using (var sr = new StreamReader(fs, System.Text.Encoding.GetEncoding("iso-8859-1")))
+        {
+            string line;
+            while ((line = sr.ReadLine()) != null)
+            {
+                lineList.Add(line);
+            }
+        }
+        string[] lines = lineList.ToArray();
         int firstLine = -1;  // the first log lines match the current PID
         int lastLine = -1;
         int linesAfterLastPID = 0;
@@ -173,9 +188,10 @@ internal class LogTracer(string logFolder)
         {
             for (int i = firstLine - 1; i >= 0; --i)
             {
-                firstLine = i + 1;
+                firstLine = i;
                 if (limitLineList.Any(p => lines[i].ToLower().Contains(p)))
                 {
+                    firstLine = i + 1;
                     break;
                 }
             }
