@@ -76,9 +76,8 @@ namespace CyteNix.Data.Monitor
         {
             get
             {
-                // Reads the backing field directly, so this throws if TextLines has never been
-                // accessed.
-                return string.Join(Environment.NewLine, textLines);
+                // Reads through TextLines, so an empty list is created if none exists yet.
+                return string.Join(Environment.NewLine, TextLines);
             }
             set
             {
