@@ -397,6 +397,14 @@ namespace CyteNix.Data.Monitor
                                         // the existing batch.
                                         docProcess.EntityProcess = new CECommon.Structures.Process() { ProcessState = ProcessStates.Awaiting, Id = selectedItem.ProcessId };
 
+                                        BaseDocumentProcess objInit = null;
+                                        try
+                                        {
+                                            objInit = CECommon.Crypto.DeserializeDocProcess<BaseDocumentProcess>(initStep.ObjectPath);
+                                        }
+                                        catch (Exception) { }
+                                        if (objInit is null) throw new Exception($"Initial step object of batch '{selectedItem.ProcessId}' could not be read at {initStep.ObjectPath}");
+
                                         // The start step is logged before the rollback and the end
                                         // step after it. Even when the rollback throws, the start
                                         // step is already in the history.
@@ -404,13 +412,6 @@ namespace CyteNix.Data.Monitor
                                         //rollback the process
                                         FileSystemConnector fsc = new();
                                         fsc.RollBackProcess(docProcess);
-
-                                        BaseDocumentProcess objInit = null;
-                                        try
-                                        {
-                                            objInit = CECommon.Crypto.DeserializeDocProcess<BaseDocumentProcess>(initStep.ObjectPath);
-                                        }
-                                        catch (Exception) { }
 
                                         var res = await svc.LogEndProcessStep(docProcess, ActivityStates.Aborted, ("[Reprocessed by " + ClaimsGroup.UserDisplayName + "] " + selectedItem.ExternalProcessNote).Trim(), true);
 
