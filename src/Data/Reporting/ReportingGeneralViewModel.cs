@@ -87,9 +87,9 @@ namespace CyteNix.Data.Reporting
         public void OnSelectSearchResult(IEnumerable<ExternalProcessInfo> items)
         {
             SelectedSearchResults = items ?? Enumerable.Empty<ExternalProcessInfo>();
-            // Only a single selection sets the process id. SingleOrDefault throws when more than
-            // one row is selected.
-            var selected = SelectedSearchResults.SingleOrDefault();
+            // Only a single selection sets the process id. When more than one row is selected,
+            // nothing is set.
+            var selected = SelectedSearchResults.Take(2).Count() == 1 ? SelectedSearchResults.First() : null;
             if (selected == null)
             {
                 return;
