@@ -394,15 +394,15 @@ namespace CyteNix.Data.Shared.StructureViewModels
                     {
                         if (bbvm.Documents.Count > 1)
                         {
-                            // Selection moves to the neighbour of the current document, which is
-                            // the previous one or, at index 0, the next one. This happens before
-                            // removal so the list still holds both.
+                            // When the current document is removed, selection moves to its
+                            // neighbour, which is the previous one or, at index 0, the next one.
+                            // This happens before removal so the list still holds both.
                             var i = bbvm.Documents.IndexOf(bbvm.CurrentDocument);
-                            if (i > 0)
+                            if (bbvm.CurrentDocument == this && i > 0)
                             {
                                 bbvm.CurrentDocument = bbvm.Documents[i - 1];
                             }
-                            else
+                            else if (bbvm.CurrentDocument == this)
                             {
                                 bbvm.CurrentDocument = bbvm.Documents[i + 1];
                             }
