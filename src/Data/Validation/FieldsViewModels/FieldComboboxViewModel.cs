@@ -160,7 +160,7 @@ namespace CyteNix.Data.Validation.FieldsViewModels
                 Field.ExtractionResult.Value = Field.ExtractionResult.DisplayValue;
             }
 
-            await base.ValidateField(docProcess);
+            await base.ValidateField(docProcess, moveToNextField);
 
             // The result of base validation is discarded, so this always reports true.
             return true;
