@@ -229,7 +229,7 @@ namespace CyteNix.Data.Validation.FieldsViewModels
             {
                 // The error goes to the user and is stored as the cell's description; the refresh
                 // flags below are still reset.
-                Parent.BaseParent.SendError("Message_Error_FieldValidation", [DisplayName]);
+                parent.BaseParent.SendError("Message_Error_FieldValidation", [DisplayName]);
                 Alternative.IsValidationRuleValid = false;
                 Alternative.ErrDescription = err.Message;
             }
@@ -239,7 +239,7 @@ namespace CyteNix.Data.Validation.FieldsViewModels
                 // refresh again.
                 if (parent.Document.ExtractionResults.Results.Any(p => p.IsValidationFieldRefreshRequired))
                 {
-                    Parent.Document.ExtractionResults.Results.ForEach(p => p.IsValidationFieldRefreshRequired = false);
+                    parent.Document.ExtractionResults.Results.ForEach(p => p.IsValidationFieldRefreshRequired = false);
                 }
             }
             return true;
