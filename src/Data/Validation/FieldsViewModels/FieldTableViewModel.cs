@@ -158,7 +158,7 @@ namespace CyteNix.Data.Validation.FieldsViewModels
         [JsonIgnore]
         public override bool IsModified { get => Rows.Any(p => p.Fields.Any(q => q.IsModified)); set { } }
         [JsonIgnore]
-        public override bool IsConfirmed => Rows.Any(p => p.FirstInvalidField != null);
+        public override bool IsConfirmed => !Rows.Any(p => p.FirstInvalidField != null);
 
         [JsonIgnore]
         public override bool IsForced { get => false; set { } }
