@@ -103,9 +103,9 @@ namespace CyteNix.Data.Validation.FieldsViewModels
             StringBuilder.Clear();
             Fields.Clear();
             List<ValidationField> vals = FieldType == FieldTypes.Batch ? Settings.BatchValFields : Settings.DocumentValFields;
-            // The document template is cloned because a tab is appended below and that tab must
-            // not build up in the shared Settings. The batch template is used as it stands.
-            ValidationFormTemplate temp = (FieldType == FieldTypes.Batch ? Settings.BatchTemplate : ObjectCopier.Clone(Settings.DocumentTemplate))!;
+            // The template is cloned because a tab is appended below and that tab must
+            // not build up in the shared Settings.
+            ValidationFormTemplate temp = ObjectCopier.Clone(FieldType == FieldTypes.Batch ? Settings.BatchTemplate : Settings.DocumentTemplate)!;
 
             // This extra empty tab is counted in Tabs. It is selected first and the view then
             // switches back to tab 0 after a delay (see UpdateDelayed).
@@ -181,7 +181,7 @@ namespace CyteNix.Data.Validation.FieldsViewModels
 
             foreach (var fieldVal in vals)
             {
-                var fieldRes = results.Results.FirstOrDefault(p => p.ExtractionField.Name.Equals(fieldVal.Name, StringComparison.InvariantCultureIgnoreCase));
+                var fieldRes = results?.Results.FirstOrDefault(p => p.ExtractionField.Name.Equals(fieldVal.Name, StringComparison.InvariantCultureIgnoreCase));
 
                 if (fieldVal != null && fieldRes != null)
                 {
@@ -643,9 +643,9 @@ namespace CyteNix.Data.Validation.FieldsViewModels
                         throw new Exception($"Mapped field '{fld.Name}' does not exist for this document");
                     }
 
-                    so.InitialValues.Add(item.FieldName, fld.ExtractionResult.Value);
+                    so.InitialValues.Add(item.LookupName, fld.ExtractionResult.Value);
 
-                    so.ColumnHeaders.First(p => p.BindingName.Equals(item.FieldName, StringComparison.InvariantCultureIgnoreCase)).SearchValue = fld.ExtractionResult.Value;
+                    so.ColumnHeaders.First(p => p.BindingName.Equals(item.LookupName, StringComparison.InvariantCultureIgnoreCase)).SearchValue = fld.ExtractionResult.Value;
                 }
 
                 // The database is stored for ExecuteLookupDatabaseClosed, which writes the
@@ -661,7 +661,7 @@ namespace CyteNix.Data.Validation.FieldsViewModels
             }
         }
 
-        internal override void ExecuteLookupDatabaseClosed(CEScriptObjects.SCLookupResult result)
+        internal override async void ExecuteLookupDatabaseClosed(CEScriptObjects.SCLookupResult result)
         {
             if (result != null && result.Results.Any())
             {
@@ -681,11 +681,11 @@ namespace CyteNix.Data.Validation.FieldsViewModels
 
                 BaseParent.ScriptEventHelper.ProcessLookupDialogClosed(Document, ActiveLookupDialogDatabase.Database.Name, Settings.Name, result);
 
-                MoveToNextField();
+                await MoveToNextField();
 
                 // The field selected by the move is validated again after the lookup values are
                 // written.
-                SelectedField.ValidateField(BaseParent.DocProcess, true);
+                SelectedField?.ValidateField(BaseParent.DocProcess, true);
             }
 
             ActiveLookupDialogDatabase = null;
