@@ -806,6 +806,7 @@ public class ValidationBatchViewModel : BaseBatchViewModel, IDisposable
                     {
                         await this.BatchSuspend(true, null);
                     }, true);
+                    IsOperationRunning = false;
                     return false;
                 }
 
@@ -856,6 +857,7 @@ public class ValidationBatchViewModel : BaseBatchViewModel, IDisposable
                     {
                         await this.BatchSuspend(true, null);
                     }, true);
+                    IsOperationRunning = false;
                     return false;
                 }
                 if (Settings.PartialRelease && !docProcess.PartialValidationPrevention)
@@ -867,6 +869,7 @@ public class ValidationBatchViewModel : BaseBatchViewModel, IDisposable
                     {
                         if (invalidDocs == 0)
                         {
+                            IsOperationRunning = false;
                             await this.BatchClose(false, note);
                         }
                         else
@@ -1123,7 +1126,7 @@ public class ValidationBatchViewModel : BaseBatchViewModel, IDisposable
                 foreach (var doc in DocProcess.CurrentExportDocumentsAll)
                 {
                     // Only the first medium of each document is checked for the .tmp suffix.
-                    if (doc.Media[0].FileName.EndsWith(".tmp"))
+                    if (doc.Media.Any() && doc.Media[0].FileName.EndsWith(".tmp"))
                     {
                         var newFileName = doc.Media[0].FileName.Replace(".tmp", "");
                         File.Move(doc.Media[0].FileName, newFileName);
@@ -1165,7 +1168,7 @@ public class ValidationBatchViewModel : BaseBatchViewModel, IDisposable
             LogDebug("End SaveBatchState");
 
             bool doDispose = true;
-            if (IsAutoLoadNextBatch && ScopeFactory != null)
+            if (IsAutoLoadNextBatch && ScopeFactory != null && !isDisposed)
             {
                 using var serviceScopeNew = ScopeFactory.CreateScope();
                 var monitorService2 = serviceScopeNew.ServiceProvider.GetService<MonitorService>();
@@ -1512,6 +1515,7 @@ public class ValidationBatchViewModel : BaseBatchViewModel, IDisposable
         LogInformation($"Disposing ValidationBatch {disposing}");
         if (!isDisposed)
         {
+            isDisposed = true;
             if (disposing)
             {
                 this.DocumentSearchText = "";
