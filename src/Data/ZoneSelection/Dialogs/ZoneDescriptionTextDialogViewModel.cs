@@ -25,6 +25,7 @@ namespace CyteNix.Data.ZoneSelection.Dialogs
         {
             this.CloseAction = closeAction;
             this.Localize = localizer;
+            this.DescriptionValue = descriptionValue;
 
             if (dict != null)
             {
