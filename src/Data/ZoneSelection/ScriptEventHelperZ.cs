@@ -253,10 +253,11 @@ namespace CyteNix.Data.ZoneSelection
                 await Task.Run(() => { script.ActionButton_Clicked(script.Batch, ddoc, mediumIndex, pageIndex, buttonName); });
 
 
-                // Flags are cleared without raising RefreshFields here, so the view does not
-                // refresh after an action button. Changed fields appear only on a later refresh.
+                // The view is refreshed once for fields the script flagged, and the flags are
+                // then cleared so the next event does not refresh again for the same changes.
                 if (doc.ExtractionResults.Results.Any(p => p.IsValidationFieldRefreshRequired))
                 {
+                    RefreshFields?.Invoke();
                     doc.ExtractionResults.Results.ForEach(p => p.IsValidationFieldRefreshRequired = false);
                 }
 
