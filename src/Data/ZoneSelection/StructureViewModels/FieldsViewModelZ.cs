@@ -22,10 +22,11 @@ namespace CyteNix.Data.ZoneSelection.StructureViewModels
 
         public FieldsViewModelZ(WorkflowDocument doc, ZoneSelectionSettings settings, ZoneSelectionBatchViewModel parent, FieldTypes fieldType, IDocumentProcess docProcess)
         {
-            Document = doc;
             Settings = settings;
             FieldType = fieldType;
             Parent = parent;
+            Document = doc;
+            DocProcess = docProcess;
         }
 
         internal ZoneSelectionBatchViewModel Parent { get; set; }
@@ -191,7 +192,7 @@ namespace CyteNix.Data.ZoneSelection.StructureViewModels
                     {
                         // Go to the unconfirmed page if it comes no later than the next zone's
                         // page, otherwise to the zone.
-                        if (nextPage <= nextAlt.PageIndex)
+                        if (nextPage > -1 && nextPage <= nextAlt.PageIndex)
                         {
                             Parent.ImageViewerViewModel.PageIndex = nextPage;
                         }
@@ -295,10 +296,10 @@ namespace CyteNix.Data.ZoneSelection.StructureViewModels
             {
                 int maxMediaIndex = alternatives.Max(p => p.MediaIndex);
                 // Media and pages without alternatives are skipped by the per-page filter; an
-                // empty media index makes Max throw.
+                // empty media index yields no pages.
                 for (int iMedia = 0; iMedia <= maxMediaIndex; iMedia++)
                 {
-                    int maxPageIndex = alternatives.Where(p => p.MediaIndex == iMedia).Max(p => p.PageIndex);
+                    int maxPageIndex = alternatives.Where(p => p.MediaIndex == iMedia).Select(p => p.PageIndex).DefaultIfEmpty(-1).Max();
                     for (int iPage = 0; iPage <= maxPageIndex; iPage++)
                     {
                         // Order the fields by top to make it easier to find the next field
