@@ -304,6 +304,8 @@ namespace CyteNix.Data.ZoneSelection
                                             // browser.
                                             var output_files = await ZipHandlingService.SplitZipFile(path, CECommon.Global.DownloadPartSize * 1024 * 1024);
 
+                                            try
+                                            {
                                             for (int i = 0; i < output_files.Count; i++)
                                             {
                                                 await SpinnerService.Show(string.Format(GetTranslation("Message_Spinner_Download_DownloadParts"), i + 1, output_files.Count));
@@ -330,12 +332,16 @@ namespace CyteNix.Data.ZoneSelection
                                             // earlier could cut off a download that is still in
                                             // flight.
                                             await Task.Delay(4000);
+                                            }
+                                            finally
+                                            {
                                             for (int i = 0; i < output_files.Count; i++)
                                             {
                                                 if (File.Exists(output_files[i]))
                                                 {
                                                     File.Delete(output_files[i]);
                                                 }
+                                            }
                                             }
                                             // The download is logged only after every part was
                                             // sent and the cleanup ran. A failure anywhere above
@@ -421,8 +427,7 @@ namespace CyteNix.Data.ZoneSelection
                     string entryName = Path.GetFileName(path);
                     var entry = new ZipEntry(entryName)
                     {
-                        DateTime = File.GetLastWriteTime(path),
-                        Size = file.Length
+                        DateTime = File.GetLastWriteTime(path)
                     };
 
                     zipStream.PutNextEntry(entry);
@@ -450,9 +455,10 @@ namespace CyteNix.Data.ZoneSelection
                                 UseZip64 = UseZip64.On
                             };
                             zipStream.SetLevel(9);
-                            // The same entry is reopened in the new segment. Each segment holds
+                            // An entry of the same name is opened in the new segment. Each segment holds
                             // its own zip archive of the remaining bytes, not a standard
                             // multi-volume span.
+                            entry = new ZipEntry(entryName) { DateTime = entry.DateTime };
                             zipStream.PutNextEntry(entry); // Start spanning within the new part
                         }
                     }
@@ -475,7 +481,6 @@ namespace CyteNix.Data.ZoneSelection
                 fileStream?.Dispose();
             }
 
-            segmentsCreated++;
             return segmentsCreated;
         }
 
