@@ -132,6 +132,10 @@ namespace CyteNix.Pages.Admin
             {
                 // Only the selection is handed over; this handler does not reset
                 // ImportGroupsDialogVm, so any closing is left to HandleImportGroups.
+                if (theGridReference == null)
+                {
+                    return;
+                }
                 await ViewModel.HandleImportGroups(theGridReference.SelectedItems);
             }));
             builder.AddContent(56, L["ImportSelectedGroups"].Value);
