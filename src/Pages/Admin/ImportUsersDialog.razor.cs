@@ -157,6 +157,10 @@ namespace CyteNix.Pages.Admin
             {
                 // Only the selection is forwarded; this handler leaves ImportUsersDialogVm as it
                 // is, so whether the dialog closes is up to HandleImportUsers.
+                if (theGridReference == null)
+                {
+                    return;
+                }
                 await ViewModel.HandleImportUsers(theGridReference.SelectedItems);
             }));
             builder.AddContent(74, L["ImportSelectedUsers"].Value);
