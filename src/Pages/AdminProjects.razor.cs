@@ -190,14 +190,14 @@ namespace CyteNix.Pages
 
                 bool success = true;
 
-                // Every inactive project sets success to false, because isLoaded is false for it,
-                // so the error message is sent whenever any listed project is inactive.
+                // Only active projects that failed to load set success to false, so inactive
+                // projects do not cause the error message.
                 foreach (CECommon.Structures.Projects p in temp)
                 {
                     bool isLoaded = p.IsActive && LoadedProjectsCollection.LoadedProjects.FirstOrDefault(q => q.ProjectGuid == p.ProjectGuid).IsLoaded;
                     string stateNote = isLoaded ? "OK" : p.IsActive ? LoadedProjectsCollection.LoadedProjects.FirstOrDefault(q => q.ProjectGuid == p.ProjectGuid).LoadedNote : "";
 
-                    if (!isLoaded)
+                    if (p.IsActive && !isLoaded)
                         success = false;
 
                     Projects.Add(new ProjectViewModel()
