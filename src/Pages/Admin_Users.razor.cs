@@ -43,9 +43,9 @@ namespace CyteNix.Pages
         IServiceScopeFactory ScopeFactory { get; set; }
 
         /// <summary>
-        /// Not injected, so this stays null unless set elsewhere; it is passed as is to the import
-        /// dialog.
+        /// Directory client; it is passed as is to the import dialog.
         /// </summary>
+        [Inject]
         GraphServiceClient GraphServiceClient { get; set; }
 
         [Inject]
