@@ -28,7 +28,7 @@ namespace CyteNix.Pages.DocReview.Components
 
         /// <summary>
         /// Both shortcuts yield null until BatchVm is set. The page navigation handlers below
-        /// dereference ImgVm without a check, so clicking before load throws.
+        /// use null-conditional calls, so clicking before load does nothing.
         /// </summary>
         public ImageViewerViewModelD ImgVm => BatchVm?.ImageViewerViewModel;
         public PagesViewModel PagesVm => BatchVm?.PagesViewModel;
@@ -62,7 +62,7 @@ namespace CyteNix.Pages.DocReview.Components
             builder.AddAttribute(3, "class", "iconbutton icongrey iconsmall");
             builder.AddAttribute(4, "style", "margin-left: 32px;");
             builder.AddAttribute(5, "title", L["Button_Page_First_ToolTip"].Value);
-            builder.AddAttribute(6, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { ImgVm.PageFirst(); }));
+            builder.AddAttribute(6, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { ImgVm?.PageFirst(); }));
             builder.AddMarkupContent(7, "<svg class=\"icon\"><use xlink:href=\"#icon-arrowdoubleleft\"></use></svg>");
             builder.CloseElement();
             builder.AddMarkupContent(8, "\r\n\r\n    ");
@@ -70,7 +70,7 @@ namespace CyteNix.Pages.DocReview.Components
             builder.OpenElement(9, "button");
             builder.AddAttribute(10, "class", "iconbutton icongrey iconsmall");
             builder.AddAttribute(11, "title", L["Button_Page_Previous_ToolTip"].Value);
-            builder.AddAttribute(12, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { ImgVm.PagePrev(); }));
+            builder.AddAttribute(12, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { ImgVm?.PagePrev(); }));
             builder.AddMarkupContent(13, "<svg class=\"icon\"><use xlink:href=\"#icon-arrowleft\"></use></svg>");
             builder.CloseElement();
 
@@ -101,7 +101,7 @@ namespace CyteNix.Pages.DocReview.Components
             builder.OpenElement(25, "button");
             builder.AddAttribute(26, "class", "iconbutton icongrey iconsmall");
             builder.AddAttribute(27, "title", L["Button_Page_Next_ToolTip"].Value);
-            builder.AddAttribute(28, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { ImgVm.PageNext(); }));
+            builder.AddAttribute(28, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { ImgVm?.PageNext(); }));
             builder.AddMarkupContent(29, "<svg class=\"icon\"><use xlink:href=\"#icon-arrowright\"></use></svg>");
             builder.CloseElement();
             builder.AddMarkupContent(30, "\r\n\r\n    ");
@@ -109,7 +109,7 @@ namespace CyteNix.Pages.DocReview.Components
             builder.OpenElement(31, "button");
             builder.AddAttribute(32, "class", "iconbutton icongrey iconsmall");
             builder.AddAttribute(33, "title", L["Button_Page_Last_ToolTip"].Value);
-            builder.AddAttribute(34, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { ImgVm.PageLast(); }));
+            builder.AddAttribute(34, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { ImgVm?.PageLast(); }));
             builder.AddMarkupContent(35, "<svg class=\"icon\"><use xlink:href=\"#icon-arrowdoubleright\"></use></svg>");
             builder.CloseElement();
             builder.AddMarkupContent(36, "\r\n\r\n    <div class=\"vlgrey\"></div>\r\n\r\n    ");
@@ -156,7 +156,7 @@ namespace CyteNix.Pages.DocReview.Components
             builder.AddAttribute(66, "class", "icon");
             // The click handler sits on the svg, not the button, so clicking the button padding
             // outside the icon does nothing.
-            builder.AddAttribute(67, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { PagesVm.RemovePage(); }));
+            builder.AddAttribute(67, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { PagesVm?.RemovePage(); }));
             builder.AddMarkupContent(68, "<use xlink:href=\"#icon-delete\"></use>");
             builder.CloseElement();
             builder.CloseElement();
@@ -169,7 +169,7 @@ namespace CyteNix.Pages.DocReview.Components
             builder.AddAttribute(74, "class", "icon");
             // Passing false selects the keep variant that the tooltip names, and
             // TreeDocumentViewModelD fixes the document type created by the split.
-            builder.AddAttribute(75, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { PagesVm.SplitDocument<TreeDocumentViewModelD>(false); }));
+            builder.AddAttribute(75, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { PagesVm?.SplitDocument<TreeDocumentViewModelD>(false); }));
             builder.AddMarkupContent(76, "<use xlink:href=\"#icon-splitcopy\"></use>");
             builder.CloseElement();
             builder.CloseElement();
