@@ -183,6 +183,11 @@ public class DocReviewBatchModel : CompBase<ZoneSelectionBatch>
         }
         catch (Exception ex)
         {
+            this.LogError(ex, "Error initializing batch view");
+            if (firstRender)
+            {
+                this.SendError(nameof(Localization.Lang.Message_Error_View_Update));
+            }
         }
     }
     public enum FieldsLocations
