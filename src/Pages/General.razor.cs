@@ -44,7 +44,7 @@ namespace CyteNix.Pages
 
         protected override async Task OnAfterRenderAsync(bool firstRender)
         {
-            // Every exception here is swallowed, including the missing-module case. ViewModel then
+            // Every exception here is logged and reported, including the missing-module case. ViewModel then
             // stays null, so ReadSearchItems and SearchProcesses return without doing anything.
             try
             {
@@ -80,8 +80,10 @@ namespace CyteNix.Pages
                     StateHasChanged();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogError(ex, ex.Message, null);
+                SendError(ex.Message, null, L["Error"].Value);
             }
         }
 
