@@ -48,8 +48,7 @@ namespace CyteNix.Pages.Import.Components
 					var checkboxField = FieldsViewModel.Fields.First(p => p.Field.Name.Equals(checkbox.Name)) as ImportFieldCheckboxViewModel;
 					checkboxField.DisplayName = checkbox.Field.Name;
 
-					// The checkbox is rendered without a change handler, so toggling it in the
-					// browser does not update BoolValue.
+					// Toggling the checkbox in the browser updates BoolValue through the change handler.
 					builder.OpenElement(4, "input");
 					builder.AddAttribute(5, "type", "checkbox");
 					builder.AddAttribute(6, "id", checkbox.Name);
@@ -57,6 +56,7 @@ namespace CyteNix.Pages.Import.Components
 					builder.AddAttribute(8, "readonly", checkboxField.IsReadOnly);
 					builder.AddAttribute(9, "style", "vertical-align: middle;");
 					builder.AddAttribute(10, "class", "field-checkbox k-checkbox");
+					builder.AddAttribute(16, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, e => { if (!checkboxField.IsReadOnly) checkboxField.BoolValue = e.Value is bool b && b; }));
 					builder.CloseElement();
 				}
 				else if (field is ImportFieldTextboxViewModel textbox)
