@@ -81,7 +81,7 @@ public class ImportBatchModel : CompBase<Index>, IAsyncDisposable
   }
   internal async Task HandleSelectionAppend(InputFileChangeEventArgs args)
   {
-    await HandleSelection(args.GetMultipleFiles(2000), false, true);
+    await HandleSelection(args.GetMultipleFiles(2000), false, false);
   }
 
   internal async Task HandleSelectionImmediate(InputFileChangeEventArgs args)
@@ -91,7 +91,7 @@ public class ImportBatchModel : CompBase<Index>, IAsyncDisposable
 
 
   /// <summary>
-  /// Takes an array of <see cref="IBrowserFile"/> objects, checks if they are not empty, replaces the list with them and returns a boolean that signifies if the selection is allowed.
+  /// Takes an array of <see cref="IBrowserFile"/> objects, checks if they are not empty, replaces or extends the list with them and returns a boolean that signifies if the selection is allowed.
   /// </summary>
   /// <param name="files">Array of <see cref="IBrowserFile"/></param>
   /// <returns>Boolean signifiying if uploading is possible (aka no empty files selected)</returns>
@@ -119,7 +119,7 @@ public class ImportBatchModel : CompBase<Index>, IAsyncDisposable
       itemCollection.Add(fileItem);
     }
 
-    FilesList = files2Upload;
+    FilesList = isClearSelected || FilesList is null ? files2Upload : FilesList.Concat(files2Upload).ToList();
     // The grid selection is replaced by the whole new list, so every chosen file starts selected.
     GridReference.SelectedItems = FilesList;
 
