@@ -135,8 +135,10 @@ namespace CyteNix.Pages
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log.Error(ex, "Error OnAfterRenderAsync Overview");
+                SendError("Error_Refresh");
             }
         }
 
