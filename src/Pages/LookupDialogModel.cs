@@ -142,7 +142,7 @@ namespace CyteNix.Pages
 
                     List<CECommon.Structures.ResultRow> res = Dlg.ExecuteLookup(searchValues);
 
-                    Rows.Clear();
+                    List<Row> newRows = new List<Row>();
 
                     foreach (CECommon.Structures.ResultRow resultRow in res)
                     {
@@ -154,8 +154,18 @@ namespace CyteNix.Pages
                         {
                             row.GetType().GetProperty($"Field{i}").SetValue(row, resultRow.Results[i]);
                         }
-                        Rows.Add(row);
+                        newRows.Add(row);
                     }
+
+                    // The bound collection is only changed on the renderer's thread.
+                    await InvokeAsync(() =>
+                    {
+                        Rows.Clear();
+                        foreach (Row newRow in newRows)
+                        {
+                            Rows.Add(newRow);
+                        }
+                    });
 
                 }
                 catch (Exception e)
