@@ -122,8 +122,9 @@ public class MonitorListModel : CompBaseWithGrid<MonitorList>
             StateHasChanged();
 
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            base.LogError(ex, "Failed to read monitor list items", null);
             return;
         }
     }
