@@ -63,9 +63,9 @@ public partial class ImageToolbarV : ComponentBase
         __builder.AddAttribute(5, "title", L["Button_Page_First_ToolTip"].Value);
         __builder.AddAttribute<MouseEventArgs>(6, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
         {
-            // ImgVm is assumed non-null here even though the index box below is guarded; the
+            // ImgVm may be null here, unlike in the guarded index box below; the
             // paging buttons render regardless of whether a view model exists.
-            ImgVm!.PageFirst();
+            ImgVm?.PageFirst();
         }));
         __builder.AddMarkupContent(7, "<svg class=\"icon\"><use xlink:href=\"#icon-arrowdoubleleft\"></use></svg>");
         __builder.CloseElement();
@@ -77,7 +77,7 @@ public partial class ImageToolbarV : ComponentBase
         __builder.AddAttribute(11, "title", L["Button_Page_Previous_ToolTip"].Value);
         __builder.AddAttribute<MouseEventArgs>(12, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
         {
-            ImgVm!.PagePrev();
+            ImgVm?.PagePrev();
         }));
         __builder.AddMarkupContent(13, "<svg class=\"icon\"><use xlink:href=\"#icon-arrowleft\"></use></svg>");
         __builder.CloseElement();
@@ -109,7 +109,7 @@ public partial class ImageToolbarV : ComponentBase
         __builder.AddAttribute(27, "title", L["Button_Page_Next_ToolTip"].Value);
         __builder.AddAttribute<MouseEventArgs>(28, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
         {
-            ImgVm!.PageNext();
+            ImgVm?.PageNext();
         }));
         __builder.AddMarkupContent(29, "<svg class=\"icon\"><use xlink:href=\"#icon-arrowright\"></use></svg>");
         __builder.CloseElement();
@@ -119,7 +119,7 @@ public partial class ImageToolbarV : ComponentBase
         __builder.AddAttribute(33, "title", L["Button_Page_Last_ToolTip"].Value);
         __builder.AddAttribute<MouseEventArgs>(34, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
         {
-            ImgVm!.PageLast();
+            ImgVm?.PageLast();
         }));
         __builder.AddMarkupContent(35, "<svg class=\"icon\"><use xlink:href=\"#icon-arrowdoubleright\"></use></svg>");
         __builder.CloseElement();
@@ -180,7 +180,7 @@ public partial class ImageToolbarV : ComponentBase
         {
             // PagesVm is dereferenced without a check; clicking while BatchVm or its
             // PagesViewModel is null throws inside the event handler.
-            PagesVm!.RemovePage();
+            PagesVm?.RemovePage();
         }));
         __builder.AddMarkupContent(68, "<use xlink:href=\"#icon-delete\"></use>");
         __builder.CloseElement();
@@ -195,7 +195,7 @@ public partial class ImageToolbarV : ComponentBase
         {
             // false keeps the current content in the split-off document, true clears it, matching
             // the SplitAndKeep and SplitAndClear tooltips.
-            PagesVm!.SplitDocument<TreeDocumentViewModelV>(false);
+            PagesVm?.SplitDocument<TreeDocumentViewModelV>(false);
         }));
         __builder.AddMarkupContent(76, "<use xlink:href=\"#icon-splitcopy\"></use>");
         __builder.CloseElement();
@@ -208,7 +208,7 @@ public partial class ImageToolbarV : ComponentBase
         __builder.AddAttribute(82, "class", "icon");
         __builder.AddAttribute<MouseEventArgs>(83, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
         {
-            PagesVm!.SplitDocument<TreeDocumentViewModelV>(true);
+            PagesVm?.SplitDocument<TreeDocumentViewModelV>(true);
         }));
         __builder.AddMarkupContent(84, "<use xlink:href=\"#icon-splitclear\"></use>");
         __builder.CloseElement();
@@ -224,7 +224,7 @@ public partial class ImageToolbarV : ComponentBase
         __builder.AddAttribute(91, "style", "transform: rotate(90deg);");
         __builder.AddAttribute<MouseEventArgs>(92, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
         {
-            PagesVm!.MovePagePrev();
+            PagesVm?.MovePagePrev();
         }));
         // The "movedown" icon is used for moving to the previous page; after rotation it points
         // left.
@@ -240,7 +240,7 @@ public partial class ImageToolbarV : ComponentBase
         __builder.AddAttribute(100, "style", "transform: rotate(90deg);");
         __builder.AddAttribute<MouseEventArgs>(101, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
         {
-            PagesVm!.MovePageNext();
+            PagesVm?.MovePageNext();
         }));
         __builder.AddMarkupContent(102, "<use xlink:href=\"#icon-moveup\"></use>");
         __builder.CloseElement();
