@@ -37,8 +37,8 @@ namespace CyteNix.Pages.Validation.Components
             builder.AddAttribute(15, "style", "vertical-align: middle; " + Style);
             builder.AddAttribute(16, "class", "field-checkbox k-checkbox");
             builder.AddAttribute(17, "value", BindConverter.FormatValue(Field.BoolValue));
-            // The binder writes the new state straight onto Field.BoolValue.
-            builder.AddAttribute(18, "onchange", EventCallback.Factory.CreateBinder(this, (bool value) => Field.BoolValue = value, Field.BoolValue));
+            // The binder writes the new state onto Field.BoolValue unless the field is read-only.
+            builder.AddAttribute(18, "onchange", EventCallback.Factory.CreateBinder(this, (bool value) => { if (Field.IsReadOnly != true) Field.BoolValue = value; }, Field.BoolValue));
             builder.SetUpdatesAttributeName("value");
             builder.CloseElement();
             builder.CloseElement();
