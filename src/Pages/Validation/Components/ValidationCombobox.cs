@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -89,7 +90,7 @@ namespace CyteNix.Pages.Validation.Components
             }
         }
 
-        private void KeyDown(KeyboardEventArgs args)
+        private async Task KeyDown(KeyboardEventArgs args)
         {
             if (Field.IsReadOnly == false)
             {
@@ -98,9 +99,9 @@ namespace CyteNix.Pages.Validation.Components
                     // IsModified is set without a null check while the next line uses ?., so
                     // SelectedField has to be set before Enter arrives.
                     FieldsVm.SelectedField.IsModified = true;
-                    // Validation is not awaited, so the key handler returns before the field has
+                    // Validation is awaited, so the key handler returns after the field has
                     // been checked.
-                    FieldsVm.SelectedField?.ValidateField(FieldsVm.DocProcess, true);
+                    await (FieldsVm.SelectedField?.ValidateField(FieldsVm.DocProcess, true) ?? Task.CompletedTask);
                 }
             }
         }
