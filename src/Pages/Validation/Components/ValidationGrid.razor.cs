@@ -99,7 +99,7 @@ public partial class ValidationGrid
 		}
 	}
 
-    private void KeyUp(KeyboardEventArgs args)
+    private async Task KeyUp(KeyboardEventArgs args)
     {
         if (!Field.IsReadOnly)
         {
@@ -109,7 +109,8 @@ public partial class ValidationGrid
                 // until validation settles it; this line dereferences SelectedField without a null
                 // check, so Enter before any cell got focus throws here.
                 Parent.SelectedField.IsModified = true;
-                Parent.SelectedField?.ValidateField(Parent.DocProcess, true);
+                await Parent.SelectedField.ValidateField(Parent.DocProcess, true);
+                StateHasChanged();
             }
             else if (args.Key.Equals("Escape"))
             {
