@@ -107,8 +107,8 @@ namespace CyteNix.Pages
         #region Actions & Events
         /// <summary>
         /// All JS work waits until after render because interop is not available before the first
-        /// render has finished. Any exception here is swallowed, so a failed JS call leaves the
-        /// page as it is without reporting anything.
+        /// render has finished. Any exception here is logged, and on the first render an error
+        /// message is also shown.
         /// </summary>
         protected override async Task OnAfterRenderAsync(bool firstRender)
         {
@@ -153,7 +153,7 @@ namespace CyteNix.Pages
                             };
 
                             // ProcessId comes from the route and must parse as an Int32, otherwise
-                            // the exception is swallowed by the catch below.
+                            // the exception is handled by the catch below.
                             await ViewModel.LoadBatch(Int32.Parse(ProcessId));
                             // DocProcess stays null when no batch was loaded. In that case the
                             // canvas is never set up and JsInterop stays null.
@@ -203,7 +203,11 @@ namespace CyteNix.Pages
             }
             catch (Exception ex)
             {
-
+                LogError(ex, "Error after render");
+                if (firstRender)
+                {
+                    SendError("Message_Error_View_Update");
+                }
             }
         }
 
