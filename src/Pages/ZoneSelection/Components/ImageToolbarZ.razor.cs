@@ -39,7 +39,7 @@ namespace CyteNix.Pages.ZoneSelection.Components
             builder.AddAttribute(3, "class", "iconbutton icongrey iconsmall");
             builder.AddAttribute(4, "style", "margin-left: 32px;");
             builder.AddAttribute(5, "title", L["Button_Page_First_ToolTip"].Value);
-            builder.AddAttribute(6, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { ImgVm.PageFirst(); }));
+            builder.AddAttribute(6, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { ImgVm?.PageFirst(); }));
             builder.AddMarkupContent(7, "<svg class=\"icon\"><use xlink:href=\"#icon-arrowdoubleleft\"></use></svg>");
             builder.CloseElement();
             // Whitespace text nodes between inline buttons render as a visible gap. Buttons
@@ -49,7 +49,7 @@ namespace CyteNix.Pages.ZoneSelection.Components
             builder.OpenElement(9, "button");
             builder.AddAttribute(10, "class", "iconbutton icongrey iconsmall");
             builder.AddAttribute(11, "title", L["Button_Page_Previous_ToolTip"].Value);
-            builder.AddAttribute(12, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { ImgVm.PagePrev(); }));
+            builder.AddAttribute(12, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { ImgVm?.PagePrev(); }));
             builder.AddMarkupContent(13, "<svg class=\"icon\"><use xlink:href=\"#icon-arrowleft\"></use></svg>");
             builder.CloseElement();
 
@@ -78,7 +78,7 @@ namespace CyteNix.Pages.ZoneSelection.Components
             builder.OpenElement(25, "button");
             builder.AddAttribute(26, "class", "iconbutton icongrey iconsmall");
             builder.AddAttribute(27, "title", L["Button_Page_Next_ToolTip"].Value);
-            builder.AddAttribute(28, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { ImgVm.PageNext(); }));
+            builder.AddAttribute(28, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { ImgVm?.PageNext(); }));
             builder.AddMarkupContent(29, "<svg class=\"icon\"><use xlink:href=\"#icon-arrowright\"></use></svg>");
             builder.CloseElement();
             builder.AddMarkupContent(30, "\r\n\r\n    ");
@@ -86,7 +86,7 @@ namespace CyteNix.Pages.ZoneSelection.Components
             builder.OpenElement(31, "button");
             builder.AddAttribute(32, "class", "iconbutton icongrey iconsmall");
             builder.AddAttribute(33, "title", L["Button_Page_Last_ToolTip"].Value);
-            builder.AddAttribute(34, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { ImgVm.PageLast(); }));
+            builder.AddAttribute(34, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { ImgVm?.PageLast(); }));
             builder.AddMarkupContent(35, "<svg class=\"icon\"><use xlink:href=\"#icon-arrowdoubleright\"></use></svg>");
             builder.CloseElement();
             builder.AddMarkupContent(36, "\r\n\r\n    <div class=\"vlgrey\"></div>\r\n\r\n    ");
