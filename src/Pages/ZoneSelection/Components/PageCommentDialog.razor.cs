@@ -273,9 +273,14 @@ namespace CyteNix.Pages.ZoneSelection.Components
         {
             if (ViewModel?.PageCommentDialogVm != null && (ViewModel.PageCommentDialogVm.IsReadOnly || !UseModalPageCommentDialog))
             {
+                var dialogVm = ViewModel.PageCommentDialogVm;
                 // Reset so that the modal, if shown later, has dragging enabled again.
                 isDraggableEnabled = false;
                 await Task.Delay(30);
+                if (ViewModel?.PageCommentDialogVm != dialogVm)
+                {
+                    return;
+                }
                 try
                 {
                     // Called after every render of the bubble, so it is repositioned whenever its
@@ -283,14 +288,21 @@ namespace CyteNix.Pages.ZoneSelection.Components
                     await JSRuntime.InvokeVoidAsync("positionPageCommentBubble");
                     // Focus moves to the textarea only on the first render in edit mode. Later
                     // renders from typing leave the caret alone.
-                    if (!ViewModel.PageCommentDialogVm.IsReadOnly && !isBubbleEditorActive)
+                    if (ViewModel?.PageCommentDialogVm != dialogVm)
+                    {
+                        return;
+                    }
+                    if (!dialogVm.IsReadOnly && !isBubbleEditorActive)
                     {
                         await JSRuntime.InvokeVoidAsync("focusInputFromBlazor", "#pagecommentbubbletext");
                     }
 
                     // Recorded after the focus call so the next render sees that the editor was
                     // already active.
-                    isBubbleEditorActive = !ViewModel.PageCommentDialogVm.IsReadOnly;
+                    if (ViewModel?.PageCommentDialogVm == dialogVm)
+                    {
+                        isBubbleEditorActive = !dialogVm.IsReadOnly;
+                    }
                 }
                 catch (JSDisconnectedException)
                 {
