@@ -79,7 +79,7 @@ public class ZoneDescriptionTextDialog : ComponentBase
                 builder.AddComponentParameter(28, "Data", (IEnumerable<DictionaryData>)ViewModel.ZoneDescriptionTextDialogVm.Items);
                 builder.AddComponentParameter(29, "Width", "100%");
                 builder.AddComponentParameter(30, "TextField", "Key");
-                builder.AddComponentParameter(31, "ClearButton", "false");
+                builder.AddComponentParameter(31, "ClearButton", false);
                 // TextField and ValueField are both Key, so the shown text and the stored
                 // SelectedValue are the same key string.
                 builder.AddComponentParameter(32, "ValueField", "Key");
