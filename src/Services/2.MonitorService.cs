@@ -64,9 +64,9 @@ namespace CyteNix.Services
           context.Processes.Add(newProcess);
           // The first save inserts the new process and gives it its generated Id.
           await context.SaveChangesAsync();
-          // The caller's document process is pointed at the original process entity, not the new
+          // The caller's document process is pointed at the new process entity, not the original
           // one.
-          orgDocProcess.EntityProcess = orgProcess;
+          orgDocProcess.EntityProcess = newProcess;
           // Start and end counts both take the upload step's end values, so this step records a
           // finished upload with no change in the document or error counts.
           CECommon.Structures.ProcessStep initialStep = new CECommon.Structures.ProcessStep()
