@@ -20,10 +20,9 @@ namespace CyteNix.Services
                                "summary-total");
             Log.Information($"GetProcessLifetimeRecordCount: destPath = {destPath}");
 
-            // The timeout is set on the shared client before every call, so this change also
-            // affects other requests made through that client.
-            this.httpClient.Timeout = TimeSpan.FromSeconds(s.CEPortalInterPartitionRestServiceTimeout);
-            return await this.httpClient.GetFromJsonAsync<int>(destPath);
+            // The timeout applies to this request only, so the shared client's settings are left untouched.
+            using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(s.CEPortalInterPartitionRestServiceTimeout));
+            return await this.httpClient.GetFromJsonAsync<int>(destPath, cts.Token);
         }
         public async Task<List<ExternalProcessInfo>> GetMergedProcessList
                                                      (List<FilterCondition> filterConditions, 
