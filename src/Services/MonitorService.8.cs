@@ -195,7 +195,7 @@ namespace CyteNix.Services
 
                     // Sorted by start time, newest first. These entries are appended after all
                     // active processes.
-                    statsProcesses = await data.Include(p => p.Workflow).Include(p => p.StatsProcessSteps).Include(p => p.ImportedObject).OrderByDescending(p => p.StartProcessTime).ToListAsync().ConfigureAwait(false);
+                    statsProcesses = await data.Include(p => p.Account).Include(p => p.Workflow).Include(p => p.StatsProcessSteps).Include(p => p.ImportedObject).OrderByDescending(p => p.StartProcessTime).ToListAsync().ConfigureAwait(false);
 
                     foreach (StatsProcess search in statsProcesses)
                     {
