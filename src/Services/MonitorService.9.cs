@@ -106,9 +106,9 @@ namespace CyteNix.Services
                     await context.Entry(entry).ReloadAsync();
                     entry = await baseQuery.Include(p => p.Project).FirstOrDefaultAsync();
                     ProcessStep step = await context.ProcessSteps.FirstAsync(p => p.Process.Id == processId);
-                    // This second check compares the full User value with case, unlike the first
-                    // check that takes the last '|' part.
-                    if (step == null || !cg.UserDisplayName.Equals(step.User) && step.ActivityName.Equals("Upload"))
+                    // This second check matches the first: the last '|' part, compared ignoring
+                    // case, and skipped for users with the override claim.
+                    if (!cg.HasGeneralClaim(ClaimTypesGeneral.AllowOverrideBatchOpenRequirements, Modules.Common) && (step == null || !cg.UserDisplayName.Equals(step.User?.Split('|').LastOrDefault(), StringComparison.OrdinalIgnoreCase) && step.ActivityName.Equals("Upload")))
                         throw new Exception($"Batch '{processId}' was created by a different user and cannot be opened");
                     if (entry.ProcessState != ProcessStates.PreStep || entry.ActivityState != ActivityStates.Editable && entry.ActivityState != ActivityStates.Active)
                         throw new StateLockedException();
