@@ -177,7 +177,7 @@ public class ReportingService
 
         if (!cg.HasWorkflow(-1))
         {
-            query = query.Where(p => p.WorkflowId != null && cg.AllowedWorkflows.Contains(p.WorkflowId.Value));
+            query = query.Where(p => p.WorkflowId == null || cg.AllowedWorkflows.Contains(p.WorkflowId.Value));
         }
 
         var result = await query.OrderByDescending(p => p.StartProcessTime).ToListAsync();
@@ -217,7 +217,7 @@ public class ReportingService
                     ProcessState = proc.ProcessState, // The activity status (& the process state)
                     ActivityName = proc.ProcessState.ToString(),
                     ActivityState = ActivityStates.Completed, // I.e. MatBlazor green check mark
-                    User = firstStep?.User ?? user ?? "",
+                    User = user ?? firstStep?.User ?? "",
                     DateCreated = proc.StartProcessTime ?? DateTime.MinValue,
                     ProcessEndTime = proc.EndProcessTime,
                     ImportObjectType = proc.ImportedObject?.ObjectType ?? ImportObjectTypes.Unknown,
