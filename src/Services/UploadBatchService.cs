@@ -181,6 +181,10 @@ public class UploadBatchService
         {
             return (false);
         }
+        catch (UnauthorizedAccessException)
+        {
+            throw;
+        }
         catch (Exception ex)
         {
             string msg = ex.Message;

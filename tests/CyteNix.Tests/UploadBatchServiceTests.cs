@@ -71,7 +71,7 @@ namespace CyteNix.Tests
                 Assert.Equal(1, context.ImportedObjects.Count());
             }
             Assert.False(Directory.Exists(other.AccountTempFolder));
-            await Assert.ThrowsAsync<UpdateDbException>(() => svc.LogStartImportBatch(NewBatch(), Guid.NewGuid(), account.Id + 1, null, cg));
+            await Assert.ThrowsAsync<UnauthorizedAccessException>(() => svc.LogStartImportBatch(NewBatch(), Guid.NewGuid(), account.Id + 1, null, cg));
         }
     }
 }
