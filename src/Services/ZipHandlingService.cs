@@ -108,8 +108,7 @@ public class ZipHandlingService
                 var zipEntry =
                     new ICSharpCode.SharpZipLib.Zip.ZipEntry(ZipEntryName)
                     {
-                        DateTime = System.IO.File.GetLastWriteTime(path),
-                        Size = inputStream.Length
+                        DateTime = System.IO.File.GetLastWriteTime(path)
                     };
 
                 zipOutputStream.PutNextEntry(zipEntry);
@@ -139,9 +138,10 @@ public class ZipHandlingService
                         zipOutputStream = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(fileStream) { UseZip64 = ICSharpCode.SharpZipLib.Zip.UseZip64.Dynamic };
                         zipOutputStream.SetLevel(9);
 
-                        // The same entry, name and declared full size included, is started again
-                        // in each new segment, and the input continues from where the previous
-                        // segment stopped.
+                        // A new entry with the same name and date is started in each new
+                        // segment, and the input continues from where the previous segment
+                        // stopped.
+                        zipEntry = new ICSharpCode.SharpZipLib.Zip.ZipEntry(ZipEntryName) { DateTime = zipEntry.DateTime };
                         zipOutputStream.PutNextEntry(zipEntry);
                     }
                 }
@@ -159,7 +159,6 @@ public class ZipHandlingService
             zipOutputStream?.Dispose();
             fileStream?.Dispose();
         }
-        segmentsCreated++;
         return segmentsCreated;
     }
 
@@ -184,8 +183,7 @@ public class ZipHandlingService
                 var zipEntry =
                     new ICSharpCode.SharpZipLib.Zip.ZipEntry(ZipEntryName)
                     {
-                        DateTime = System.IO.File.GetLastWriteTime(path),
-                        Size = inputStream.Length
+                        DateTime = System.IO.File.GetLastWriteTime(path)
                     };
 
                 zipOutputStream.PutNextEntry(zipEntry);
@@ -213,6 +211,7 @@ public class ZipHandlingService
                         zipOutputStream = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(fileStream) { UseZip64 = ICSharpCode.SharpZipLib.Zip.UseZip64.Dynamic }; 
                         zipOutputStream.SetLevel(9);
 
+                        zipEntry = new ICSharpCode.SharpZipLib.Zip.ZipEntry(ZipEntryName) { DateTime = zipEntry.DateTime };
                         zipOutputStream.PutNextEntry(zipEntry);
                     }
                 }
@@ -229,7 +228,6 @@ public class ZipHandlingService
             zipOutputStream?.Dispose();
             fileStream?.Dispose();
         }
-        segmentsCreated++;
         return segmentsCreated;
     }
 
