@@ -241,6 +241,8 @@ namespace CyteNix.Data.Overview
                                         // runs after the outer finally has already hidden the
                                         // spinner, which is why it shows the spinner again itself.
                                         List<string> paths = await ZipHandlingService.SplitZipFile(path, CECommon.Global.DownloadPartSize*1024*1024);
+                                        try
+                                        {
                                         for (int i = 0; i < paths.Count; i++)
                                         {
                                             await Task.Delay(500);
@@ -264,10 +266,14 @@ namespace CyteNix.Data.Overview
                                         // Waits before deleting so the browser can finish reading
                                         // the last stream.
                                         await Task.Delay(4000);
+                                        }
+                                        finally
+                                        {
                                         for (int i = 0; i < paths.Count; i++)
                                         {
                                             if (File.Exists(paths[i]))
                                                 File.Delete(paths[i]);
+                                        }
                                         }
 
                                         // The download is logged only after every part was sent
