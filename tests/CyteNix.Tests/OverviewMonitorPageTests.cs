@@ -149,6 +149,36 @@ namespace CyteNix.Tests
         }
 
         [Fact]
+        public void MonitorListShowLogDownloadsTheTraceOfTheLogsThatExistFromTheirFirstLine()
+        {
+            var batch = Batch("trace-batch", ProcessStates.ExternalProcess, ActivityStates.Error);
+            using (var context = db.Factory.CreateDbContext())
+            {
+                // The validation step ran the day before on another service, whose log is not on disk.
+                var step = context.ProcessSteps.Single(s => s.Process.Id == batch.Id && s.ActivityName == "Validation");
+                (step.User, step.StartProcessTime) = ("h1\\Service_2", DateTime.Now.AddDays(-1));
+                context.SaveChanges();
+            }
+            string log = Path.Combine(folder, "h1", DateTime.Now.ToString("yyyyMM"), $"svc_1_h1_{DateTime.Now:yyyyMMdd}.txt");
+            Directory.CreateDirectory(Path.GetDirectoryName(log));
+            // No boundary line precedes the first tag, so the untagged line 0 belongs to the batch.
+            File.WriteAllText(log, $"opening trace-batch.pdf\n[PID={batch.Id}] imported\n[PID=999999] other batch\n");
+            using var ctx = new PageTestContext(db);
+            ctx.SignIn("tara", AllRights);
+            var page = ctx.Render<MonitorList>();
+            page.WaitForAssertion(() => page.FindAll("tr").Single(tr => tr.TextContent.Contains("trace-batch")).ContextMenu());
+            page.WaitForAssertion(() => page.FindAll("li.k-menu-item").Single(li => li.TextContent.Trim() == "Show log").Click());
+            Eventually(() => ctx.JSInterop.Invocations["downloadFileFromStream"].Any() || Toasted(ctx, "Error while downloading the log"));
+            Assert.False(Toasted(ctx, "Error while downloading the log"));
+            var download = ctx.JSInterop.Invocations["downloadFileFromStream"].Single();
+            Assert.Equal("LogTrace_" + batch.Id + ".txt", download.Arguments[0]);
+            var trace = System.Text.Encoding.UTF8.GetString(((MemoryStream)((Microsoft.JSInterop.DotNetStreamReference)download.Arguments[1]).Stream).ToArray());
+            Assert.Contains("opening trace-batch.pdf", trace);
+            Assert.Contains($"[PID={batch.Id}] imported", trace);
+            Assert.DoesNotContain("other batch", trace);
+        }
+
+        [Fact]
         public async Task MonitorLogShowsLinesAppendedToTheServiceLogAndRefusesUsersWithoutMonitor()
         {
             var project = Batch("log-project", ProcessStates.ExternalProcess, ActivityStates.Error).Project;
