@@ -6,6 +6,7 @@ using CEActExtraction.Settings;
 using CEImport;
 using CyteNix.Pages;
 using CyteNix.Services;
+using MatBlazor;
 using Microsoft.AspNetCore.Components;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -14,9 +15,9 @@ using Xunit;
 namespace CyteNix.Tests
 {
     /// <summary>
-    /// A project file with a document review profile (Invoice and Receipt assignable) and a classification profile
-    /// (Invoice: Number; Receipt: Number, Total), and a Ready batch of two invoices with a page image and OCR words
-    /// ("Total: 12.50", "Number R-7"); the first invoice is reviewed already.
+    /// A project file with a document review profile (Invoice and Receipt assignable, a fixed third caption) and a
+    /// classification profile (Invoice: Number; Receipt: Number, Total), and a Ready batch of two invoices with a page
+    /// image and OCR words ("Total: 12.50", "Number R-7"); the first invoice is reviewed already.
     /// </summary>
     [Collection(nameof(ValidationBatchTests))]
     public class DocReviewBatchTests : BatchPageTests
@@ -26,12 +27,12 @@ namespace CyteNix.Tests
         {
         }
 
-        private async Task<IRenderedComponent<DocReviewBatch>> OpenBatch(PageTestContext ctx, bool allReviewed)
+        private async Task<IRenderedComponent<DocReviewBatch>> OpenBatch(PageTestContext ctx, bool allReviewed, string resultName = "Number", bool addEmptyDocument = false)
         {
             Guid profileId = Guid.NewGuid(), clsId = Guid.NewGuid(), invoiceId = Guid.NewGuid(), receiptId = Guid.NewGuid();
             var projectGuid = await CreateBatch("Invoices", $@"<Configuration Version=""1.0.0.0"">
   <Profiles>
-    <DocReview Id=""{profileId}"" Name=""Review""><Field Name=""Classification.Invoice"" Assignable=""true"" /><Field Name=""Classification.Receipt"" Assignable=""true"" /></DocReview>
+    <DocReview Id=""{profileId}"" Name=""Review"" DocumentCaption3=""Scan""><Field Name=""Classification.Invoice"" Assignable=""true"" /><Field Name=""Classification.Receipt"" Assignable=""true"" /></DocReview>
     <Classification Id=""{clsId}"" Name=""Types"">
       <DocumentType Id=""{invoiceId}"" Name=""Invoice""><Field Name=""Number"" /></DocumentType>
       <DocumentType Id=""{receiptId}"" Name=""Receipt""><Field Name=""Number"" /><Field Name=""Total"" /></DocumentType>
@@ -54,18 +55,23 @@ namespace CyteNix.Tests
             {
                 var medium = new Medium(page) { PageCount = 1, ValidationPages = { new ValidationPage { FileName = page } }, OcrResultsExportFile = ocr };
                 var doc = new WorkflowDocument("invoice.png", medium) { IsDocReviewConfirmed = reviewed, DocumentTypes = { Type(invoiceId, "Invoice", "Number") } };
-                var result = new ExtractionResult { ExtractionField = { Name = "Number" }, IsValidationModified = !reviewed };
+                var result = new ExtractionResult { ExtractionField = { Name = resultName }, IsValidationModified = !reviewed };
                 result.Value = number;
                 doc.ExtractionResults.Results.Add(result);
                 return doc;
             }
-            await WriteBatch(ctx, projectGuid, profileId, new BaseDocumentProcess
+            var docProcess = new BaseDocumentProcess
             {
                 ValidationWorkingFolder = Directory.CreateDirectory(Path.Combine(root, "work")).FullName,
                 ProcessedClassificationIds = { clsId },
                 AssignableDocumentTypes = { Type(invoiceId, "Invoice", "Number"), Type(receiptId, "Receipt", "Number", "Total") },
                 Attachments = { Document("A-1", true), Document("A-2", allReviewed) }
-            });
+            };
+            if (addEmptyDocument)
+            {
+                docProcess.Attachments.Add(new WorkflowDocument { OriginalFileName = "empty.png", IsDocReviewConfirmed = true, DocumentTypes = { Type(invoiceId, "Invoice", "Number") } });
+            }
+            await WriteBatch(ctx, projectGuid, profileId, docProcess);
             var cut = ctx.Render<DocReviewBatch>(p => p.Add(x => x.ProcessId, processId.ToString()));
             cut.WaitForAssertion(() => Assert.NotNull(cut.Find("#Number")), TimeSpan.FromSeconds(30));
             cut.WaitForAssertion(() => Assert.NotEmpty(ctx.JSInterop.Invocations["initializeCanvas"]));
@@ -99,6 +105,31 @@ namespace CyteNix.Tests
             cut.Find(".windowfooter button.btnprimary").Click();
             cut.WaitForAssertion(() => Assert.Equal(ActivityStates.Completed, StoredProcess().ActivityState), TimeSpan.FromSeconds(10));
             Assert.Equal(ActivityStates.Completed, StoredProcess().ProcessSteps.OrderBy(p => p.Id).Last().State);
+        }
+
+        [Fact]
+        public async Task AFieldWhoseExtractionResultNameDiffersOnlyInCaseIsShownWithItsValue()
+        {
+            using var ctx = new PageTestContext(db);
+            ctx.SignIn("rita", AllRights);
+            var cut = await OpenBatch(ctx, false, resultName: "number");
+            Assert.Equal("A-2", cut.Find("#Number").GetAttribute("value"));
+        }
+
+        [Fact]
+        public async Task ClosingABatchWithAnEmptyDocumentOffersSuspendWithChangesAndAcceptingItSuspends()
+        {
+            using var ctx = new PageTestContext(db);
+            ctx.SignIn("otto", AllRights);
+            var cut = await OpenBatch(ctx, true, addEmptyDocument: true);
+
+            cut.Find("#batchclose").Click();
+            cut.Find("#close").Change(new ChangeEventArgs { Value = "2" });
+            cut.Find(".windowfooter button.btnprimary").Click();
+            await cut.InvokeAsync(ctx.Services.GetRequiredService<ModalService>().CloseAndExecute);
+            // The offered suspend runs detached from the page, so the stored state is polled.
+            Assert.True(SpinWait.SpinUntil(() => StoredProcess().ActivityState == ActivityStates.Suspended, TimeSpan.FromSeconds(10)));
+            Assert.DoesNotContain(ctx.Services.GetRequiredService<IMatToaster>().Toasts, t => t.Message.Contains("Error while saving the batch."));
         }
     }
 }
