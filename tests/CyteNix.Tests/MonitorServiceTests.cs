@@ -130,6 +130,25 @@ namespace CyteNix.Tests
             var noDownload = Claims("bob", allGeneral: false);
             Assert.Equal(["o1", "o2"], (await svc.GetUserProcessOverview(noDownload, null, OverviewStates.Undefined, 1, 10)).Items.Select(p => p.ProcessTag1).Order());
         }
+
+        [Fact]
+        public async Task ExternalProcessInfoNamesTheAccountOfADownloadableResult()
+        {
+            var stats = new StatsProcess
+            {
+                Project = project,
+                Account = beta,
+                ImportedObject = new ImportedObject { ObjectType = ImportObjectTypes.File },
+                ProcessResultPath = "/jobs/p/r1.zip",
+                ProcessResultCanDownload = true,
+                StartProcessTime = DateTime.Now,
+                StatsProcessSteps = { new StatsProcessStep { ActivityName = "Import", User = "Service_1" } }
+            };
+            await Save(stats);
+
+            var entry = Assert.Single(await svc.GetExternalProcessInfo(Claims("anna"), [], 0, default));
+            Assert.Equal(("Beta Ltd", true), (entry.Account, entry.IsDownloadable));
+        }
     }
 
     public class MonitorBatchTests : MonitorServiceTestBase

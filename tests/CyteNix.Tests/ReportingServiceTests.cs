@@ -46,6 +46,29 @@ namespace CyteNix.Tests
         }
 
         [Fact]
+        public async Task AProcessWithoutWorkflowIsFoundByARestrictedCallerAndShowsItsNewestRealUser()
+        {
+            var account = new Accounts { Name = "Orders" };
+            var process = new StatsProcess
+            {
+                Project = new Projects { Name = "Q", Accounts = [account] },
+                Account = account,
+                StartProcessTime = DateTime.Now,
+                StatsProcessSteps = { new StatsProcessStep { ActivityName = "Import", User = @"HOST\Service_Up" }, new StatsProcessStep { ActivityName = "Validation", User = "alice" } }
+            };
+            using (var context = db.Factory.CreateDbContext())
+            {
+                context.Add(process);
+                await context.SaveChangesAsync();
+            }
+            var cg = new ClaimsGroup { User = new SecurityUser { UserName = "an" }, AllowedProjects = [-1], AllowedAccounts = [-1], AllowedWorkflows = [4711] };
+            var svc = new ReportingService(db.Factory, NullLogger<SecurityService>.Instance);
+
+            var found = Assert.Single((await svc.SearchStatsProcesses(cg, new ReportingGeneralSearchCriteria { ProcessId = process.Id }, 1, 10)).Items);
+            Assert.Equal("alice", found.User);
+        }
+
+        [Fact]
         public void CatalogListsTheReadableTrdpFilesOfTheReportFolder()
         {
             var folder = Directory.CreateTempSubdirectory().FullName;
