@@ -38,12 +38,16 @@ namespace CyteNix.Tests
         {
         }
 
-        private async Task<IRenderedComponent<ValidationBatch>> OpenBatch(PageTestContext ctx)
+        /// <summary>
+        /// Opens the batch; the profile may get extra attributes and items, the project extra entries, and the first
+        /// document (A-1) may come without its medium.
+        /// </summary>
+        private async Task<IRenderedComponent<ValidationBatch>> OpenBatch(PageTestContext ctx, string attributes = "", string items = "", string entries = "", bool firstWithoutMedium = false)
         {
             Guid profileId = Guid.NewGuid(), ruleId = Guid.NewGuid();
-            var projectGuid = await CreateBatch("Invoices", $@"<Configuration Version=""1.0.0.0"">
+            var projectGuid = await CreateBatch("Invoices", $@"<Configuration Version=""1.0.0.0"">{entries}
   <ValidationRules><ValidationRule Id=""{ruleId}"" Name=""Currencies"" Type=""List"" Values=""EUR;USD"" Message=""Unknown currency"" /></ValidationRules>
-  <Profiles><Validation Id=""{profileId}"" Name=""InvoiceCheck""><Field Name=""Number"" /><Field Name=""Currency"" Required=""true"" Rule=""{ruleId}"" /></Validation></Profiles>
+  <Profiles><Validation Id=""{profileId}"" Name=""InvoiceCheck"" {attributes}><Field Name=""Number"" /><Field Name=""Currency"" Required=""true"" Rule=""{ruleId}"" />{items}</Validation></Profiles>
 </Configuration>", ActivityTypes.Validation);
             string page = PageImage("p1"), ocr = Path.Combine(root, "pages", "p1.json");
             var words = new OcrPage { Words = { new OcrWord { Text = "EUR", Left = 0.1, Top = 0.1, Width = 0.2, Height = 0.1 } } };
@@ -61,11 +65,16 @@ namespace CyteNix.Tests
                 }
                 return doc;
             }
-            await WriteBatch(ctx, projectGuid, profileId, new BaseDocumentProcess
+            var batch = new BaseDocumentProcess
             {
                 ValidationWorkingFolder = Directory.CreateDirectory(Path.Combine(root, "work")).FullName,
                 Attachments = { Document("A-1", "EUR"), Document("A-2", "") }
-            });
+            };
+            if (firstWithoutMedium)
+            {
+                batch.Attachments[0].Media.Clear();
+            }
+            await WriteBatch(ctx, projectGuid, profileId, batch);
             var cut = ctx.Render<ValidationBatch>(p => p.Add(x => x.ProcessId, processId.ToString()));
             cut.WaitForAssertion(() => Assert.Equal("", cut.Find("#Currency").GetAttribute("value")), TimeSpan.FromSeconds(30));
             cut.WaitForAssertion(() => Assert.NotEmpty(ctx.JSInterop.Invocations["initializeCanvas"]));
@@ -136,6 +145,57 @@ namespace CyteNix.Tests
             var next = new ClaimsGroup { AllowedProjects = { -1 }, AllowedAccounts = { -1 }, AllowedWorkflows = { -1 }, AllowedProfiles = { -1 }, AllowedGeneral = { -1 }, User = new SecurityUser { UserName = "yves" } };
             var reopened = await ctx.Services.GetRequiredService<MonitorService>().LoadBatchExternal(next, processId, DateTime.Now, ActivityTypes.Validation);
             Assert.Equal("yves", reopened.LastActiveUser);
+        }
+
+        [Fact]
+        public async Task PartialCloseOfABatchWhoseDocumentsAreAllValidClosesIt()
+        {
+            using var ctx = new PageTestContext(db);
+            ctx.SignIn("zack", AllRights);
+            var cut = await OpenBatch(ctx, @"PartialRelease=""true""");
+            Enter(cut, "USD");
+            cut.WaitForAssertion(() => Assert.True(cut.Instance.ViewModel.Documents[1].Document.IsExternalProcessValid));
+
+            CloseWith(cut, "closepartial");
+            cut.WaitForAssertion(() => Assert.Equal(ActivityStates.Completed, StoredProcess().ActivityState), TimeSpan.FromSeconds(10));
+            var step = StoredProcess().ProcessSteps.OrderBy(p => p.Id).Last();
+            Assert.Equal((ActivityStates.Completed, 2, 0), (step.State, step.DocCountEnd, step.DocCountErrEnd));
+        }
+
+        [Fact]
+        public async Task ClosingWithADocumentWithoutMediumOffersASuspendThatSuspends()
+        {
+            using var ctx = new PageTestContext(db);
+            ctx.SignIn("ursula", AllRights);
+            var cut = await OpenBatch(ctx, firstWithoutMedium: true);
+            Enter(cut, "USD");
+            cut.WaitForAssertion(() => Assert.True(cut.Instance.ViewModel.Documents[1].Document.IsExternalProcessValid));
+
+            CloseWith(cut, "close");
+            var modal = ctx.Services.GetRequiredService<ModalService>();
+            cut.WaitForAssertion(() => Assert.True(modal.IsVisible));
+            await cut.InvokeAsync(modal.CloseAndExecute);
+            // The offered suspend runs after the click handler, so no render follows it to wait on.
+            for (int i = 0; i < 100 && StoredProcess().ActivityState != ActivityStates.Suspended; i++)
+            {
+                await Task.Delay(100);
+            }
+            Assert.Equal(ActivityStates.Suspended, StoredProcess().ActivityState);
+        }
+
+        [Fact]
+        public async Task ALookupButtonOpensItsDatabaseSearchingTheMappedFieldsValue()
+        {
+            using var ctx = new PageTestContext(db);
+            ctx.SignIn("lena", AllRights);
+            Guid databaseId = Guid.NewGuid();
+            var cut = await OpenBatch(ctx, items: $@"<LookupButton Name=""Find"" Text=""Find currency"" Database=""{databaseId}""><Map Field=""Currency"" Column=""Code"" InstantSearch=""true"" /></LookupButton>",
+                entries: $@"<Databases><Database Id=""{databaseId}"" Name=""Currencies"" ConnectionString=""currencies.csv"" /></Databases>");
+            Enter(cut, "USD");
+
+            cut.FindAll("button.iconbuttonfields").Single(p => p.TextContent == "Find currency").Click();
+            Assert.True(cut.Instance.ViewModel.IsLookupVisible);
+            Assert.Equal("USD", cut.Instance.ViewModel.LookupDialog.ColumnHeaders.Single(p => p.BindingName == "Code").SearchValue);
         }
     }
 }
