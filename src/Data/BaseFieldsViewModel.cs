@@ -30,7 +30,7 @@ namespace CyteNix.Data
         internal WorkflowDocument document;
         IDocumentProcess docProcess;
         protected List<FieldBaseViewModel> fields;
-        protected bool bls = false;
+        protected bool disposed = false;
 
         internal abstract Task<bool> MoveToNextField();
 
@@ -262,7 +262,7 @@ namespace CyteNix.Data
         protected virtual void Dispose(bool disposing)
         {
             // Repeat calls do nothing once the flag is set.
-            if (this.bls)
+            if (this.disposed)
                 return;
 
             if (disposing)
@@ -279,7 +279,7 @@ namespace CyteNix.Data
                 BaseParent = null;
             }
 
-            bls = true;
+            disposed = true;
         }
     }
 }

@@ -125,29 +125,29 @@ namespace CyteNix.Pages
 
                     Roles = svcSecurity.Roles.Where(p => p.RoleType == RoleTypes.UserRole).Select(p => p.Name).OrderBy(p => p).Select(p => p).ToList();
 
-                    foreach (var sg in groups)
+                    foreach (var group in groups)
                     {
                         UserDataViewModel uvm = new()
                         {
-                            GroupName = sg.Name,
-                            IsLocked = sg.IsLocked,
-                            Id = sg.Id,
-                            TenantId = sg.TenantId.ToString()
+                            GroupName = group.Name,
+                            IsLocked = group.IsLocked,
+                            Id = group.Id,
+                            TenantId = group.TenantId.ToString()
                         };
 
                         uvm.UserRoles = [];
                         // Only roles whose name is in the user-role list are kept here; roles of
                         // any other type appear in neither column.
-                        foreach (var we in sg.GroupRoles.Where(p => (Roles.Contains(p.Role.Name))))
-                            uvm.UserRoles.Add(we.Role.Name);
+                        foreach (var groupRole in group.GroupRoles.Where(p => (Roles.Contains(p.Role.Name))))
+                            uvm.UserRoles.Add(groupRole.Role.Name);
 
                         // Sorted so the joined role text shows in a stable order for filtering and
                         // display.
                         uvm.UserRoles.Sort();
 
                         uvm.DepartmentRoles = new List<string>();
-                        foreach (var we in sg.GroupRoles.Where(p => (Departments.Contains(p.Role.Name))))
-                            uvm.DepartmentRoles.Add(we.Role.Name);
+                        foreach (var groupRole in group.GroupRoles.Where(p => (Departments.Contains(p.Role.Name))))
+                            uvm.DepartmentRoles.Add(groupRole.Role.Name);
 
                         uvm.DepartmentRoles.Sort();
 

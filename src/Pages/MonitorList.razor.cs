@@ -403,16 +403,12 @@ public class MonitorListModel : CompBaseWithGrid<MonitorList>
         }
         ViewModel.SelectedItems = items;
 
-        // Despite its name, this flag is also true when the list is empty; an empty list is
-        // already covered by hasItems.
-        var hasMoreThan1 = items.Count != 1;
-        // Despite its name, this flag is true when nothing is selected, and every rule below
-        // disables on it.
-        var hasItems = !items.Any();
+        // Also true when the list is empty; an empty list is already covered by hasNoItems.
+        var isNotSingle = items.Count != 1;
+        // Every rule below disables on an empty selection.
+        var hasNoItems = !items.Any();
         var hasSW = items.Any(p => p.ProcessState == ProcessStates.SW || p.ProcessState == ProcessStates.SW4FD
              || p.ProcessState == ProcessStates.SW4RD || p.ProcessState == ProcessStates.SW4ToF);
-        // All on an empty sequence returns true, so this flag is true when there is no selection.
-        var hasError = items.All(p => p.ActivityState == ActivityStates.Error);
         // Change state needs one common process state, activity state and activity name across the
         // selection; the Any guard keeps items[0] from being read on an empty list.
         var isAllTheSameType = items.Any() && items.All(p=> p.ProcessState == items[0].ProcessState && 
@@ -423,18 +419,18 @@ public class MonitorListModel : CompBaseWithGrid<MonitorList>
         // priority, 5 separator, 6 rollback, 7 separator, 8 show log, 9 show history, 10
         // separator, 11 force deletion. Inserting or reordering a menu entry shifts every index
         // here.
-        MenuItems[0].Disabled = hasItems || hasSW;
-        MenuItems[1].Disabled = hasItems || hasSW;
-        MenuItems[2].Disabled = hasItems || hasSW;
-        MenuItems[3].Disabled = hasItems || !isAllTheSameType;
-        MenuItems[4].Disabled = hasItems || hasSW;
-        MenuItems[5].Disabled = hasItems || hasSW;
-        MenuItems[7].Disabled = hasItems || hasSW;
-        MenuItems[11].Disabled = hasItems;
+        MenuItems[0].Disabled = hasNoItems || hasSW;
+        MenuItems[1].Disabled = hasNoItems || hasSW;
+        MenuItems[2].Disabled = hasNoItems || hasSW;
+        MenuItems[3].Disabled = hasNoItems || !isAllTheSameType;
+        MenuItems[4].Disabled = hasNoItems || hasSW;
+        MenuItems[5].Disabled = hasNoItems || hasSW;
+        MenuItems[7].Disabled = hasNoItems || hasSW;
+        MenuItems[11].Disabled = hasNoItems;
 
-        MenuItems[6].Disabled = hasItems || hasMoreThan1 || hasSW;
-        MenuItems[8].Disabled = hasItems || hasMoreThan1;
-        MenuItems[9].Disabled = hasItems || hasMoreThan1;
+        MenuItems[6].Disabled = hasNoItems || isNotSingle || hasSW;
+        MenuItems[8].Disabled = hasNoItems || isNotSingle;
+        MenuItems[9].Disabled = hasNoItems || isNotSingle;
 
         var hasNotDeleted = items.Any(p => p.ProcessState != ProcessStates.D);
         // Sub-items 1 to 3 are WaitForReply, Ok and Terminated, offered only when every selected
@@ -445,7 +441,7 @@ public class MonitorListModel : CompBaseWithGrid<MonitorList>
 
         // Rollback things
         // Rollback should happen only for 1 item at a time.
-        if (!hasItems && !hasMoreThan1 && !hasSW)
+        if (!hasNoItems && !isNotSingle && !hasSW)
         {
             // Rollback targets are fetched per right-click for the one clicked job. When the
             // condition fails, the old sub-items stay in place, but the rollback entry itself is

@@ -116,7 +116,7 @@ namespace CyteNix.Services
 
                 // BatchOpen steps are skipped so document counts come from the latest real
                 // processing step; FirstAsync throws if no such step exists.
-                ProcessStep step2 = await context.ProcessSteps.Where(p => p.Process.Id == processId && p.ActivityType != ActivityTypes.BatchOpen).OrderByDescending(p => p.StartProcessTime).FirstAsync();
+                ProcessStep latestStep = await context.ProcessSteps.Where(p => p.Process.Id == processId && p.ActivityType != ActivityTypes.BatchOpen).OrderByDescending(p => p.StartProcessTime).FirstAsync();
                 // Steps noted "Connection lost" are skipped so the carried note comes from the
                 // last step that completed normally.
                 ProcessStep lastCompletedStep = await context.ProcessSteps.Where(p => p.Process.Id == processId && p.ActivityType != ActivityTypes.BatchOpen && !p.Note.Equals("Connection lost")).OrderByDescending(p => p.StartProcessTime).FirstAsync();
@@ -124,12 +124,12 @@ namespace CyteNix.Services
 
                 entry.ActivityState = ActivityStates.Preview;
 
-                ProcessStep newStep2 = new ProcessStep
+                ProcessStep previewStep = new ProcessStep
                 {
-                    DocCountStart = step2.DocCountEnd,
-                    DocCountEnd = step2.DocCountEnd,
-                    DocCountErrStart = step2.DocCountErrEnd,
-                    DocCountErrEnd = step2.DocCountErrEnd,
+                    DocCountStart = latestStep.DocCountEnd,
+                    DocCountEnd = latestStep.DocCountEnd,
+                    DocCountErrStart = latestStep.DocCountErrEnd,
+                    DocCountErrEnd = latestStep.DocCountErrEnd,
                     ActivityName = module,
                     ActivityType = activityType,
                     ActivityId = default,
@@ -139,9 +139,9 @@ namespace CyteNix.Services
                     ObjectPath = null
                 };
 
-                entry.LastActiveUser = newStep2.User;
+                entry.LastActiveUser = previewStep.User;
 
-                entry.ProcessSteps.Add(newStep2);
+                entry.ProcessSteps.Add(previewStep);
 
                 await context.SaveChangesAsync(); // save changes to db
 
