@@ -43,7 +43,7 @@ namespace CyteNix.Pages
                 var claims = await svcProjects.LoadClaims((await AuthenticationStateTask!).User);
                 // Access needs -1 or 4 in AllowedModules; otherwise the throw lands in the catch
                 // below, so the user gets the error message and Accounts stays null.
-                if (!claims.AllowedModules.Contains(-1) && !claims.AllowedModules.Contains(4)) {
+                if (!claims.AllowedModules.Contains(-1) && !claims.AllowedModules.Contains((int)CECommon.Modules.Admin)) {
                     throw new UnauthorizedAccessException();
                 }
                 // includeComponents makes the Accounts read below reflect current data rather than an

@@ -61,7 +61,7 @@ namespace CyteNix.Pages
 
                     // Access is granted only when the claims allow module -1 or module 4;
                     // otherwise the exception is caught below and the grid stays without rows.
-                    if (!claims.AllowedModules.Contains(-1) && !claims.AllowedModules.Contains(4))
+                    if (!claims.AllowedModules.Contains(-1) && !claims.AllowedModules.Contains((int)CECommon.Modules.Admin))
                         throw new UnauthorizedAccessException();
 
                     IEnumerable<CECommon.Structures.Projects> temp = await svcProjects.GetAllProjectsAsync(false);

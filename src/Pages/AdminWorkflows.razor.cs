@@ -74,7 +74,7 @@ public class AdminWorkflowsModel : CompBase<AdminRoles>
             ClaimsGroup claims = await svcProjects!.LoadClaims((await AuthenticationStateTask!).User);
             // Access needs -1 or 4 among the allowed modules. Otherwise the exception goes to the
             // catch below, which logs it and shows the error toast, and Workflows stays null.
-            if ((!claims.AllowedModules.Contains(-1)) && (!claims.AllowedModules.Contains(4)))
+            if ((!claims.AllowedModules.Contains(-1)) && (!claims.AllowedModules.Contains((int)CECommon.Modules.Admin)))
             {
                 throw new UnauthorizedAccessException();
             }

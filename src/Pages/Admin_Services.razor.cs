@@ -100,7 +100,7 @@ namespace CyteNix.Pages
                     // Access needs module 4 or the wildcard -1 in the user's allowed modules;
                     // otherwise the throw lands in the catch below and the page shows the
                     // initialization error with no data.
-                    if (!claims.AllowedModules.Contains(-1) && !claims.AllowedModules.Contains(4)) { throw new UnauthorizedAccessException(); }
+                    if (!claims.AllowedModules.Contains(-1) && !claims.AllowedModules.Contains((int)CECommon.Modules.Admin)) { throw new UnauthorizedAccessException(); }
 
                     var tempServices = await svcServices.GetAllServicesAsync();
                     var tempProjects = await svcServices.GetAllProjectsAsync(false);

@@ -137,7 +137,7 @@ namespace CyteNix.Pages
                         claims = await svcServices.LoadClaims(state.User);
                         // Same gate as the services page: module 4 or wildcard -1, otherwise the
                         // inner catch reports an initialization error.
-                        if (!claims.AllowedModules.Contains(-1) && !claims.AllowedModules.Contains(4)) { throw new UnauthorizedAccessException(); }
+                        if (!claims.AllowedModules.Contains(-1) && !claims.AllowedModules.Contains((int)Modules.Admin)) { throw new UnauthorizedAccessException(); }
 
                         UserTenantId = claims.User.TenantId;
                     }

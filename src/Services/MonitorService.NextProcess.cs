@@ -42,8 +42,8 @@ public partial class MonitorService
                 p.ProcessFinished == false
                 && (CECommon.Global.ExecutingAssembly == ServiceType.Zap ? p.Project.ProjectGuid ==
                                                                                      CECommon.Global.LoadedConfigId : true)
-                && ((int)p.ActivityState == 0 || (int)p.ActivityState == 1) &&
-                (int)p.ProcessState == (int)CECommon.ProcessStates.Waiting);
+                && (p.ActivityState == ActivityStates.No_state || p.ActivityState == ActivityStates.Initialized) &&
+                p.ProcessState == CECommon.ProcessStates.Waiting);
 
 
             // A -1 in an allowed list grants every project, account or workflow, so no restriction

@@ -102,7 +102,7 @@ namespace CyteNix.Services
                     try
                     {
                         string activityName = "";
-                        ActivityStates activityState = (ActivityStates)0;
+                        ActivityStates activityState = ActivityStates.No_state;
 
                         // Some states show a fixed label, some show the enum name, a
                         // UiPluginTrigger shows the next activity's name, and an external process
