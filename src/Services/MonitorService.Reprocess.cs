@@ -8,7 +8,6 @@ using CyteNix.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Linq.Expressions;
 using System.Text.Json;
 
 namespace CyteNix.Services
@@ -27,7 +26,7 @@ namespace CyteNix.Services
           // SingleAsync throws when no process or more than one process has orgProcId; the general
           // catch then rethrows that as UpdateDbException. ProcessSteps is included because the
           // new process takes its object path from the first step.
-          CECommon.Structures.Process orgProcess = await context.Processes.Include<CECommon.Structures.Process, ICollection<CECommon.Structures.ProcessStep>>((Expression<System.Func<CECommon.Structures.Process, ICollection<CECommon.Structures.ProcessStep>>>) (p => p.ProcessSteps)).Include<CECommon.Structures.Process, CECommon.Structures.Accounts>((Expression<System.Func<CECommon.Structures.Process, CECommon.Structures.Accounts>>) (p => p.Account)).Include<CECommon.Structures.Process, CECommon.Structures.Workflows>((Expression<System.Func<CECommon.Structures.Process, CECommon.Structures.Workflows>>) (p => p.Workflow)).Include<CECommon.Structures.Process, CECommon.Structures.Services>((Expression<System.Func<CECommon.Structures.Process, CECommon.Structures.Services>>) (p => p.Service)).Include<CECommon.Structures.Process, CECommon.Structures.ImportedObject>((Expression<System.Func<CECommon.Structures.Process, CECommon.Structures.ImportedObject>>) (p => p.ImportedObject)).Include<CECommon.Structures.Process, CECommon.Structures.Projects>((Expression<System.Func<CECommon.Structures.Process, CECommon.Structures.Projects>>) (p => p.Project)).Where<CECommon.Structures.Process>((Expression<System.Func<CECommon.Structures.Process, bool>>) (p => p.Id == orgProcId)).SingleAsync<CECommon.Structures.Process>();
+          CECommon.Structures.Process orgProcess = await context.Processes.Include(p => p.ProcessSteps).Include(p => p.Account).Include(p => p.Workflow).Include(p => p.Service).Include(p => p.ImportedObject).Include(p => p.Project).Where(p => p.Id == orgProcId).SingleAsync();
           // The new job's WorkflowId is null when the document process has an empty workflow id
           // and the original's otherwise; ProcessState below uses the same test. First() throws if
           // the original process has no steps.
@@ -43,7 +42,7 @@ namespace CyteNix.Services
             Version = orgProcess.Version,
             CreationUserId = orgProcess.CreationUserId,
             Priority = orgProcess.Priority,
-            ExternalProcessObjectPath = orgProcess.ProcessSteps.First<CECommon.Structures.ProcessStep>().ObjectPath,
+            ExternalProcessObjectPath = orgProcess.ProcessSteps.First().ObjectPath,
             ActivityState = CECommon.ActivityStates.ProcessInitialized,
             ProcessTag1 = orgProcess.ProcessTag1,
             ProcessTag2 = orgProcess.ProcessTag2,
@@ -53,10 +52,10 @@ namespace CyteNix.Services
             ProcessTagDescription = orgProcess.ProcessTagDescription,
             LastActiveUser = initProcessStep.User
           };
-          System.Collections.Generic.List<CECommon.Structures.ExtInfo> orgExtInfos = await context.ExtInfos.Where<CECommon.Structures.ExtInfo>((Expression<System.Func<CECommon.Structures.ExtInfo, bool>>) (p => p.ProcessId == orgProcId)).ToListAsync<CECommon.Structures.ExtInfo>();
+          System.Collections.Generic.List<CECommon.Structures.ExtInfo> orgExtInfos = await context.ExtInfos.Where(p => p.ProcessId == orgProcId).ToListAsync();
           // This only marks the original's ext info records for deletion; they are deleted by the
           // first SaveChangesAsync, together with the insert of the new process.
-          context.RemoveRange((IEnumerable<object>) orgExtInfos);
+          context.RemoveRange(orgExtInfos);
           if (orgDocProcess.WorkflowId == Guid.Empty)
             newProcess.ProcessState = CECommon.ProcessStates.AccountProcessInit;
           else
@@ -82,7 +81,7 @@ namespace CyteNix.Services
             User = initProcessStep.User,
             ObjectPath = newProcess.ExternalProcessObjectPath,
             Process = newProcess,
-            EndProcessTime = new DateTime?(DateTime.Now)
+            EndProcessTime = DateTime.Now
           };
           newProcess.LastActiveUser = initialStep.User;
           newProcess.ProcessSteps.Add(initialStep);
