@@ -795,12 +795,10 @@ namespace CyteNix.Data.DocReview
         {
             if (Settings.ValidateDoc(this.CurrentDocument.Document))
             {
-                bool processDocumentValidated;
                 try
                 {
                     ScriptEventHelper.ProcessDocumentValidated(
                         CurrentDocument.Document, Settings.Name);
-                    processDocumentValidated = true;
                 }
                 catch (Exception)
                 {
