@@ -178,8 +178,8 @@ public partial class ImageToolbarV : ComponentBase
         __builder.AddAttribute(66, "class", "icon");
         __builder.AddAttribute<MouseEventArgs>(67, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
         {
-            // PagesVm is dereferenced without a check; clicking while BatchVm or its
-            // PagesViewModel is null throws inside the event handler.
+            // PagesVm may be null while BatchVm or its PagesViewModel is not set; the
+            // click then does nothing.
             PagesVm?.RemovePage();
         }));
         __builder.AddMarkupContent(68, "<use xlink:href=\"#icon-delete\"></use>");
