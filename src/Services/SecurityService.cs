@@ -319,6 +319,7 @@ namespace CyteNix.Services
             {
                 using (var context = factory.CreateDbContext())
                 {
+                    using var transaction = await context.Database.BeginTransactionAsync();
                     var role = await context.SecurityRoles.Include(p => p.Claims).FirstOrDefaultAsync(p => p.Id == roleId);
                     if (role != null)
                     {
@@ -342,7 +343,7 @@ namespace CyteNix.Services
                         // Module names are turned into their Modules enum numbers and joined with
                         // ';'. For example, "[ALL MODULES]" plus a module whose value is 3 gives
                         // "-1;3". Enum.Parse throws on an unknown name, which aborts the update
-                        // after the first save has already committed.
+                        // and rolls back the first save with the transaction.
                         var src = "";
                         foreach (var m in newModules)
                         {
@@ -379,6 +380,7 @@ namespace CyteNix.Services
                         role.Claims.Add(new SecurityRoleClaim() { ClaimType = ClaimGroups.General.ToString(), ClaimValue = String.Join(";", src) });
 
                         await context.SaveChangesAsync();
+                        await transaction.CommitAsync();
                         res.Succeeded = true;
                     }
                     else

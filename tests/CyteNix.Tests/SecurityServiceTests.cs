@@ -45,6 +45,7 @@ namespace CyteNix.Tests
             Assert.Equal("SENIOR CLERK", updated.NormalizedName);
             Assert.Equal(["1;2", "4;-1", "4;-1", "7"], updated.Claims.Select(p => p.ClaimValue).Order());
             Assert.False((await svc.UpdateRoleAsync(role.Id, "Clerk", "", "", ["NoSuchModule"], [])).Succeeded);
+            Assert.Equal(("SENIOR CLERK", 4), (LoadRole(role.Id).NormalizedName, LoadRole(role.Id).Claims.Count));
 
             Assert.True((await svc.DeleteRoleAsync(role.Id)).Succeeded);
             Assert.Null(LoadRole(role.Id));
