@@ -197,5 +197,21 @@ namespace CyteNix.Tests
             Assert.True(cut.Instance.ViewModel.IsLookupVisible);
             Assert.Equal("USD", cut.Instance.ViewModel.LookupDialog.ColumnHeaders.Single(p => p.BindingName == "Code").SearchValue);
         }
+
+        [Fact]
+        public void RemovingTheFirstTableRowKeepsTheOthersAndOnlyTheLastRowOfATableThatMayNotBeEmptyIsReplacedByABlankOne()
+        {
+            var amounts = new ExtractionResult { Alternatives = { new Alternative { Value = "10" }, new Alternative { Value = "20" } } };
+            var table = new CyteNix.Data.Validation.FieldsViewModels.FieldTableViewModel(new CEActValidation.ValidationFormTable { Name = "Lines" }, null);
+            table.ValidationFields.Add(new CEActValidation.Settings.ValidationField { Name = "Amount", ExtractionResult = amounts });
+            table.GenerateTable();
+
+            table.SelectedRow = table.Rows[0];
+            table.RemoveRow();
+            Assert.Equal(["20"], amounts.Alternatives.Select(p => p.Value));
+            table.SelectedRow = table.Rows[0];
+            table.RemoveRow();
+            Assert.Equal([""], amounts.Alternatives.Select(p => p.Value));
+        }
     }
 }

@@ -169,7 +169,7 @@ namespace CyteNix.Data.Validation.FieldsViewModels
         {
             if (SelectedRow != null)
             {
-                // Removing the first row of a table that may not be empty adds a fresh blank row,
+                // Removing the only row of a table that may not be empty adds a fresh blank row,
                 // so at least one row remains. Removing any other row never adds one.
                 if (rows!.IndexOf(SelectedRow) == 0)
                 {
@@ -180,7 +180,10 @@ namespace CyteNix.Data.Validation.FieldsViewModels
                     else
                     {
                         rows.Remove(SelectedRow);
-                        AddRow();
+                        if (!rows.Any())
+                        {
+                            AddRow();
+                        }
                     }
                 }
                 else
