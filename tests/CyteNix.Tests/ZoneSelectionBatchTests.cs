@@ -130,6 +130,19 @@ namespace CyteNix.Tests
         }
 
         [Fact]
+        public async Task ADrawnZoneStaysSelectedWhenTheActionsCollapseSoTheDeleteKeyRemovesIt()
+        {
+            using var ctx = new PageTestContext(db);
+            ctx.SignIn("zeno", AllRights);
+            var cut = await OpenBatch(ctx);
+            await DrawZoneOverJansen(cut, ctx);
+
+            cut.FindAll("button").Single(p => p.TextContent == "Collapse actions").Click();
+            await cut.InvokeAsync(() => Canvas(ctx).HandleKeyDown(46));
+            Assert.Empty(Field(cut.Instance.ViewModel.Documents[0].Document, "Zones"));
+        }
+
+        [Fact]
         public async Task ContentSearchFindsAWordAndPromotesTheHitIntoTheField()
         {
             using var ctx = new PageTestContext(db);

@@ -102,15 +102,15 @@ namespace CyteNix.Data.ZoneSelection.ImageViewerViewModels
         {
             Parent.LogDebug($"Start UpdateZoneSelectionZones");
             ZoneSelectionBatchViewModel vm = Parent;
-            // Clear raises a Reset event, which Zones_CollectionChanged ignores, so emptying the
-            // view never removes alternatives from any field.
-            zones?.Clear();
-
             // The selection is copied before the zones are rebuilt. It is restored by matching
             // alternative references, because the SelectionZoneZ objects are recreated and the old
             // instances no longer belong to the list.
             List<SelectionZoneZ> selectedZones = SelectedZones.ToList();
             ClearSelectedZones();
+
+            // Clear raises a Reset event, which Zones_CollectionChanged ignores, so emptying the
+            // view never removes alternatives from any field.
+            zones?.Clear();
 
             try
             {
