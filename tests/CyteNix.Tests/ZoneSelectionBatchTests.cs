@@ -143,6 +143,24 @@ namespace CyteNix.Tests
         }
 
         [Fact]
+        public async Task ListingOrExtrapolatingWhileAnotherOperationRunsLeavesItsBusyFlagHeld()
+        {
+            using var ctx = new PageTestContext(db);
+            ctx.SignIn("bea", AllRights);
+            var cut = await OpenBatch(ctx);
+            await DrawZoneOverJansen(cut, ctx);
+            var vm = cut.Instance.ViewModel;
+            vm.IsOperationRunning = true;
+
+            foreach (string action in new[] { "WHITELIST_WL_Names", "BLACKLIST_WL_Names", "EXTRAPOLATEALT_BATCH" })
+            {
+                await cut.InvokeAsync(() => cut.Instance.ImgVm.RunContext(action));
+                Assert.True(vm.IsOperationRunning, action);
+            }
+            Assert.Empty(Field(vm.Documents[0].Document, "WL_Names"));
+        }
+
+        [Fact]
         public async Task ContentSearchFindsAWordAndPromotesTheHitIntoTheField()
         {
             using var ctx = new PageTestContext(db);

@@ -1880,13 +1880,13 @@ namespace CyteNix.Data.ZoneSelection.ImageViewerViewModels
         /// </summary>
         private async void AssignToWhiteList(string newFieldName)
         {
+            if (Parent.IsOperationRunning)
+            {
+                return;
+            }
+            Parent.IsOperationRunning = true;
             try
             {
-                if (Parent.IsOperationRunning)
-                {
-                    return;
-                }
-                Parent.IsOperationRunning = true;
                 Parent.LogInformation($"Start AssignToWhiteList {newFieldName}");
                 List<IExtractionResult> docFields = Parent.CurrentDocument.Document.ExtractionResults.Results;
                 foreach (SelectionZoneZ z in SelectedZones)
@@ -1943,26 +1943,26 @@ namespace CyteNix.Data.ZoneSelection.ImageViewerViewModels
 
         private void AssignToBlackList(string newFieldName, bool isConfirmed)
         {
+            Parent.LogInformation($"Start AssignToBlackList {newFieldName}");
+            if (!isConfirmed)
+            {
+                // The confirmation popup calls back with isConfirmed true. The busy check
+                // comes after it, so a pending popup does not hold the flag.
+                Parent.ModalService.ShowPopupConfirm(Parent.GetTranslation("Message_BlackList_Title"), Parent.GetTranslation("Message_BlackList_Zones_Confirm"), () =>
+                {
+                    AssignToBlackList(newFieldName, true);
+                });
+                return;
+            }
+
+
+            if (Parent.IsOperationRunning)
+            {
+                return;
+            }
+            Parent.IsOperationRunning = true;
             try
             {
-                Parent.LogInformation($"Start AssignToBlackList {newFieldName}");
-                if (!isConfirmed)
-                {
-                    // The confirmation popup calls back with isConfirmed true. The busy check
-                    // comes after it, so a pending popup does not hold the flag.
-                    Parent.ModalService.ShowPopupConfirm(Parent.GetTranslation("Message_BlackList_Title"), Parent.GetTranslation("Message_BlackList_Zones_Confirm"), () =>
-                    {
-                        AssignToBlackList(newFieldName, true);
-                    });
-                    return;
-                }
-
-
-                if (Parent.IsOperationRunning)
-                {
-                    return;
-                }
-                Parent.IsOperationRunning = true;
                 List<IExtractionResult> docFields = Parent.CurrentDocument.Document.ExtractionResults.Results;
                 List<string> newFieldValues = new();
 
@@ -2376,17 +2376,16 @@ namespace CyteNix.Data.ZoneSelection.ImageViewerViewModels
             // Whitelist runs ignore case, and they are called with the busy flag already held by
             // AssignToWhiteList, so the flag is neither checked nor released here.
             bool isIgnoreCase = whiteListField != null;
+            if (whiteListField == null)
+            {
+                if (Parent.IsOperationRunning)
+                {
+                    return;
+                }
+                Parent.IsOperationRunning = true;
+            }
             try
             {
-                if (whiteListField == null)
-                {
-                    if (Parent.IsOperationRunning)
-                    {
-                        return;
-                    }
-                    Parent.IsOperationRunning = true;
-                }
-
                 Parent.LogInformation($"Start ExtrapolateField {location} {whiteListField}");
                 char[] splitChars = new char[] { '.', ',', ';', ':', '?', '!', '"', '\'', '|', ' ', '-' };
                 foreach (SelectionZoneZ z in SelectedZones)
