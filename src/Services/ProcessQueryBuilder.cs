@@ -20,7 +20,7 @@ public static class ProcessQueryBuilder
         {
             if (CanApplyToProcessQuery(filterCondition, includeOverviewState))
             {
-                query = ApplyConditionToQuery(query, filterCondition);
+                query = ApplyConditionToQuery(query, filterCondition, includeOverviewState);
             }
         }
 
@@ -95,9 +95,9 @@ public static class ProcessQueryBuilder
         return true;
     }
 
-    public static IQueryable<Process> ApplyConditionToQuery(IQueryable<Process> query, FilterCondition filterCondition)
+    public static IQueryable<Process> ApplyConditionToQuery(IQueryable<Process> query, FilterCondition filterCondition, bool includeOverviewState = true)
     {
-        var predicate = BuildProcessPredicate(filterCondition);
+        var predicate = BuildProcessPredicate(filterCondition, includeOverviewState);
         // A null predicate means the condition is skipped, and then the OR side is ignored too. If
         // only the OR side fails to build, the first side is applied alone.
         if (predicate == null)
@@ -109,7 +109,7 @@ public static class ProcessQueryBuilder
         // condition, only the single OrCondition is combined with OR.
         if (filterCondition.OrCondition != null)
         {
-            var orPredicate = BuildProcessPredicate(filterCondition.OrCondition);
+            var orPredicate = BuildProcessPredicate(filterCondition.OrCondition, includeOverviewState);
             if (orPredicate != null)
             {
                 predicate = FilterPredicateBuilder.OrElse(predicate, orPredicate);
@@ -305,16 +305,16 @@ public static class ProcessQueryBuilder
         };
     }
 
-    private static Expression<Func<Process, bool>> BuildProcessPredicate(FilterCondition filterCondition)
+    private static Expression<Func<Process, bool>> BuildProcessPredicate(FilterCondition filterCondition, bool includeOverviewState)
     {
         if (filterCondition == null || string.IsNullOrWhiteSpace(filterCondition.Value))
         {
             return null;
         }
 
-        // The overview state takes priority over FieldName. The value still has to be non-blank
-        // for this branch to run.
-        if (filterCondition.OverviewState != OverviewStates.All)
+        // With includeOverviewState the overview state takes priority over FieldName. The value
+        // still has to be non-blank for this branch to run.
+        if (includeOverviewState && filterCondition.OverviewState != OverviewStates.All)
         {
             return BuildOverviewStatePredicate(filterCondition);
         }
