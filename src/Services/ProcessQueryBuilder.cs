@@ -95,7 +95,7 @@ public static class ProcessQueryBuilder
         return true;
     }
 
-    public static IQueryable<Process> ApplyConditionToQuery(IQueryable<Process> query, FilterCondition filterCondition, bool includeOverviewState = true)
+    public static IQueryable<Process> ApplyConditionToQuery(IQueryable<Process> query, FilterCondition filterCondition, bool includeOverviewState)
     {
         var predicate = BuildProcessPredicate(filterCondition, includeOverviewState);
         // A null predicate means the condition is skipped, and then the OR side is ignored too. If
